@@ -503,49 +503,6 @@ namespace PhysicalTherapyExercises
 				await UseInstalledExercises ();
 		    }
 
-		private async Task<bool> ConvertToUTF8(StorageFolder folder, TextBlock exerciseWindowStatus)
-		    {
-			if (folder == null)
-				return false;
-
-			var qFilesOptions = new QueryOptions ();
-			qFilesOptions.FolderDepth = FolderDepth.Shallow;
-			qFilesOptions.IndexerOption = IndexerOption.UseIndexerWhenAvailable;
-			qFilesOptions.FileTypeFilter.Add (".txt");
-
-			var qFilesQuery = folder.CreateFileQueryWithOptions (qFilesOptions);
-
-			var aFiles = await qFilesQuery.GetFilesAsync ();
-			if (aFiles == null)
-				return false;
-
-			if (aFiles.Count <= 0)
-				return false;
-
-			foreach (var pFile in aFiles)
-			    {
-				try
-				    {
-					string s;
-
-					if (!pFile.Name.Contains ("Chin "))
-						continue;
-
-					exerciseWindowStatus.Text = s = pFile.Name;
-					await pFile.RenameAsync (s.Trim (), NameCollisionOption.ReplaceExisting);
-
-					s = await FileIO.ReadTextAsync (pFile);
-					await FileIO.WriteTextAsync (pFile, s, Windows.Storage.Streams.UnicodeEncoding.Utf8);
-				    }
-				catch (Exception e)
-				    {
-					await ClassMessage.Show ("convertToUTF8", e.Message);
-					continue;
-				    }
-			    }
-			return true;
-		    }
-
 		private void Exercise_CreateExercisesOpen(object sender, RoutedEventArgs e)
 		    {
 			popupExerciseOptions.IsOpen = false;
@@ -764,7 +721,7 @@ namespace PhysicalTherapyExercises
 
 			if (xbGroupS16.IsChecked.Value)
 			    {
-				if (! await Exercise_AddExercise ())
+				if (! await GetCustomExercise ("Create a custom exercise"))
 					return;
 
 				bCreateCustomExercise = true;
@@ -935,13 +892,13 @@ namespace PhysicalTherapyExercises
 			if (!await EditNewExercise (bCreateCustomExercise))
 				return;
 
-			exerciseCustomTitle.Text = "";
-			exerciseCustomName.Text = "";
-			exerciseCustomInstructions.Text = "";
-			exerciseCustomExercises.Text = "";
+			customTitle.Text = "";
+			customName.Text = "";
+			customInstructions.Text = "";
+			customExercises.Text = "";
 
 			await ExerciseClose ();
-			await ExerciseSaveAs ();
+			await CreateExercises ();
 			await ExerciseReset ();
 
 			appExerciseEdit.IsEnabled = true;
@@ -1054,7 +1011,7 @@ namespace PhysicalTherapyExercises
 			CheckGroupData ();
 		    }
 
-		private async Task<bool> GetGroupData(bool IsRounds, bool IsSteps, bool IsHolds, bool IsDuration)
+		private async Task<bool> GetGroupData(bool IsRounds = true, bool IsSteps = false, bool IsHolds = false, bool IsDuration = true)
 		{
 				popupCreateExercises.IsOpen = false;
 				await Task.Delay (20);
@@ -1099,6 +1056,21 @@ namespace PhysicalTherapyExercises
 				popupCreateExercises.IsOpen = ! groupData.Okay;
 				return groupData.Okay;
 		}
+		// Edit the created exercise text as a new, unnamed exercise
+		private async Task<bool> EditNewExercise(bool bCustomExercise)
+		    {
+			if (string.IsNullOrWhiteSpace (exerciseEditWindow.Text))
+				return false;
+
+			exercise.New ();
+			exercise.Text = exerciseEditWindow.Text;
+			await EditExercise ();
+
+			if (bCustomExercise)
+				exerciseWindowStatus.Text = "Edit new custom exercise . . .";
+			return true;
+		    }
+
 		private async Task<bool> GetCustomExercise(string heading)
 		    {
 			groupData.Name = "";

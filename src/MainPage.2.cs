@@ -130,7 +130,7 @@ namespace PhysicalTherapyExercises
 		/// <summary>
 		/// Opens an exercise or exercise sequencer from file.
 		/// </summary>
-		async void ExerciseOpen()
+		async Task ShowExerciseFiles()
 		{
 			//Set the exercise delete prompt popup to not visible.
 			popupExerciseFiles.IsOpen = false;
@@ -196,7 +196,7 @@ namespace PhysicalTherapyExercises
 					foreach (var file in files)
 					{
 						ClassExerciseSequencerData data = new ClassExerciseSequencerData(file);
-						exerciseSequencerList.Add(file.Name, data);
+						exerciseSequencerList.Add(data.ExerciseName, data);
 					}
 					//Initialize the sequencer item indexes
 					int count = 0;

@@ -11,61 +11,6 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
     {
-        async Task DeleteAllExercises(StorageFolder folder)
-        {
-            // Delete all the folder's subfolders, files and perform recursive 
-            // call to DeleteAllExercises method
-            try
-            {
-                IReadOnlyList<StorageFile> items = await folder.GetFilesAsync();
-
-                // get the names of the target folder's items
-                foreach (StorageFile item in items)
-                {
-                    // Iterate over the files and delete them
-                    try
-                    {
-                        await item.DeleteAsync();
-                    }
-                    catch (Exception e)
-                    {
-                        throw new Exception($"DeleteAllExercises: {e.Message}\r\n{folder.Path}\r\n{item.Name}");
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                throw new Exception($"GetFilesAsync: {e.Message}");
-            }
-
-            try
-            {
-                var items = await folder.GetFoldersAsync();
-
-                // get the names of the target folder's folders
-                // Iterate over all the sub folders
-                // Make a recursive call to the DeleteAllExercises function
-                foreach (StorageFolder item in items.Cast<StorageFolder>())
-                {
-                    await DeleteAllExercises(item);
-                }
-            }
-            catch (Exception e)
-            {
-                throw new Exception($"GetFolderAsync: {e.Message}");
-            }
-
-            //Finally, delete the main folder
-            try
-            {
-                await folder.DeleteAsync();
-            }
-            catch (Exception e)
-            {
-                throw new Exception($"DeleteAllExercises: {e.Message}\r\n{folder.Path}");
-            }
-        }
-
         async Task onClickRestartProgram(object self, RoutedEventArgs e)
         {
             try

@@ -35,39 +35,6 @@ namespace PhysicalTherapyExercises
     /// </summary>
     public sealed partial class MainPage : Page
     {
-        private async void continuousRecognitionSession_ResultGenerated_1(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionResultGeneratedEventArgs args)
-        {
-            var result = args.Result;
-            await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
-            {
-                if (this.result != result)
-                {
-                    if (result.RawConfidence > 0.4)
-                    {
-                        this.result = result;
-                        this.resultPopup.Text = this.result.Text;
-                        if (this.result.Text == this.resultStop)
-                        {
-                            this.MainBreakTimer();
-                            this.CaptureImageButton_Click(null, null);
-                            this.ExerciseQuit();
-                        }
-                        else if (this.result.Text == this.resultNext)
-                        {
-                            this.MainNextTimer();
-                            this.ExerciseNext(1);
-                        }
-                        else if (this.result.Text == this.resultBack)
-                        {
-                            this.MainNextTimer();
-                            this.ExerciseNext(-1);
-                        }
-                    }
-                }
-                return;
-            });
-        }
-
         private async void continuousRecognitionSession_Completed_1(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionCompletedEventArgs args)
         {
             await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
@@ -96,7 +63,7 @@ namespace PhysicalTherapyExercises
                     string txt;
                     try
                     {
-                        txt = await FileIO.ReadTextAsync(file, UnicodeEncoding.Utf8);
+                        txt = await FileIO.ReadTextAsync(file, Windows.Storage.Streams.UnicodeEncoding.Utf8);
                     }
                     catch
                     {
@@ -113,7 +80,7 @@ namespace PhysicalTherapyExercises
                         }
                         try
                         {
-                            await FileIO.WriteTextAsync(file, txt, UnicodeEncoding.Utf8);
+                            await FileIO.WriteTextAsync(file, txt, Windows.Storage.Streams.UnicodeEncoding.Utf8);
                         }
                         catch (Exception x)
                         {

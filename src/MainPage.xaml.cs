@@ -207,36 +207,7 @@ namespace PhysicalTherapyExercises
 
         private async Task OpenExerciseFile()
         {
-            // Task.Delay(0) allows any dialog to close and changes the UI
-            await Task.Delay(0);
-
-            if (!exercise.ShouldSave() || exerciseData.Signature.CompareTo("new") == 0)
-            {
-                try
-                {
-                    exerciseData.Group.ClearAll();
-                    if (await exercise.Open())
-                    {
-                        await exercise.GetData(exerciseData);
-                        await ExerciseSort();
-
-                        appExerciseEdit.IsEnabled = true;
-                        await DisplayExerciseGroups(exerciseData);
-                    }
-                    else
-                    {
-                        appExerciseEdit.IsEnabled = false;
-                        exercise.End();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    await ClassMessage.Show("Could not open the exercise file", $"OpenExerciseFile: {ex.Message}");
-                }
-            }
-            bExerciseEditChanged = false;
-            exerciseListView.IsEnabled = exercise.IsOpened;
-            exercisesListView.IsEnabled = exercise.IsOpened;
+            await ShowExerciseFiles();
         }
 
         private async Task ExerciseClose()

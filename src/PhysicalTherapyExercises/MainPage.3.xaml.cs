@@ -30,7 +30,7 @@ namespace PhysicalTherapyExercises
             Start, Stop, ExitProgram, None
         }
 
-        private async Task SetExercisesFolder()
+        private async Task UseCustomExercises()
         {
             StorageFolder exercisesFolder = null;
 

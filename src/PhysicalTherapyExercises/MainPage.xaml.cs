@@ -13,7 +13,7 @@ namespace PhysicalTherapyExercises
         /// <summary>
         /// Save a new custom exercise file
         /// </summary>
-        private async Task ExerciseSaveAs()
+        private async Task CreateExercises()
         {
             popupGroupData.IsOpen = false;
             popupCreateExercises.IsOpen = false;

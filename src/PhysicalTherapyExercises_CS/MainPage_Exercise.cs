@@ -34,76 +34,7 @@ namespace PhysicalTherapyExercises
         }
         private async void Exercise_EditPaste(object e, TappedRoutedEventArgs _)
         {
-            try
-            {
-                await Task.Yield();
-
-                if (exerciseEditWindow.IsReadOnly)
-                {
-                    return;
-                }
-
-                string cb = " ";
-
-                if (!Clipboard.GetContent().Contains(StandardDataFormats.Text))
-                {
-                    cb = Cut_Paste_LatestText;
-                }
-
-                if (!this.ShouldPaste(cb))
-                {
-                    return;
-                }
-
-                if ((Clipboard.GetContent().Contains(StandardDataFormats.Text) &&
-                    Paste_LatestText == cb))
-                {
-                    exerciseEditStatusText.Text = "Exercise already pasted in clpbrd";
-                    return;
-                }
-
-                if (Mode == EditingMode.Undo && !string.IsNullOrEmpty(cb))
-                {
-                    Mode = EditingMode.Redo;
-
-                    exerciseEditWindow.Text = cb;
-
-                    exerciseEditStatusText.Text = "Exercise clipboard contents pasted";
-
-                    exercise.IsClipboardCut = false;
-
-                    ExerciseModify(true, true);
-
-                    Paste_LatestText = exerciseEditWindow.Text;
-
-                    if (Clipboard.GetContent().Contains(StandardDataFormats.Text) &&
-                        Paste_LatestText != Clipboard.GetContent().ToString())
-                    {
-                        exerciseEditStatusText.Text = "Exercise pasted from edit window";
-                    }
-
-                    Cut_Paste_LatestText = "";
-                    return;
-                }
-
-                DataPackageView dataPackageView = Clipboard.GetContent();
-                if (dataPackageView.Contains(StandardDataFormats.Text))
-                {
-                    string text = await dataPackageView.GetTextAsync();
-
-                    exerciseEditWindow.Text = text;
-
-                    Paste_LatestText = exerciseEditWindow.Text;
-
-                    ExerciseModify(true, true);
-
-                    exerciseEditStatusText.Text = "Exercise pasted from clipboard";
-                }
-            }
-            catch (Exception ex)
-            {
-                Log($"Error in Exercise_EditPaste"+ex.Message);
-            }
+            ExerciseEditWindowPaste();
         }
         private void Exercise_EnglishProsody(object e, TappedRoutedEventArgs _)
         {

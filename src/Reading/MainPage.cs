@@ -236,7 +236,7 @@ namespace PhysicalTherapyExercises
             await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => { appStatusBlock.Text = "Recognizer state: " + text; });
         }
 
-        private async Task CrashLogView()
+        private async Task ShowLogFile()
         {
             popupLogFile.IsOpen = true;
 

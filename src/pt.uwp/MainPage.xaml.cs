@@ -1,19 +1,3 @@
-using ClassDisplay = PhysicalTherapyExercises.DisplayUtility;
-using ClassCommand = PhysicalTherapyExercises.CommandUtility;
-using ClassStatus = PhysicalTherapyExercises.StatusUtility;
-
-using ClassExercise = PhysicalTherapyExercises.ExerciseUtility;
-using ClassLanguage = PhysicalTherapyExercises.LanguageUtility;
-using ClassNarrator = PhysicalTherapyExercises.NarratorUtility;
-using ClassInstance = PhysicalTherapyExercises.InstanceUtility;
-using ClassUtility = PhysicalTherapyExercises.ExerciseUtility;
-using ClassPreference = PhysicalTherapyExercises.PreferenceUtility;
-
-using ClassBitmapImage = PhysicalTherapyExercises.BitmapImageUtility;
-using ClassSpecialWords = PhysicalTherapyExercises.SpecialWordsUtility;
-using ClassPronunciation = PhysicalTherapyExercises.PronunciationUtility;
-using ClassSpeechRecognized = PhysicalTherapyExercises.SpeechRecognizedUtility;
-
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -43,9 +27,6 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
     {
-        private enum COMMAND { Commands, Hello, ResetExercise, OpenExercise, CloseExercise, OpenSequencer, CloseSequencer, EnableSequencer, DisableSequencer, FirstExercise, LastExercise, NextExercise, PriorExercise, FirstGroup, LastGroup, NextGroup, PriorGroup, RepeatGroup, Start, Stop, ExitProgram }
-        private static readonly string[] eHellos = { "Hello", "Greetings", "Hi", "How are you", "Good afternoon" };
-        private static readonly string[] sHellos = { "Hola", "Saludos", "Hola", "¿Cómo estás?", "Buenas tardes" };
 
         private async Task UpdateProcessingDisplay(bool useAsync)
         {

@@ -10,147 +10,6 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage
     {
-        private async Task StartSpeechRecognizer()
-        {
-            bool success = false;
-
-            SpeechRecognitionResult capturestate = null;
-
-            // Reset the constraint list
-            if (speechRecogConstraintList != null)
-                speechRecogConstraintList.Clear();
-
-            speechRecogConstraintList = new Windows.Foundation.Collections.ValueSet();
-
-            if (!(bool)xbUseEnglishSpeechRecognizer.IsChecked && !(bool)xbUseSpanishSpeechRecognizer.IsChecked)
-                return;
-
-            if (bUseSpeechRecognizer)
-                success = true;
-
-            if (success)
-            {
-                // Choose the recognizer
-
-                if ((bool)xbUseEnglishSpeechRecognizer.IsChecked)
-                {
-                    recognizer = englishRecognizer;
-                    recognizer.StateChanged += SpeechRecognizer_StateChanged;
-                }
-
-                if ((bool)xbUseSpanishSpeechRecognizer.IsChecked)
-                {
-                    recognizer = spanishRecognizer;
-                    recognizer.StateChanged += SpeechRecognizer_StateChanged;
-                }
-
-                // Add the dictation constraint, which is an optional debugging aid.
-                var dictationConstraint = new SpeechRecognitionTopicConstraint(SpeechRecognitionScenario.Dictation, "dictation");
-                recognizer.Constraints.Add(dictationConstraint);
-                speechRecogConstraintList.Add("dictation", "dictation");
-
-                // Add a list constraint to the recognizer
-                var playerConstraintList = new SpeechRecognitionListConstraint(new String[] { "What can I say?",
-                                                                          "Commands",
-                                                                          "Hello",
-                                                                          "Reset exercise",
-                                                                          "Open exercise",
-                                                                          "Close exercise",
-                                                                          "Open sequencer",
-                                                                          "Close sequencer",
-                                                                          "Enable sequencer",
-                                                                          "Disable sequencer",
-                                                                          "First exercise",
-                                                                          "Last exercise",
-                                                                          "Prior exercise",
-                                                                          "Next exercise",
-                                                                          "First group",
-                                                                          "Last group",
-                                                                          "Prior group",
-                                                                          "Next group",
-                                                                          "Repeat group",
-                                                                          "Cancel" ,
-                                                                          "Start",
-                                                                          "Stop",
-                                                                          "Exit program",
-                                                                          "¿Que puedo decir?",
-                                                                          "Hola",
-                                                                          "Reinicia ejercicio",
-                                                                          "Abrir ejercicio",
-                                                                          "Cerrar ejercicio",
-                                                                          "Abrir secuenciador",
-                                                                          "Cerrar secuenciador",
-                                                                          "Activar secuenciador",
-                                                                          "Desactivar secuenciador",
-                                                                          "Primer ejercicio",
-                                                                          "Último ejercicio",
-                                                                          "Ejercicio anterior",
-                                                                          "Próximo ejecicio",
-                                                                          "Primer grupo",
-                                                                          "Último grupo",
-                                                                          "Grupo anterior",
-                                                                          "Próximo grupo",
-                                                                          "Repetir grupo",
-                                                                          "Cancelar",
-                                                                          "Empiece",
-                                                                          "Pare",
-                                                                          "Salir programa"}, "player command list");
-                recognizer.Constraints.Add(playerConstraintList);
-                speechRecogConstraintList.Add("player command list", "player command list");
-
-                // Compile the constraints
-                SpeechRecognitionCompilationResult compilationResult = await recognizer.CompileConstraintsAsync();
-
-                if (compilationResult.Status != SpeechRecognitionResultStatus.Success)
-                {
-                    await ClassMessage.Show("SpeechRecognizer", string.Format("Grammar compilation failed: {0}", compilationResult.Status.ToString()));
-                    bUseSpeechRecognizer = false;
-                }
-                else
-                {
-                    try
-                    {
-                        // Start recognition
-                        capturestate = await recognizer.RecognizeWithUIAsync();
-                    }
-                    // Catch exceptions
-                    catch (Exception ex)
-                    {
-                        bUseSpeechRecognizer = false;
-
-                        if (ex.HResult == RecognizerNotFoundErrorCode)
-                            appStatusBlock.Text = string.Format("Speech Language pack for selected language not installed.");
-                        else if ((uint)ex.HResult == GrammarCompilationFailure)
-                            appStatusBlock.Text = string.Format("Grammar compilation failed: {0}", ex.Message);
-                        else
-                            appStatusBlock.Text = string.Format("RecognizeWithUIAsync exception: {0}", ex.Message);
-                    }
-
-                    if (capturestate != null)
-                        appStatusBlock.Text = "";
-                }
-
-                if (continuousRecognitionSession != null)
-                {
-                    continuousRecognitionSession.ResultGenerated -= ContinuousRecognition_ResultGenerated;
-                    continuousRecognitionSession.Completed -= ContinuousRecognition_Completed;
-                }
-
-                // Start the continuous recognition session
-                continuousRecognitionSession = recognizer.ContinuousRecognitionSession;
-                continuousRecognitionSession.ResultGenerated += ContinuousRecognition_ResultGenerated;
-                continuousRecognitionSession.Completed += ContinuousRecognition_Completed;
-
-                // Progressive mode
-                recognizer.HypothesisGenerated += Recognizer_Hypothisis;
-
-                recognizer.RecognitionQualityDegrading -= SpeechRecognizer_RecognitionQualityDegrading;
-                recognizer.RecognitionQualityDegrading += SpeechRecognizer_RecognitionQualityDegrading;
-
-                await continuousRecognitionSession.StartAsync(SpeechContinuousRecognitionMode.PauseOnRecognition);
-            }
-        }
-
         private static async Task ShowSpeechRecognizerError(string method, string text)
         {
             int index = text.IndexOf("\r\n\r\n");
@@ -350,14 +209,8 @@ namespace PhysicalTherapyExercises
 
         private async void ContinuousRecognition_ResultGenerated(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionResultGeneratedEventArgs args)
         {
-            bool retval;
-
-            retval = await CommandRecognitionRetry(args.Result, args.Result.Status, args.Result.Text);
-
-            if (retval)
-            {
-                appStatusBlock.Text = "";
-            }
+            result = args.Result;
+            await UpdateProcessingDisplay(true);
         }
 
         private void Recognizer_SayStartPauseSecondsChanged(object e, Windows.UI.Xaml.Controls.SelectionChangedEventArgs _1)
@@ -373,40 +226,6 @@ namespace PhysicalTherapyExercises
             await OpenRecognizerTest();
         }
 
-        private async void Recognizer_QualityDegrading(SpeechRecognizer e, SpeechRecognitionQualityDegradingEventArgs args)
-        {
-            switch (args.Problem)
-            {
-                case SpeechRecognitionAudioProblem.NoSignal:
-                    await SetRecognizerQuality("No signal.");
-                    break;
-
-                case SpeechRecognitionAudioProblem.TooFast:
-                    await SetRecognizerQuality("Too fast.");
-                    break;
-
-                case SpeechRecognitionAudioProblem.TooLoud:
-                    await SetRecognizerQuality("Too load.");
-                    break;
-
-                case SpeechRecognitionAudioProblem.TooNoisy:
-                    await SetRecognizerQuality("Too noisy.");
-                    break;
-
-                case SpeechRecognitionAudioProblem.TooQuiet:
-                    await SetRecognizerQuality("Too quiet.");
-                    break;
-
-                case SpeechRecognitionAudioProblem.TooSlow:
-                    await SetRecognizerQuality("Too slow.");
-                    break;
-
-                default:
-                    await SetRecognizerQuality("");
-                    break;
-            }
-        }
-
         private async void Recognizer_Hypothisis(SpeechRecognizer e, SpeechRecognitionHypothesisGeneratedEventArgs args)
         {
             // Recognition Handler after recognizer.HypothesisGenerated is Partial
@@ -414,46 +233,6 @@ namespace PhysicalTherapyExercises
             String hypothis = args.Hypothesis.Text;
 
             await SetRecognizerHypothesis(hypothis);
-        }
-
-        private async void Recognizer_StateChanged(SpeechRecognizer e, SpeechRecognizerStateChangedEventArgs args)
-        {
-            switch (args.State)
-            {
-                case SpeechRecognizerState.Capturing:
-                    await SetRecognizerState("Capturing . . .");
-                    break;
-
-                case SpeechRecognizerState.Idle:
-                    await SetRecognizerState("Not capturing");
-                    break;
-
-                case SpeechRecognizerState.Paused:
-                    await SetRecognizerState("Paused");
-                    break;
-
-                case SpeechRecognizerState.Processing:
-                    await SetRecognizerState("Processing");
-                    break;
-
-                case SpeechRecognizerState.SoundEnded:
-                    await SetRecognizerState("Sound ended");
-                    break;
-
-                case SpeechRecognizerState.SoundStarted:
-                    await SetRecognizerState("Sound started");
-                    break;
-
-                case SpeechRecognizerState.SpeechDetected:
-                    await SetRecognizerState("Speech detected");
-                    break;
-
-                default:
-                    await SetRecognizerState("State unknown");
-                    break;
-            }
-
-            await Task.Delay(100);
         }
 
         private async Task<bool> CommandRecognitionRetry(SpeechRecognitionResult result, SpeechRecognitionResultStatus resultStatus, String resultText)

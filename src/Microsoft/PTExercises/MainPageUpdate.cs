@@ -11,61 +11,6 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage 
     {
-        private async void App_Loading(FrameworkElement e, object _1)
-        {
-            try
-            {
-                // Handle settings that controlled what user sees when the app starts
-
-                // Adjust the page
-                ResizeExerciseWindows();
-
-                // Handle settings that control the application mode
-                await UpdateControlsAtStartup();
-
-                // Close the recognizer settings page
-                popupRecognizerSettings.IsOpen = false;
-                xbUseEnglishSpeechRecognizer.IsChecked = false;
-                xbUseSpanishSpeechRecognizer.IsChecked = false;
-                xbUseNoSpeechRecognizer.IsChecked = false;
-
-                // Set the user's preference
-
-                if (Settings.Values["StartDexterity"].Equals("mirror"))
-                {
-                    toggleButton1.IsChecked = false;
-                    toggleButton2.IsChecked = false;
-                    toggleButton3.IsChecked = true;
-                }
-                else if (Settings.Values["StartDexterity"].Equals("more"))
-                {
-                    toggleButton1.IsChecked = false;
-                    toggleButton2.IsChecked = true;
-                    toggleButton3.IsChecked = false;
-                }
-                else
-                {
-                    toggleButton1.IsChecked = true;
-                    toggleButton2.IsChecked = false;
-                    toggleButton3.IsChecked = false;
-                }
-                            
-                // Install the exercises once per update
-                object stored;
-                if (!Settings.Values.TryGetValue("UpdateExercises-2.2.1.0", out stored))
-                {
-                    popupUpdate.IsOpen = true;
-                    await InstallExercises();
-                    popupUpdate.IsOpen = false;
-                }
-            }
-
-            catch (Exception ex)
-            {
-                await ClassMessage.Show("MainPage", "App_Loading\r\n" + ex.Message);
-            }
-        }
-
         private async Task DeleteAllExercises(StorageFolder folder)
         {
             // Navigate all folders and files

@@ -13,6 +13,7 @@ namespace PhysicalTherapyExercises
         public ClassExerciseSequencerData(StorageFile exerciseFile)
         {
             ExerciseFile = exerciseFile;
+            ExerciseName = exerciseFile.DisplayName;
         }
         public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {

@@ -59,6 +59,13 @@ namespace PhysicalTherapyExercises
             helpTopics.SelectedItem = topic;
         }
 
+        // The file's date modified, local time, in ISO 8601
+        private static async Task<JsonValue> StorageFileToIso8601LocalTime(StorageFile file)
+        {
+            var properties = await file.GetBasicPropertiesAsync();
+            return JsonValue.CreateStringValue(properties.DateModified.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:sszzz"));
+        }
+
         private async void Help_About(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
         {
             try

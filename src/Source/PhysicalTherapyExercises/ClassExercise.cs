@@ -14,6 +14,7 @@ namespace PhysicalTherapyExercises
 		public string Name { get; set; } = "";
 
 		private StorageFile file; // The name of the complete file
+		private StorageFile closedFile; // The file of the exercise closed last
 
 		public ClassExercise()
 		{
@@ -254,8 +255,24 @@ namespace PhysicalTherapyExercises
 			IsModified = false;
 			IsOpened = false;
 			IsNew = false;
+			closedFile = file;
 			file = null;
 		}
+
+		// Delete the file of the exercise, which may be closed already
+		public async Task Delete()
+		{
+			StorageFile deleteFile = file ?? closedFile;
+			file = closedFile = null;
+			if (deleteFile != null)
+				await deleteFile.DeleteAsync();
+		}
+
+		public string Title { get { return Name; } } // The exercise's name
+
+		public StorageFile File { get { return file; } } // The opened exercise file
+
+		public bool IsReadOnly { get; set; } // True when the exercise may not be edited
 
 		public bool IsModified { get; set; } // True if the current text is different from the opened text
 

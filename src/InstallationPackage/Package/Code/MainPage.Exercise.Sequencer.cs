@@ -119,34 +119,6 @@ namespace PhysicalTherapyExercises
 			}
 		//		------------------------------------------------------------------------------------------
 
-		private async Task UseCustomExercises()
-			{
-			string path = Settings.Values["exerciseCustomPath"] as string;
-			if (!string.IsNullOrWhiteSpace(path))
-				{
-				StorageFolder exerciseCustomPath = await StorageFolder.GetFolderFromPathAsync(path);
-				if (exerciseCustomPath != null)
-					{
-					exerciseCustomExercisesCheckBox.IsChecked = true;
-					exerciseInstalledExercisesCheckBox.IsChecked = false;
-					exerciseInstalledExercisesPath.Text = "";
-					exerciseInstalledExercisesPath.Tag = null;
-					exerciseCustomExercisesPath.Text = path;
-					exerciseCustomExercisesPath.Tag = exerciseCustomPath;
-					OpenExercises();
-					}
-				else
-					{
-					await ClassMessage.Show($"Set custom exercises", $"Custom exercises not set"); 
-					UseInstalledExercises(); 
-					}
-				}
-			else
-				{
-				await ClassMessage.Show($"Set custom exercises", $"Custom exercises not set"); 
-				UseInstalledExercises(); 
-				}
-			}
 		//		----------------------------------------------
 
 		private async void UseCustomExercises_Tapped (object sender, TappedRoutedEventArgs e)
@@ -155,26 +127,6 @@ namespace PhysicalTherapyExercises
 			}
 		//		----------------------------------------------
 
-		private async Task UseInstalledExercises()
-			{
-			string path = ClassFileCharacters.GetInstalledExercisesFolderPath(); 
-			
-			StorageFolder installedFolder = await StorageFolder.GetFolderFromPathAsync(path);
-			if (installedFolder != null)
-				{
-				exerciseCustomExercisesCheckBox.IsChecked = false;
-				exerciseInstalledExercisesCheckBox.IsChecked = true;
-				exerciseCustomExercisesPath.Text = "";
-				exerciseCustomExercisesPath.Tag = null; 
-				exerciseInstalledExercisesPath.Text = path;
-				exerciseInstalledExercisesPath.Tag = installedFolder;
-				OpenExercises();
-				}
-			else
-				{
-				await ClassMessage.Show($"Set default installed exercises", $"Default installed exercises not set"); 
-				}
-			}
 		//		----------------------------------------------
 
 		private async void UseInstalledExercises_Tapped (object sender, TappedRoutedEventArgs e)

@@ -1,4 +1,3 @@
-using DynamicSemantics;
 using System;
 using System.Linq;
 using System.IO;
@@ -58,7 +57,7 @@ namespace PhysicalTherapyExercises {
 			}
 		}
 
-		private async Task<bool> LoadExerciseTextBlocksAsync() { // Call this method only after loading the exercise file
+		private async Task<bool> GetExerciseListViewItems() { // Call this method only after loading the exercise file
 			bool bFoundTextToSpeak = false;
 			this.exerciseListView.Items.Clear();
 

@@ -37,7 +37,7 @@ namespace PhysicalTherapyExercises
             "Puedo oírte.", "Te oí."
         };
 
-        private async void hs()
+        private async void OnRecognizerAudioTooQuiet()
         {
             if (xbUseEnglishSpeechSynthesizers.IsChecked.Value)
             {

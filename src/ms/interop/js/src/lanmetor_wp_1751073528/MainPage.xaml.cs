@@ -144,62 +144,7 @@ namespace PhysicalTherapyExercises
 
         async void Exercise_InstallExercises(object e, TappedRoutedEventArgs _1)
         {
-            if (installedStorage == null)
-            {
-                // All the needed exercises were downloaded and installed.
-
-                await ClassMessage.Show("All recommended exercises were installed.", "There is no need to install the recommended exercises.");
-                return;
-            }
-
-            var response = await ClassMessage.ShowYesNo("Do you want to install the recommended exercises from the Microsoft, Microsoft Garage, and Code United github web sites?", "It might take several minutes for the exercise downloads to complete.");
-            if (!response)
-            {
-                return;
-            }
-
-            try
-            {
-                installedExercises.Clear();
-                myExercises_PanelsInfo.Clear();
-
-                ClassMessage installingFile = new(
-                    Settings.Values["developerMode"] as bool? == true ? 100 : 50,
-                    "Please wait . . . scanning the installed exercises.", "");
-                await installingFile.ShowDialog();
-
-                await ClassScanExercises.GetInstalledExerciseNames(installedStorage, installedExercises, myExercises_PanelsInfo, installingFile);
-
-                await installingFile.CloseDialog();
-
-                // Install the recommended exercises.
-
-                bool bExercisesInstalled = await ClassScanExercises.InstallMicrosoftExercises(installedStorage, installedExercises, myExercises_PanelsInfo);
-
-                // Create the panel view for the newly installed recommended exercises.
-
-                UpdateExercisesView($"{deviceFamily}/{deviceForm}");
-
-                // Show a finished message.
-
-                bool bDeveloperMode = Settings.Values["developerMode"] as bool? == true;
-
-                if (bDeveloperMode)
-                {
-                    await ClassMessage.ShowWithEvents("The 'Microsoft' exercises were installed", "" +
-                        $"{(bExercisesInstalled ? "All the missing exercises were installed in:" : "All the exercises are in:")} \r\n\r\n" +
-                        Path.Combine(installedFolder.Path, "Microsoft"));
-                }
-                else
-                {
-                    await ClassMessage.ShowWithEvents("The Microsoft exercises were installed", "" +
-                        $"{(bExercisesInstalled ? "You may begin exploring the Microsoft exercises." : "There are no new Microsoft exercises to install.")}");
-                }
-            }
-            catch (Exception ex)
-            {
-                await ClassMessage.Show("Could not install the Microsoft exercises!!", ex.Message);
-            }
+            InstallCurrentExercises();
         }
 
         void Exercise_Options(object e, TappedRoutedEventArgs _1)

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Windows.Storage;
+using Windows.Storage.Pickers;
+
+namespace PhysicalTherapyExercises
+{
+    /// <summary>
+    /// The exercise sequence: its exercises by name, in order, and its ".sequence" file.
+    /// Each line of the file holds an exercise's order, its completed mark and its path
+    /// ("1|False|Installed\e01 Balance.exercise"); a relative path is relative to the sequence file's folder.
+    /// </summary>
+    public sealed class ClassExerciseSequencerList
+    {
+        public string SequenceFile { get; private set; } = "";
+        public Dictionary<string, ClassExerciseSequencerData> Dictionary { get; } = new Dictionary<string, ClassExerciseSequencerData>();
+        public bool IsOpened { get; private set; }
+        public bool Modified { get; set; }
+
+        private int current = -1; // The position of the last first, last, prior or next file
+
+        public void Add(string name, ClassExerciseSequencerData data)
+        {
+            Dictionary[name] = data;
+            Modified = true;
+        }
+
+        public void Remove(string name)
+        {
+            if (Dictionary.Remove(name))
+                Modified = true;
+        }
+
+        public void Clear()
+        {
+            Modified = Modified || Dictionary.Count > 0;
+            Dictionary.Clear();
+            current = -1;
+        }
+
+        public int GetNumberCompleted()
+        {
+            return Dictionary.Values.Count(data => data.ExerciseCompleted);
+        }
+
+        public ClassExerciseSequencerData GetFirstFile()
+        {
+            return GetFile(0);
+        }
+
+        public ClassExerciseSequencerData GetLastFile()
+        {
+            return GetFile(Dictionary.Count - 1);
+        }
+
+        public ClassExerciseSequencerData GetPriorFile()
+        {
+            return GetFile(current - 1);
+        }
+
+        public ClassExerciseSequencerData GetNextFile()
+        {
+            return GetFile(current + 1);
+        }
+
+        private ClassExerciseSequencerData GetFile(int position)
+        {
+            if (position < 0 || position >= Dictionary.Count)
+                return null;
+            current = position;
+            return Dictionary.Values.ElementAt(position);
+        }
+
+        public async Task FileNew()
+        {
+            await ShouldSave();
+            Dictionary.Clear();
+            current = -1;
+            SequenceFile = "";
+            IsOpened = true;
+            Modified = false;
+        }
+
+        // Pick a sequence file and open it; returns its path, or "" when none was opened
+        public async Task<string> FileOpen()
+        {
+            var picker = new FileOpenPicker
+            {
+                SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
+                CommitButtonText = "Open the exercise sequence file",
+                ViewMode = PickerViewMode.List
+            };
+            picker.FileTypeFilter.Add(".sequence");
+
+            StorageFile file = await picker.PickSingleFileAsync();
+            if (file == null || !await FileOpen(file.Path))
+                return "";
+            return file.Path;
+        }
+
+        public async Task<bool> FileOpen(string path)
+        {
+            await ShouldSave();
+
+            StorageFile file = await StorageFile.GetFileFromPathAsync(path);
+            StorageFolder folder = await file.GetParentAsync();
+            var list = new List<ClassExerciseSequencerData>();
+
+            foreach (string line in await FileIO.ReadLinesAsync(file))
+            {
+                string[] parts = line.Split('|', 3);
+                if (parts.Length < 3)
+                    continue;
+
+                string exercisePath = parts[2].Trim();
+                if (!Path.IsPathRooted(exercisePath) && folder != null)
+                    exercisePath = folder.Path + "\\" + exercisePath;
+
+                list.Add(new ClassExerciseSequencerData(await StorageFile.GetFileFromPathAsync(exercisePath))
+                {
+                    Index = int.Parse(parts[0]),
+                    ExerciseCompleted = bool.Parse(parts[1])
+                });
+            }
+
+            Dictionary.Clear();
+            foreach (var data in list.OrderBy(data => data.Index))
+                Dictionary[data.ExerciseName] = data;
+
+            current = -1;
+            SequenceFile = file.Path;
+            IsOpened = true;
+            Modified = false;
+            return true;
+        }
+
+        public async Task FileSave()
+        {
+            if (string.IsNullOrWhiteSpace(SequenceFile))
+            {
+                await FileSaveAs();
+                return;
+            }
+            await Write(await StorageFile.GetFileFromPathAsync(SequenceFile));
+        }
+
+        // Pick the file to save the sequence in; returns its path, or "" when cancelled
+        public async Task<string> FileSaveAs()
+        {
+            var picker = new FileSavePicker
+            {
+                SuggestedStartLocation = PickerLocationId.DocumentsLibrary,
+                CommitButtonText = "Save the exercise sequence file",
+                SuggestedFileName = "My exercise routine"
+            };
+            picker.FileTypeChoices.Add("Exercise sequence", new List<string>() { ".sequence" });
+
+            StorageFile file = await picker.PickSaveFileAsync();
+            if (file == null)
+                return "";
+
+            await Write(file);
+            SequenceFile = file.Path;
+            IsOpened = true;
+            return SequenceFile;
+        }
+
+        private async Task Write(StorageFile file)
+        {
+            string folder = Path.GetDirectoryName(file.Path);
+            var lines = new List<string>();
+
+            foreach (var data in Dictionary.Values)
+            {
+                string path = data.ExerciseFile.Path;
+                if (!string.IsNullOrEmpty(folder) && path.Length > folder.Length + 1 && path.StartsWith(folder)
+                    && (path[folder.Length] == '\\' || path[folder.Length] == '/'))
+                    path = path.Substring(folder.Length + 1);
+                lines.Add($"{data.Index}|{data.ExerciseCompleted}|{path}");
+            }
+
+            await FileIO.WriteLinesAsync(file, lines);
+            Modified = false;
+        }
+
+        public async Task FileClose()
+        {
+            await ShouldSave();
+            Dictionary.Clear();
+            current = -1;
+            SequenceFile = "";
+            IsOpened = false;
+            Modified = false;
+        }
+
+        // Add the opened exercise at the end of the sequence
+        public async Task FileAdd(ClassExercise exercise)
+        {
+            if (!exercise.IsOpened || exercise.File == null)
+            {
+                await ClassMessage.Show("Add an exercise to the sequence", "Open the exercise to add first.");
+                return;
+            }
+
+            var data = new ClassExerciseSequencerData(exercise.File) { Index = Dictionary.Count + 1 };
+            Add(data.ExerciseName, data);
+        }
+
+        // Ask to save a changed sequence
+        public async Task ShouldSave()
+        {
+            if (Modified && await ClassMessage.ShowYesNo("The exercise sequence has changed", "Do you want to save the changes?"))
+                await FileSave();
+        }
+    }
+}
