@@ -666,13 +666,13 @@ namespace PhysicalTherapyExercises {
             }
 
             if(exercise.IsOpened) {
+               await GetExerciseListViewItems();
                await ExerciseReset();
                await Task.Delay(500);
                exercise.IsModified = false;
                UpdateExerciseCommands();
                ResizeExerciseWindows();
 
-               await GetExerciseListViewItems();
                exerciseWindowStatus.Text = "Loading: " + file.DisplayName;
                await Task.Delay(20);
 

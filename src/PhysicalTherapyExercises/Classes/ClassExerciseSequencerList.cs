@@ -116,7 +116,7 @@ namespace PhysicalTherapyExercises
                     continue;
 
                 string exercisePath = parts[2].Trim();
-                if (!Path.IsPathRooted(exercisePath) && folder != null)
+                if (!Path.IsPathRooted(exercisePath) && !exercisePath.StartsWith("\\") && folder != null)
                     exercisePath = folder.Path + "\\" + exercisePath;
 
                 list.Add(new ClassExerciseSequencerData(await StorageFile.GetFileFromPathAsync(exercisePath))
@@ -170,7 +170,7 @@ namespace PhysicalTherapyExercises
 
         private async Task Write(StorageFile file)
         {
-            string folder = Path.GetDirectoryName(file.Path);
+            string folder = (await file.GetParentAsync())?.Path;
             var lines = new List<string>();
 
             foreach (var data in Dictionary.Values)

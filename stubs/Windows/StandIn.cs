@@ -1,0 +1,293 @@
+// The Windows stand-in's own machinery, written for this project (no Windows runtime exists on Linux):
+// the one UI thread, the console that stands for the user's hands and voice, and the printed output.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Windows.UI.Xaml;
+
+namespace StandIn
+{
+    // The one UI thread: a single-threaded SynchronizationContext loop. Every event, continuation and
+    // dispatcher call runs on it. Async void methods count as running operations until they end.
+    internal static class UiThread
+    {
+        private sealed class Context : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                Enqueue(() => callback(state));
+            }
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                if (Thread.CurrentThread == thread)
+                {
+                    callback(state);
+                    return;
+                }
+                using var done = new ManualResetEventSlim();
+                Enqueue(() => { try { callback(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref operations);
+            }
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref operations);
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+        }
+
+        private static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private static readonly Context context = new Context();
+        private static Thread thread;
+        private static int operations;
+        private static int pending;
+        private static volatile bool exiting;
+
+        public static bool IsIdle => Volatile.Read(ref pending) == 0 && Volatile.Read(ref operations) == 0;
+
+        public static bool IsQueueEmpty => Volatile.Read(ref pending) == 0;
+
+        public static void Enqueue(Action action)
+        {
+            Interlocked.Increment(ref pending);
+            queue.Add(action);
+        }
+
+        // Runs the loop on the calling thread until Exit; an exception that nothing handles is raised as
+        // Application.UnhandledException and, when that does not handle it, ends the program as a crash.
+        public static void Run(Action start)
+        {
+            thread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(context);
+            Enqueue(start);
+            Console.Start();
+
+            foreach (Action action in queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception exception)
+                {
+                    if (!Application.RaiseUnhandledException(exception))
+                    {
+                        Output.Flush();
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception).Throw();
+                    }
+                }
+                finally
+                {
+                    Interlocked.Decrement(ref pending);
+                }
+                if (exiting && queue.Count == 0)
+                    break;
+            }
+            Output.Flush();
+        }
+
+        public static void Exit()
+        {
+            exiting = true;
+            queue.Add(() => { });
+            Interlocked.Increment(ref pending);
+        }
+    }
+
+    // What the program prints.
+    internal static class Output
+    {
+        private static readonly object gate = new object();
+
+        public static DateTime LastWrite { get; private set; } = DateTime.UtcNow;
+
+        public static void WriteLine(string text)
+        {
+            lock (gate)
+            {
+                LastWrite = DateTime.UtcNow;
+                System.Console.Out.WriteLine(text);
+                System.Console.Out.Flush();
+            }
+        }
+
+        public static void Flush()
+        {
+            lock (gate)
+                System.Console.Out.Flush();
+        }
+    }
+
+    // The console: its input lines are the user's hands and voice. An open dialog or picker takes the
+    // next line as its answer; other lines are commands, run when the program waits for the user.
+    internal static class Console
+    {
+        private const int Patience = 1000; // ms a command waits for a busy program before it acts anyway
+        private const int Silence = 35000; // ms without output after which, at the end of input, a program that only waits ends
+
+        private static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        private static readonly ConcurrentQueue<TaskCompletionSource<string>> answers = new ConcurrentQueue<TaskCompletionSource<string>>();
+        private static volatile bool ended;
+
+        // Raised on the UI thread for each "say PHRASE" line: what the microphone hears.
+        public static event Action<string> Heard;
+
+        // The user's next input line, as the answer of a dialog or picker; null at the end of input.
+        public static Task<string> ReadAnswerAsync()
+        {
+            var answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            answers.Enqueue(answer);
+            return answer.Task;
+        }
+
+        public static void Start()
+        {
+            new Thread(Read) { IsBackground = true, Name = "console input" }.Start();
+            new Thread(Pump) { IsBackground = true, Name = "console pump" }.Start();
+        }
+
+        private static void Read()
+        {
+            string line;
+            while ((line = System.Console.In.ReadLine()) != null)
+                lines.Add(line);
+            ended = true;
+        }
+
+        private static void Pump()
+        {
+            DateTime lastCommand = DateTime.UtcNow;
+            DateTime idleSince = DateTime.MaxValue;
+
+            while (true)
+            {
+                Thread.Sleep(10);
+
+                if (!answers.IsEmpty && UiThread.IsQueueEmpty)
+                {
+                    if (lines.TryTake(out string answer) || ended && lines.Count == 0)
+                    {
+                        answers.TryDequeue(out var waiting);
+                        if (answer != null)
+                            Output.WriteLine("> " + answer);
+                        waiting.TrySetResult(answer);
+                        lastCommand = DateTime.UtcNow;
+                    }
+                    continue;
+                }
+
+                bool idle = UiThread.IsIdle;
+                idleSince = idle ? (idleSince == DateTime.MaxValue ? DateTime.UtcNow : idleSince) : DateTime.MaxValue;
+                bool settled = idle && (DateTime.UtcNow - idleSince).TotalMilliseconds >= 30;
+                bool patient = UiThread.IsQueueEmpty && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Patience;
+
+                if (lines.Count > 0 && (settled || patient))
+                {
+                    string command = lines.Take();
+                    lastCommand = DateTime.UtcNow;
+                    idleSince = DateTime.MaxValue;
+                    UiThread.Enqueue(() => Run(command));
+                }
+                else if (ended && lines.Count == 0 && answers.IsEmpty && (settled ||
+                    (DateTime.UtcNow - Output.LastWrite).TotalMilliseconds >= Silence && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Silence))
+                {
+                    UiThread.Enqueue(() => Application.Current?.Exit());
+                    return;
+                }
+            }
+        }
+
+        // Runs one command line: tap, doubletap, type, select, slide, say or show.
+        private static void Run(string line)
+        {
+            Output.WriteLine("> " + line);
+            string text = line.Trim();
+            if (text.Length == 0 || text.StartsWith("#"))
+                return;
+
+            string[] parts = text.Split(' ', 2);
+            string verb = parts[0].ToLowerInvariant();
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+
+            if (verb == "say")
+            {
+                Heard?.Invoke(rest);
+                return;
+            }
+
+            string[] target = rest.Split(' ', 2);
+            string argument = target.Length > 1 ? target[1] : "";
+            object element = Find(target[0]);
+            if (element == null)
+            {
+                Output.WriteLine($"There is no element '{target[0]}' to {verb}.");
+                return;
+            }
+            if (element is Windows.UI.Xaml.Controls.Control control && !control.IsEnabled && verb != "show")
+            {
+                Output.WriteLine($"{target[0]} is not enabled.");
+                return;
+            }
+            if (element is not FrameworkElement frameworkElement)
+            {
+                Output.WriteLine($"{target[0]}: {element}");
+                return;
+            }
+
+            switch (verb)
+            {
+                case "tap": frameworkElement.StandInTap(); break;
+                case "doubletap": frameworkElement.StandInDoubleTap(); break;
+                case "type": frameworkElement.StandInType(argument.Replace("\\n", "\r")); break;
+                case "select": frameworkElement.StandInSelect(argument); break;
+                case "slide": frameworkElement.StandInSlide(double.Parse(argument, CultureInfo.InvariantCulture)); break;
+                case "show": Output.WriteLine($"{target[0]}: {frameworkElement.StandInShow()}"); break;
+                default: Output.WriteLine($"Unknown command '{verb}'."); break;
+            }
+        }
+
+        // The element of that name, or "NAME[INDEX]", the item at that index in a list
+        private static object Find(string name)
+        {
+            int index = -1;
+            int bracket = name.IndexOf('[');
+            if (bracket > 0 && name.EndsWith("]"))
+            {
+                index = int.Parse(name.Substring(bracket + 1, name.Length - bracket - 2), CultureInfo.InvariantCulture);
+                name = name.Substring(0, bracket);
+            }
+
+            FrameworkElement found = Descendants(Window.Current?.Content).OfType<FrameworkElement>().FirstOrDefault(element => element.Name == name);
+            if (found == null || index < 0)
+                return found;
+            return found.StandInItem(index);
+        }
+
+        private static IEnumerable<object> Descendants(object root)
+        {
+            if (root == null)
+                yield break;
+            yield return root;
+            if (root is FrameworkElement element)
+            {
+                foreach (object child in element.StandInChildren())
+                    foreach (object descendant in Descendants(child))
+                        yield return descendant;
+            }
+        }
+    }
+}
