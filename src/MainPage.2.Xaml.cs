@@ -442,7 +442,7 @@ namespace PhysicalTherapyExercises
 
 			try
 			    {
-			        await exercise.Save ();
+			        await exercise.Save (exerciseEditWindow.Text);
 			    }
 			catch (Exception ex)
 			    {

@@ -9,8 +9,14 @@ public sealed class ProgramRun : IDisposable
     public string AppData { get; } = Directory.CreateTempSubdirectory("pte-appdata-").FullName;
     public string Documents { get; } = Directory.CreateTempSubdirectory("pte-documents-").FullName;
 
-    // The answers of the first start: open the folder picker, pick the documents folder, confirm it.
-    public string[] FirstStart => new[] { "Open...", Documents, "Yes" };
+    // The first start: accept the disclaimer, continue past the voices, pick the documents folder, confirm it,
+    // create the Exercises folder and close the message that the exercises are installed.
+    public string[] FirstStart => new[] { "tap disclaimerAccept", "Continue", "Open...", Documents, "Yes", "Yes", "Close" };
+
+    public string RunAfterFirstStart(params string[] input)
+    {
+        return Run(FirstStart.Concat(input).ToArray());
+    }
 
     public string Run(params string[] input)
     {

@@ -8,8 +8,7 @@ public class StartUpTests
     public void FirstStartInstallsTheExercisesAndTheNextStartReopensThePriorExercise()
     {
         using var run = new ProgramRun();
-        string first = run.Run("tap disclaimerAccept", "Continue", "Open...", run.Documents, "Yes", "Yes", "Close",
-            "show exerciseWindowStatus");
+        string first = run.RunAfterFirstStart("show exerciseWindowStatus");
 
         Assert.Contains("dialog: Installed Desktop Voices", first);
         Assert.Contains("Successfully installed the exercise files.", first);

@@ -210,6 +210,8 @@ namespace PhysicalTherapyExercises
 		public async Task SaveAs(StorageFile newFile, string newText)
 		{
 			await WriteBytes(newFile, newText);
+			file = newFile;
+			Name = newFile.DisplayName;
 		}
 
 		// Write the text to the file overwriting the file if it exists

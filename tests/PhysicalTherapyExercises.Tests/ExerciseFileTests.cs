@@ -1,0 +1,41 @@
+using System.Text;
+
+namespace PhysicalTherapyExercises.Tests;
+
+// Exercise files: the file commands of popupExerciseFiles and ClassExercise's reading and writing rules.
+public class ExerciseFileTests
+{
+    [Fact]
+    public void ANewExerciseIsSavedThroughSaveAsAndThenSavedAgainToTheSameFile()
+    {
+        using var run = new ProgramRun();
+        string file = Path.Combine(run.Documents, "mine");
+        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseNew", "type exerciseEditWindow <Title: Mine>\\n<PT.E; Hello.>",
+            "tap appExerciseFileFolders", "tap exerciseSave", file,
+            "type exerciseEditWindow <Title: Mine>\\n<PT.E; Hello again.>",
+            "tap appExerciseFileFolders", "tap exerciseSave", "show exerciseWindowStatus");
+
+        Assert.Contains("picker: Specify the file name (.exercise)", output);
+        Assert.Contains("exerciseWindowStatus: Modified: mine", output);
+        Assert.Equal("<Title: Mine>\r\n<PT.E; Hello again.>", File.ReadAllText(file + ".exercise"));
+    }
+
+    [Fact]
+    public void UTF8WithAndWithoutBOMAndANSIFilesAreReadWithAnyLineEnds()
+    {
+        using var run = new ProgramRun();
+        string bom = Path.Combine(run.Documents, "bom.exercise");
+        string ansi = Path.Combine(run.Documents, "ansi.exercise");
+        File.WriteAllBytes(bom, new byte[] { 0xEF, 0xBB, 0xBF }.Concat(Encoding.UTF8.GetBytes("<Title: Año>\n<PT.S; ¿Sí?>")).ToArray());
+        File.WriteAllBytes(ansi, Encoding.Latin1.GetBytes("<Title: Café>\r<PT.E; Olé.>\r\n"));
+
+        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", bom, "show exerciseListView",
+            "tap appExerciseFileFolders", "tap exerciseOpen", ansi, "show exerciseListView");
+
+        Assert.Contains("0 [x] <Title: Año>", output);
+        Assert.Contains("1 [ ] <PT.S; ¿Sí?>", output);
+        Assert.Equal(Encoding.UTF8.GetBytes("<Title: Año>\n<PT.S; ¿Sí?>"), File.ReadAllBytes(bom));
+        Assert.Contains("0 [x] <Title: Café>", output);
+        Assert.Contains("1 [ ] <PT.E; Olé.>", output);
+    }
+}
