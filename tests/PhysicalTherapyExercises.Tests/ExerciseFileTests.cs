@@ -38,4 +38,31 @@ public class ExerciseFileTests
         Assert.Contains("0 [x] <Title: Café>", output);
         Assert.Contains("1 [ ] <PT.E; Olé.>", output);
     }
+
+    [Fact]
+    public void EditIsRefusedWhileTheSequencerIsEnabledAndAnEmptyExerciseIsNotSaved()
+    {
+        using var run = new ProgramRun();
+        string output = run.RunAfterFirstStart("tap appExerciseSequencer", "tap exerciseSequencerEnabled", "tap exerciseSequencerClose",
+            "tap appExerciseEdit", "Close", "show exerciseEditWindow",
+            "tap appExerciseFileFolders", "tap exerciseNew", "tap appExerciseFileFolders", "tap exerciseSaveAs", "Close");
+
+        Assert.Contains("dialog: Edit exercise | To edit an exercise, disable the exercise sequencer.", output);
+        Assert.Contains("dialog: Could not save the exercise | The exercise text is empty.", output);
+        Assert.DoesNotContain("picker: Specify the file name", output);
+    }
+
+    [Fact]
+    public void DeleteConfirmsClosesTheExerciseAndDeletesItsFile()
+    {
+        using var run = new ProgramRun();
+        string file = Path.Combine(run.Documents, "Exercises", "Character Voice Test.exercise");
+        string output = run.RunAfterFirstStart("tap menuCharacterVoiceTest", "show exerciseWindowStatus",
+            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "show exerciseWindowStatus", "show exerciseListView");
+
+        Assert.Contains("exerciseWindowStatus: Exercise: Character Voice Test", output);
+        Assert.Contains("Exercise: 'Character Voice Test is about to be permanently deleted!", output);
+        Assert.Contains("exerciseWindowStatus: Select an exercise . . .", output);
+        Assert.False(File.Exists(file));
+    }
 }
