@@ -262,6 +262,18 @@ namespace Windows.UI.Xaml.Controls
             RaiseLostFocus();
         }
 
+        // The user's selecting: the first occurrence of the text becomes the selection
+        internal override void StandInSelect(string item)
+        {
+            int start = text.IndexOf(item.Replace("\\n", "\r"), StringComparison.Ordinal);
+            if (start < 0)
+            {
+                StandIn.Output.WriteLine($"{Name} does not hold '{item}'.");
+                return;
+            }
+            Change(text, start, item.Replace("\\n", "\r").Length);
+        }
+
         internal override string StandInShow()
         {
             return StandIn.ElementText.Line(text) + (IsReadOnly ? " (read-only)" : "") + StandIn.ElementText.State(this);
