@@ -83,4 +83,18 @@ public class ExerciseFileTests
         Assert.Contains("exerciseEditWindow: <Two.>\\n<PT.E; One.One.>\\n<PT.E; Two.>", output);
         Assert.Contains("exerciseWindowStatus: Modified: edit", output);
     }
+
+    [Fact]
+    public void TheMenuOpensTheTestExercisesAndAfterCloseHasNoPreviousExerciseToReopen()
+    {
+        using var run = new ProgramRun();
+        string output = run.RunAfterFirstStart("tap menuSpeechRecognitionTest", "show exerciseWindowStatus",
+            "tap menuCharacterVoiceTest", "show exerciseWindowStatus", "tap appExerciseFileFolders", "tap exerciseClose",
+            "show exerciseWindowStatus", "tap menuReopenExercise", "show exerciseWindowStatus");
+
+        Assert.Contains("exerciseWindowStatus: Exercise: Speech Recognition Test", output);
+        Assert.Contains("exerciseWindowStatus: Exercise: Character Voice Test", output);
+        Assert.Contains("speaks (Microsoft David): Could not find the previously opened exercise.", output);
+        Assert.EndsWith("exerciseWindowStatus: Select an exercise . . .", output.Trim());
+    }
 }
