@@ -135,11 +135,6 @@ namespace Windows.UI.Xaml
         {
             LostFocus?.Invoke(this, new RoutedEventArgs());
         }
-
-        internal void RaiseContextCanceled()
-        {
-            ContextCanceled?.Invoke(this, new RoutedEventArgs());
-        }
     }
 
     public class FrameworkElement : UIElement
@@ -176,11 +171,6 @@ namespace Windows.UI.Xaml
         internal void RaiseLoaded()
         {
             Loaded?.Invoke(this, new RoutedEventArgs());
-        }
-
-        internal void RaiseUnloaded()
-        {
-            Unloaded?.Invoke(this, new RoutedEventArgs());
         }
 
         internal void RaiseSizeChanged()
@@ -241,15 +231,9 @@ namespace Windows.UI.Xaml
 
     public sealed class Window
     {
-        private UIElement content;
-
         public static Window Current { get; } = new Window();
 
-        public UIElement Content
-        {
-            get { return content; }
-            set { content = value; }
-        }
+        public UIElement Content { get; set; }
 
         public void Activate()
         {
@@ -294,11 +278,6 @@ namespace Windows.UI.Xaml
             var args = new UnhandledExceptionEventArgs(exception);
             Current?.UnhandledException?.Invoke(Current, args);
             return args.Handled;
-        }
-
-        internal void RaiseResuming()
-        {
-            Resuming?.Invoke(this, null);
         }
     }
 }
