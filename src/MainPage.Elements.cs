@@ -140,7 +140,7 @@ namespace PhysicalTherapyExercises
                 Named(new AppBarButton { Label = "Restart" }, "appRestart"),
                 appExit = Named(new AppBarButton { Label = "Exit" }, "appExit"));
             BottomAppBar = commands;
-            TopAppBar = new CommandBar();
+            TopAppBar = Named(new CommandBar(), "topAppBar");
 
             // The exercise window
             var page = new StackPanel();

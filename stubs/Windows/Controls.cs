@@ -385,6 +385,22 @@ namespace Windows.UI.Xaml.Controls
         internal AppBar()
         {
         }
+
+        // A tap on the bar lands on the innermost element of its content
+        internal override void StandInTap()
+        {
+            (Content is FrameworkElement element ? StandInInnermost(element) : this).RaiseTapped();
+        }
+
+        internal override string StandInShow()
+        {
+            return Content is FrameworkElement element ? StandInInnermost(element).StandInShow() : base.StandInShow();
+        }
+
+        private static FrameworkElement StandInInnermost(FrameworkElement element)
+        {
+            return element.StandInChildren().FirstOrDefault() is FrameworkElement inner ? StandInInnermost(inner) : element;
+        }
     }
 
     public class CommandBar : AppBar

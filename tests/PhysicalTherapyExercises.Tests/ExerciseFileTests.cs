@@ -29,9 +29,11 @@ public class ExerciseFileTests
         File.WriteAllBytes(bom, new byte[] { 0xEF, 0xBB, 0xBF }.Concat(Encoding.UTF8.GetBytes("<Title: Año>\n<PT.S; ¿Sí?>")).ToArray());
         File.WriteAllBytes(ansi, Encoding.Latin1.GetBytes("<Title: Café>\r<PT.E; Olé.>\r\n"));
 
-        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", bom, "show exerciseListView",
+        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", bom + ".missing", "Close",
+            "tap appExerciseFileFolders", "tap exerciseOpen", bom, "show exerciseListView",
             "tap appExerciseFileFolders", "tap exerciseOpen", ansi, "show exerciseListView");
 
+        Assert.Contains("dialog: The program's exercise file picker failed | The system cannot find the file specified.", output);
         Assert.Contains("0 [x] <Title: Año>", output);
         Assert.Contains("1 [ ] <PT.S; ¿Sí?>", output);
         Assert.Equal(Encoding.UTF8.GetBytes("<Title: Año>\n<PT.S; ¿Sí?>"), File.ReadAllBytes(bom));
@@ -96,5 +98,60 @@ public class ExerciseFileTests
         Assert.Contains("exerciseWindowStatus: Exercise: Character Voice Test", output);
         Assert.Contains("speaks (Microsoft David): Could not find the previously opened exercise.", output);
         Assert.EndsWith("exerciseWindowStatus: Select an exercise . . .", output.Trim());
+    }
+
+    [Fact]
+    public void LeavingEditAndClosingAskToSaveAModifiedExercise()
+    {
+        using var run = new ProgramRun();
+        string file = Path.Combine(run.Documents, "Exercises", "Character Voice Test.exercise");
+        string output = run.RunAfterFirstStart("tap menuCharacterVoiceTest", "tap appExerciseEdit", "type exerciseEditWindow <Title: Changed>",
+            "tap appExerciseEdit", "No", "show exerciseListView", "tap appExerciseFileFolders", "tap exerciseClose", "Yes",
+            "show exerciseWindowStatus");
+
+        Assert.Contains("dialog: The exercise has changed | Do you want to save the changes?", output);
+        Assert.Contains("0 [ ] <Title: Changed>\n  1 [ ] \n", output.Replace("\r", ""));
+        Assert.Contains("exerciseWindowStatus: Select an exercise . . .", output);
+        Assert.Equal("<Title: Changed>", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public void CustomOrInstalledExercisesAreChosenByTheOptionOrTheTopBarLabelAndKeptForTheNextStart()
+    {
+        using var run = new ProgramRun();
+        string first = run.RunAfterFirstStart("show topAppBar", "tap appExerciseOptions", "tap xbUseCustomExercises", "show topAppBar");
+        string next = run.Run("show topAppBar", "tap topAppBar", "show topAppBar", "show xbUseCustomExercises");
+
+        Assert.Contains("topAppBar:  Installed Exercises\n> tap appExerciseOptions", first.Replace("\r", ""));
+        Assert.EndsWith("topAppBar:  Custom Exercises", first.Trim());
+        Assert.Contains("topAppBar:  Custom Exercises\n> tap topAppBar\n> show topAppBar\ntopAppBar:  Installed Exercises", next.Replace("\r", ""));
+        Assert.Contains("xbUseCustomExercises: [ ] Use custom exercises", next);
+    }
+
+    [Fact]
+    public void InstallingAgainConfirmsAndCopiesTheShippedExercisesAnew()
+    {
+        using var run = new ProgramRun();
+        run.Run(run.FirstStart);
+        string file = Path.Combine(run.Documents, "Exercises", "Installed", "e01 Warm up.exercise");
+        File.WriteAllText(file, "changed");
+        string output = run.Run("tap appExerciseFileFolders", "tap exerciseInstall", "No",
+            "tap appExerciseFileFolders", "tap exerciseInstall", "Yes", "Close");
+
+        Assert.Contains("dialog: Install the deployed 'Exercises' folder", output);
+        Assert.Contains("dialog: Physical Therapy Exercises Update | The new exercise files are installed.", output);
+        Assert.StartsWith("<Title: ", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public void ChoosingAnotherDocumentsFolderClearsItAndEndsTheProgramAsItCannotRestart()
+    {
+        using var run = new ProgramRun();
+        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseFolder", "Yes", "Yes", "show exerciseWindowStatus");
+        string next = run.Run("Exit");
+
+        Assert.Contains("dialog: Could not restart App | Do you want to shut down the app?", output);
+        Assert.DoesNotContain("exerciseWindowStatus:", output.Substring(output.IndexOf("Could not restart App")));
+        Assert.Contains("dialog: Could not find the \"Physical Therapy Exercises\" document folder", next);
     }
 }
