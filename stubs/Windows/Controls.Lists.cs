@@ -323,9 +323,17 @@ namespace Windows.UI.Xaml.Controls.Primitives
                 Select(Selection.Where(Items.Contains));
         }
 
-        // Selects the item whose text is that (case-insensitive), else the item at that index
+        // Selects the item whose text is that (case-insensitive), else the item at that index; in a list that
+        // selects several, "FIRST..LAST" selects those items, as a tap on the first and a shift-tap on the last do
         internal override void StandInSelect(string item)
         {
+            string[] range = item.Split("..");
+            if (range.Length == 2 && StandInSelectionMode is ListViewSelectionMode.Multiple or ListViewSelectionMode.Extended
+                && int.TryParse(range[0], out int first) && int.TryParse(range[1], out int last))
+            {
+                Select(Items.Skip(first).Take(last - first + 1));
+                return;
+            }
             int index = -1;
             for (int i = 0; i < Items.Count && index < 0; i++)
             {
@@ -380,6 +388,13 @@ namespace Windows.UI.Xaml.Controls.Primitives
             if (Parent is Selector list && list.Items.Contains(this))
                 list.TapItem(this);
             RaiseTapped();
+        }
+
+        // A double tap is a tap, then the second tap
+        internal override void StandInDoubleTap()
+        {
+            StandInTap();
+            RaiseDoubleTapped();
         }
 
         internal override string StandInShow()

@@ -54,7 +54,8 @@ namespace Windows.UI.Xaml.Controls
                 StandIn.UiThread.Enqueue(() => MediaFailed?.Invoke(this, new ExceptionRoutedEventArgs("MF_MEDIA_ENGINE_ERR_SRC_NOT_SUPPORTED : HRESULT - 0xC00D36C4")));
         }
 
-        // Opening now; Playing (it speaks), then Stopped and MediaEnded later on the UI thread
+        // Opening now; Playing (it speaks), then, as long as a voice takes to say it (about a second for a word,
+        // with the silence before and after it, and 30 ms more a letter), Stopped and MediaEnded on the UI thread
         public void Play()
         {
             if (source == null)
@@ -62,19 +63,17 @@ namespace Windows.UI.Xaml.Controls
             SpeechSynthesisStream speech = source;
             int current = ++playback;
             ChangeState(MediaElementState.Opening);
-            StandIn.UiThread.Enqueue(() =>
+            StandIn.UiThread.Enqueue(async () =>
             {
                 if (current != playback)
                     return;
                 ChangeState(MediaElementState.Playing);
                 StandIn.Output.WriteLine($"speaks ({speech.Voice}): {speech.Text}");
-                StandIn.UiThread.Enqueue(() =>
-                {
-                    if (current != playback)
-                        return;
-                    ChangeState(MediaElementState.Stopped);
-                    MediaEnded?.Invoke(this, new RoutedEventArgs());
-                });
+                await global::System.Threading.Tasks.Task.Delay(1000 + 30 * speech.Text.Length);
+                if (current != playback)
+                    return;
+                ChangeState(MediaElementState.Stopped);
+                MediaEnded?.Invoke(this, new RoutedEventArgs());
             });
         }
 

@@ -78,16 +78,19 @@ namespace Windows.System.Display
     {
         private int requests;
 
+        // The display stays on while any request is active: the stand-in says when that begins and ends
         public void RequestActive()
         {
-            requests++;
+            if (requests++ == 0)
+                StandIn.Output.WriteLine("display: kept active");
         }
 
         public void RequestRelease()
         {
             if (requests == 0)
                 throw new OverflowException("Arithmetic result exceeded 32 bits. (0x80070216)");
-            requests--;
+            if (--requests == 0)
+                StandIn.Output.WriteLine("display: released");
         }
     }
 }

@@ -133,13 +133,15 @@ namespace StandIn
     }
 
     // The console: its input lines are the user's hands and voice. An open dialog or picker takes the
-    // next line as its answer; other lines are commands, run when the program waits for the user.
+    // next line as its answer; a line that is no command is an answer that waits for its dialog or picker;
+    // commands run when the program waits for the user.
     internal static class Console
     {
         private const int Patience = 1000; // ms a command waits for a busy program before it acts anyway
         private const int Silence = 35000; // ms without output after which, at the end of input, a program that only waits ends
 
-        private static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        private static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+        private static readonly string[] verbs = { "tap", "doubletap", "type", "select", "slide", "say", "show" };
         private static readonly ConcurrentQueue<TaskCompletionSource<string>> answers = new ConcurrentQueue<TaskCompletionSource<string>>();
         private static volatile bool ended;
 
@@ -164,7 +166,7 @@ namespace StandIn
         {
             string line;
             while ((line = System.Console.In.ReadLine()) != null)
-                lines.Add(line);
+                lines.Enqueue(line);
             ended = true;
         }
 
@@ -179,7 +181,7 @@ namespace StandIn
 
                 if (!answers.IsEmpty && UiThread.IsQueueEmpty)
                 {
-                    if (lines.TryTake(out string answer) || ended && lines.Count == 0)
+                    if (lines.TryDequeue(out string answer) || ended && lines.IsEmpty)
                     {
                         answers.TryDequeue(out var waiting);
                         if (answer != null)
@@ -195,14 +197,15 @@ namespace StandIn
                 bool settled = idle && (DateTime.UtcNow - idleSince).TotalMilliseconds >= 30;
                 bool patient = UiThread.IsQueueEmpty && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Patience;
 
-                if (lines.Count > 0 && (settled || patient))
+                bool answerWaits = lines.TryPeek(out string next) && !IsCommand(next);
+                if (!lines.IsEmpty && !answerWaits && (settled || patient))
                 {
-                    string command = lines.Take();
+                    lines.TryDequeue(out string command);
                     lastCommand = DateTime.UtcNow;
                     idleSince = DateTime.MaxValue;
                     UiThread.Enqueue(() => Run(command));
                 }
-                else if (ended && lines.Count == 0 && answers.IsEmpty && (settled ||
+                else if (ended && (lines.IsEmpty || answerWaits) && answers.IsEmpty && (settled ||
                     (DateTime.UtcNow - Output.LastWrite).TotalMilliseconds >= Silence && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Silence))
                 {
                     UiThread.Enqueue(() => Application.Current?.Exit());
@@ -211,12 +214,18 @@ namespace StandIn
             }
         }
 
+        private static bool IsCommand(string line)
+        {
+            string text = line.Trim();
+            return text.StartsWith("#") || verbs.Contains(text.Split(' ')[0].ToLowerInvariant());
+        }
+
         // Runs one command line: tap, doubletap, type, select, slide, say or show.
         private static void Run(string line)
         {
             Output.WriteLine("> " + line);
             string text = line.Trim();
-            if (text.Length == 0 || text.StartsWith("#"))
+            if (text.StartsWith("#"))
                 return;
 
             string[] parts = text.Split(' ', 2);
@@ -256,7 +265,6 @@ namespace StandIn
                 case "select": frameworkElement.StandInSelect(argument); break;
                 case "slide": frameworkElement.StandInSlide(double.Parse(argument, CultureInfo.InvariantCulture)); break;
                 case "show": Output.WriteLine($"{target[0]}: {frameworkElement.StandInShow()}"); break;
-                default: Output.WriteLine($"Unknown command '{verb}'."); break;
             }
         }
 

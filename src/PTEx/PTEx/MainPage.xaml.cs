@@ -180,7 +180,7 @@ namespace PhysicalTherapyExercises {
          double iOffset = -exerciseWindowStatusBorder.ActualHeight - 20;
          if(iOffset > -70) { iOffset = -70; }
 
-         while(idx <= iStopIndex && !exerciseData.IsEnd) {
+         while(idx <= iStopIndex && idx < exerciseListView.Items.Count && !exerciseData.IsEnd) {
             if(bExerciseStopped) { return false; }
 
             ListViewItem item = (ListViewItem)exerciseListView.Items[idx];
@@ -556,7 +556,7 @@ namespace PhysicalTherapyExercises {
       private async Task<bool> ReportError(ClassExerciseData exerciseData) {
          if(bExerciseStopped) { return false; }
 
-         string statement = GetText(exerciseData.Int0, 50);
+         string statement = exerciseData.Statement;
          statement = statement.Trim();
          if(exerciseData.Message != "") {
             statement = statement + "\n\n" + exerciseData.Message;
