@@ -256,7 +256,7 @@ namespace PhysicalTherapyExercises
 				if (ndxL < 0)
 					return;
 
-				statement = statement.Substring (ndxL + 1).Trim ();
+				statement = statement.Substring (ndxL + 1).Replace (">", "").Trim ();
 			    }
 
 			try

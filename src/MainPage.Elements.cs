@@ -546,9 +546,12 @@ namespace PhysicalTherapyExercises
                 case "exerciseSequencerUncheckAll": ((MenuFlyoutItem)target).Click += Exercise_SequencerUncheckAll; break;
 
                 // Speech recognizer and synthesizer settings
-                case "xbUseEnglishSpeechRecognizer": ((ButtonBase)target).Click += Exercise_UseEnglishRecognizer; break;
-                case "xbUseSpanishSpeechRecognizer": ((ButtonBase)target).Click += Exercise_UseSpanishRecognizer; break;
-                case "xbUseNoSpeechRecognizer": ((ButtonBase)target).Click += Exercise_UseNoRecognizer; break;
+                case "xbUseEnglishSpeechRecognizer": ((ToggleButton)target).Checked += Exercise_UseEnglishRecognizer; break;
+                case "xbUseSpanishSpeechRecognizer": ((ToggleButton)target).Checked += Exercise_UseSpanishRecognizer; break;
+                case "xbUseNoSpeechRecognizer":
+                    ((ToggleButton)target).Checked += Exercise_UseNoRecognizer;
+                    ((ButtonBase)target).Click += MenuFlyoutUseNoSpeechRecognizer_Click;
+                    break;
                 case "xbIgnoreSayStart": ((ButtonBase)target).Click += Exercise_IgnoreSayStart; break;
                 case "cbSayStartPauseSeconds": ((Selector)target).SelectionChanged += Recognizer_SayStartPauseSecondsChanged; break;
                 case "tbSpeechRecognizerStartSilence": ((UIElement)target).LostFocus += Exercise_SpeechRecognizerStartSilence; break;

@@ -170,7 +170,7 @@ namespace PhysicalTherapyExercises
                     recChoices.Add("Ejercicio anterior");
                     recChoices.Add("Próximo ejercicio");
 
-                    recChoices.Add("Premir grupo");
+                    recChoices.Add("Primer grupo");
                     recChoices.Add("Último grupo");
                     recChoices.Add("Grupo anterior");
                     recChoices.Add("Próximo grupo");
@@ -275,6 +275,7 @@ namespace PhysicalTherapyExercises
             }
 
             await Task.Delay(TimeSpan.FromMilliseconds(20.0));
+            bDoNotStartRecognizer = false;
         }
     }
 }

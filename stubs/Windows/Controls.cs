@@ -276,7 +276,8 @@ namespace Windows.UI.Xaml.Controls
 
         internal override string StandInShow()
         {
-            return StandIn.ElementText.Line(text) + (IsReadOnly ? " (read-only)" : "") + StandIn.ElementText.State(this);
+            string red = Background is SolidColorBrush brush && brush.Color.Equals(Colors.Tomato) ? " (red)" : "";
+            return StandIn.ElementText.Line(text) + (IsReadOnly ? " (read-only)" : "") + red + StandIn.ElementText.State(this);
         }
     }
 

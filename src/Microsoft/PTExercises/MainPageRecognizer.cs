@@ -305,7 +305,7 @@ namespace PhysicalTherapyExercises
                 return true;
             }
 
-            if ((resultText == "Open exercise") || (resultText == "Abrir exercicio"))
+            if ((resultText == "Open exercise") || (resultText == "Abrir ejercicio"))
             {
                 command = COMMAND.OpenExercise;
                 return true;
@@ -359,7 +359,7 @@ namespace PhysicalTherapyExercises
                 return true;
             }
 
-            if ((resultText == "Next exercise") || (resultText == "Próximo ejecicio"))
+            if ((resultText == "Next exercise") || (resultText == "Próximo ejercicio"))
             {
                 command = COMMAND.NextExercise;
                 return true;
