@@ -211,7 +211,7 @@ namespace StandIn
             }
         }
 
-        // Runs one command line: tap, doubletap, type, select, slide, say or show.
+        // Runs one command line: tap, doubletap, type, select, slide, say, resize or show.
         private static void Run(string line)
         {
             Output.WriteLine("> " + line);
@@ -226,6 +226,18 @@ namespace StandIn
             if (verb == "say")
             {
                 Heard?.Invoke(rest);
+                return;
+            }
+            if (verb == "resize")
+            {
+                // The user drags the window to WIDTH HEIGHT: the page is laid out at that size
+                string[] size = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (Window.Current?.Content is Windows.UI.Xaml.Controls.ContentControl { Content: FrameworkElement page })
+                {
+                    page.StandInWidth = double.Parse(size[0], CultureInfo.InvariantCulture);
+                    page.StandInHeight = double.Parse(size[1], CultureInfo.InvariantCulture);
+                    page.RaiseSizeChanged();
+                }
                 return;
             }
 

@@ -225,7 +225,8 @@ namespace Windows.UI.Xaml
 
         internal virtual string StandInShow()
         {
-            return Visibility == Visibility.Visible ? GetType().Name : GetType().Name + " (collapsed)";
+            string size = (double.IsNaN(Width) ? "" : FormattableString.Invariant($" width {Width}")) + (double.IsNaN(Height) ? "" : FormattableString.Invariant($" height {Height}"));
+            return GetType().Name + size + (Visibility == Visibility.Visible ? "" : " (collapsed)");
         }
     }
 
