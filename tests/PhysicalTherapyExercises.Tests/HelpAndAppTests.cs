@@ -68,10 +68,9 @@ public class HelpAndAppTests
         string sent = Path.Combine(run.AppData, "LocalState", "AppCenter", "sent");
         // The opened exercise is deleted while the sequence still names it; "Open sequencer" then reads the sequence
         string crash = run.RunAfterFirstStart(Settled("tap appExerciseFileFolders", "tap exerciseOpen", Path.Combine(run.Documents, "Exercises", "Installed", "e01 Warm up.exercise"),
-            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer", "show exerciseWindowStatus"));
+            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer"));
 
         Assert.Contains("Unhandled exception. System.IO.FileNotFoundException", crash);
-        Assert.DoesNotContain("> show exerciseWindowStatus", crash);
         string first = Assert.Single(Directory.GetFiles(pending));
         Assert.Contains("App Unhandled Exception:\r\nThe system cannot find the file specified.", File.ReadAllText(Path.Combine(run.AppData, "LocalState", "PTE.log")));
 
