@@ -141,7 +141,7 @@ namespace StandIn
         private const int Silence = 35000; // ms without output after which, at the end of input, a program that only waits ends
 
         private static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
-        private static readonly string[] verbs = { "tap", "doubletap", "type", "select", "slide", "say", "show" };
+        private static readonly string[] verbs = { "tap", "doubletap", "type", "select", "slide", "say", "resize", "show" };
         private static readonly ConcurrentQueue<TaskCompletionSource<string>> answers = new ConcurrentQueue<TaskCompletionSource<string>>();
         private static volatile bool ended;
 
@@ -220,7 +220,7 @@ namespace StandIn
             return text.StartsWith("#") || verbs.Contains(text.Split(' ')[0].ToLowerInvariant());
         }
 
-        // Runs one command line: tap, doubletap, type, select, slide, say or show.
+        // Runs one command line: tap, doubletap, type, select, slide, say, resize or show.
         private static void Run(string line)
         {
             Output.WriteLine("> " + line);
@@ -235,6 +235,18 @@ namespace StandIn
             if (verb == "say")
             {
                 Heard?.Invoke(rest);
+                return;
+            }
+            if (verb == "resize")
+            {
+                // The user drags the window to WIDTH HEIGHT: the page is laid out at that size
+                string[] size = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (Window.Current?.Content is Windows.UI.Xaml.Controls.ContentControl { Content: FrameworkElement page })
+                {
+                    page.StandInWidth = double.Parse(size[0], CultureInfo.InvariantCulture);
+                    page.StandInHeight = double.Parse(size[1], CultureInfo.InvariantCulture);
+                    page.RaiseSizeChanged();
+                }
                 return;
             }
 
