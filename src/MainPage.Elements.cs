@@ -336,8 +336,8 @@ namespace PhysicalTherapyExercises
             var voices = new StackPanel();
             AddChildren(voices.Children,
                 installedVoicesTextBlock = Named(new TextBlock(), "installedVoicesTextBlock"),
+                installedVoiceListView = Named(new ListView(), "installedVoiceListView"),
                 Named(new Button { Content = "Close" }, "installedVoicesClose"));
-            installedVoiceListView = Named(new ListView(), "installedVoiceListView");
             popupInstalledVoices = Named(new Popup { Child = voices }, "popupInstalledVoices");
             var whatCanISay = new StackPanel();
             AddChildren(whatCanISay.Children,
@@ -570,7 +570,7 @@ namespace PhysicalTherapyExercises
                 case "characterModify": ((UIElement)target).Tapped += Exercise_CharacterModify; break;
                 case "characterName": ((TextBox)target).TextChanged += Exercise_CharacterNameChanged; break;
                 case "characterDescription": ((TextBox)target).TextChanged += Exercise_CharacterDescriptionChanged; break;
-                case "characterFemale": case "characterMale": ((ButtonBase)target).Click += Exercise_CharacterGenderChanged; break;
+                case "characterFemale": case "characterMale": ((ToggleButton)target).Checked += Exercise_CharacterGenderChanged; break;
                 case "characterEnglish": ((UIElement)target).Tapped += Exercise_EnglishVoice; break;
                 case "characterSpanish": ((UIElement)target).Tapped += Exercise_SpanishVoice; break;
                 case "characterEnglishProsody": ((UIElement)target).Tapped += Exercise_EnglishProsody; break;

@@ -369,7 +369,7 @@ namespace PhysicalTherapyExercises
         }
         private void Exercise_UseSpanishSynthesizers(object e, Windows.UI.Xaml.RoutedEventArgs _)
         {
-            Settings.Values["xbUseSpanishpeechSynthesizers"] = xbUseSpanishSpeechSynthesizers.IsChecked;
+            Settings.Values["xbUseSpanishSpeechSynthesizers"] = xbUseSpanishSpeechSynthesizers.IsChecked;
             this.ShouldUseSynthesizers();
         }
         private async void Exercise_UseEnglishRecognizer(object e, Windows.UI.Xaml.RoutedEventArgs _)

@@ -378,6 +378,17 @@ namespace Windows.UI.Xaml.Controls
         {
             return true;
         }
+
+        // The console reaches a list inside the viewer through the viewer's name
+        internal override object StandInItem(int index)
+        {
+            return (Content as FrameworkElement)?.StandInItem(index);
+        }
+
+        internal override string StandInShow()
+        {
+            return Content is FrameworkElement element ? element.StandInShow() : base.StandInShow();
+        }
     }
 
     public class AppBar : ContentControl

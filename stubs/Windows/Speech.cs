@@ -66,7 +66,8 @@ namespace Windows.Media.SpeechSynthesis
 
         public VoiceInformation Voice { get; set; } = StandIn.Voices.Installed[0];
 
-        // Parses the SSML (malformed XML throws) and yields its text, spoken by its <voice> or this Voice
+        // Parses the SSML (malformed XML throws) and yields its text, spoken by its <voice> or this Voice,
+        // with the attributes of its <prosody> after the voice's name
         public IAsyncOperation<SpeechSynthesisStream> SynthesizeSsmlToStreamAsync(string Ssml)
         {
             return StandIn.Async.Operation(() =>
@@ -82,7 +83,9 @@ namespace Windows.Media.SpeechSynthesis
                 }
                 var voice = document.GetElementsByTagName("voice").OfType<XmlElement>().FirstOrDefault(element => element.HasAttribute("name"));
                 string text = Regex.Replace(document.DocumentElement.InnerText, @"\s+", " ").Trim();
-                return new SpeechSynthesisStream(voice?.GetAttribute("name") ?? Voice?.DisplayName, text);
+                var prosody = document.GetElementsByTagName("prosody").OfType<XmlElement>().FirstOrDefault();
+                string how = prosody == null ? "" : ", " + string.Join(" ", prosody.Attributes.OfType<XmlAttribute>().Select(attribute => $"{attribute.Name}={attribute.Value}"));
+                return new SpeechSynthesisStream((voice?.GetAttribute("name") ?? Voice?.DisplayName) + how, text);
             });
         }
 

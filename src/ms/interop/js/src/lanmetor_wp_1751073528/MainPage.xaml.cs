@@ -546,11 +546,11 @@ namespace PhysicalTherapyExercises
 
         void Exercise_CharacterNameChanged(object sender, TextChangedEventArgs _1)
         {
-            if (sender is RadioButton)
+            if (sender is TextBox)
             {
-                RadioButton item = sender as RadioButton;
+                TextBox item = sender as TextBox;
 
-                if (CharacterNameChanged((string)item.Content))
+                if (CharacterNameChanged(item.Text))
                 {
                     ClassCharacterVoices.Modified(true);
                     ShouldCommit();
@@ -560,9 +560,9 @@ namespace PhysicalTherapyExercises
 
         void Exercise_CharacterDescriptionChanged(object sender, TextChangedEventArgs _1)
         {
-            if (sender is TextBlock)
+            if (sender is TextBox)
             {
-                TextBlock item = sender as TextBlock;
+                TextBox item = sender as TextBox;
 
                 if (CharacterDescriptionChanged(item.Text))
                 {
