@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Crashes;
+using Windows.Storage;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
@@ -262,7 +264,20 @@ namespace PhysicalTherapyExercises
             Console.WriteLine("RenameCharacter {0} to {1}", oldID, newID);
             characterExerciseScan.Visibility = Visibility.Visible;
             characterExerciseName.Visibility = Visibility.Visible;
-            await ClassMessage.Show("RenameCharacterID method", "Not implemented.");
+            ClassCharacterData data = ClassCharacterVoices.GetCharacterData(oldID);
+            ClassCharacterVoices.Delete(data);
+            data.SpeakerID = newID;
+            ClassCharacterVoices.GetCharacterDataList().Add(newID, data);
+            foreach (StorageFile file in await GetExerciseFiles(exercisesFolder))
+            {
+                characterExerciseName.Text = file.DisplayName;
+                string text = await ClassExercise.ReadBytes(file);
+                string renamed = text.Replace($"<{oldID}.", $"<{newID}.", StringComparison.OrdinalIgnoreCase);
+                if (renamed != text)
+                {
+                    await new ClassExercise().WriteBytes(file, renamed);
+                }
+            }
             characterExerciseScan.Visibility = Visibility.Collapsed;
             characterExerciseName.Visibility = Visibility.Collapsed;
             await ExerciseClose();
@@ -274,11 +289,30 @@ namespace PhysicalTherapyExercises
             Console.WriteLine("CanDeleteID {0}", ID);
             characterExerciseScan.Visibility = Visibility.Visible;
             characterExerciseName.Visibility = Visibility.Visible;
-            await ClassMessage.Show("CanDeleteID method", "Not implemented.");
+            string name = "";
+            foreach (StorageFile file in await GetExerciseFiles(exercisesFolder))
+            {
+                characterExerciseName.Text = file.DisplayName;
+                if ((await ClassExercise.ReadBytes(file)).Contains($"<{ID}.", StringComparison.OrdinalIgnoreCase))
+                {
+                    name = file.DisplayName;
+                    break;
+                }
+            }
             await ExerciseClose();
             characterExerciseScan.Visibility = Visibility.Collapsed;
             characterExerciseName.Visibility = Visibility.Collapsed;
-            return "";
+            return name;
+        }
+
+        private async Task<List<StorageFile>> GetExerciseFiles(StorageFolder folder)
+        {
+            List<StorageFile> files = (await folder.GetFilesAsync()).Where(file => file.FileType == ".exercise").ToList();
+            foreach (StorageFolder subFolder in await folder.GetFoldersAsync())
+            {
+                files.AddRange(await GetExerciseFiles(subFolder));
+            }
+            return files;
         }
 
         private static bool GetMatch(string s1, string s2)

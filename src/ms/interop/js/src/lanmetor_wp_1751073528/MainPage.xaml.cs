@@ -405,6 +405,7 @@ namespace PhysicalTherapyExercises
             try
             {
                 cbCharacters.Items.Add(text);
+                ClassCharacterVoices.AddCharacter(text);
             }
             catch (Exception ex)
             {
@@ -443,6 +444,7 @@ namespace PhysicalTherapyExercises
             }
 
             cbCharacters.Items.Remove(text);
+            ClassCharacterVoices.Delete(ClassCharacterVoices.GetCharacterData(text));
 
             characterErrorID.Text = "deleted";
         }
