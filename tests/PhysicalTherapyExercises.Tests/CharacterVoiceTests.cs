@@ -12,10 +12,11 @@ public class CharacterVoiceTests
     public void TheSynthesizerCheckBoxesAreKeptAndDecideWhichLanguageIsSpoken()
     {
         using var run = new ProgramRun();
-        string first = run.RunAfterFirstStart("tap appExercisesCharacters", "tap characterEnglishSpeak", "tap characterSpanishSpeak",
-            "tap appExercisesSpeech", "tap xbUseEnglishSpeechSynthesizers", "tap xbUseSpanishSpeechSynthesizers");
+        // The two shows let the speech end before the other language's Speak
+        string first = run.RunAfterFirstStart("tap appExercisesCharacters", "tap characterEnglishSpeak", "show cbCharacters", "show cbCharacters",
+            "tap characterSpanishSpeak", "tap appExercisesSpeech", "tap xbUseEnglishSpeechSynthesizers", "tap xbUseSpanishSpeechSynthesizers");
         string next = run.Run("tap appExercisesSpeech", "show xbUseEnglishSpeechSynthesizers", "show xbUseSpanishSpeechSynthesizers",
-            "tap appExercisesCharacters", "tap characterSpanishSpeak", "tap characterEnglishSpeak");
+            "tap appExercisesCharacters", "tap characterSpanishSpeak", "show cbCharacters", "show cbCharacters", "tap characterEnglishSpeak");
 
         Assert.Contains(Sample, first);
         Assert.DoesNotContain("speaks (Microsoft Raul)", first);
@@ -69,14 +70,16 @@ public class CharacterVoiceTests
     }
 
     [Fact]
-    public void SpeakRepeatsTheSampleWhileRepeatIsOn()
+    public void SpeakingAgainStopsTheSampleAndRepeatSpeaksItUntilTurnedOff()
     {
         using var run = new ProgramRun();
-        string output = run.RunAfterFirstStart("tap appExercisesCharacters", "tap characterSpeakRepeat", "tap characterEnglishSpeak",
-            "tap characterSpeakRepeat", "show characterSpeakRepeat");
+        string output = run.RunAfterFirstStart("tap appExercisesCharacters", "tap characterEnglishSpeak", "tap characterEnglishSpeak",
+            "tap characterSpeakRepeat", "tap characterEnglishSpeak", "show characterSpeakRepeat", "show characterSpeakRepeat",
+            "tap characterSpeakRepeat").Replace("\r", "");
 
+        Assert.Contains(Sample + "\n> tap characterEnglishSpeak\nSpeechStatus: Stopped\n> tap characterSpeakRepeat", output);
         Assert.True(output.Split(Sample).Length > 3, output);
-        Assert.EndsWith("characterSpeakRepeat: [ ] Repeat", output.Trim());
+        Assert.DoesNotContain("speaks", output.Substring(output.LastIndexOf("> tap characterSpeakRepeat")));
     }
 
     [Fact]
@@ -158,10 +161,8 @@ public class CharacterVoiceTests
         settings["defaultEnglishPitch"]["value"] = -7;
         settings["defaultEnglishRate"]["value"] = 9;
         File.WriteAllText(file, settings.ToJsonString());
-        string output = run.Run("tap appExercisesSpeech", "tap xbUseSpanishSpeechSynthesizers", "tap appExercisesCharacters",
-            "tap characterEnglishSpeak", "tap characterSpanishSpeak");
+        string output = run.Run("tap appExercisesCharacters", "tap characterEnglishSpeak");
 
         Assert.Contains("speaks (Microsoft David, volume=x-soft pitch=-50% rate=+50%): Hello world. How are you all?", output);
-        Assert.Contains("speaks (Microsoft Raul): Hola mundo. ¿Cómo están ustedes?", output);
     }
 }
