@@ -405,6 +405,7 @@ namespace PhysicalTherapyExercises
             try
             {
                 cbCharacters.Items.Add(text);
+                ClassCharacterVoices.AddCharacter(text);
             }
             catch (Exception ex)
             {
@@ -443,6 +444,7 @@ namespace PhysicalTherapyExercises
             }
 
             cbCharacters.Items.Remove(text);
+            ClassCharacterVoices.Delete(ClassCharacterVoices.GetCharacterData(text));
 
             characterErrorID.Text = "deleted";
         }
@@ -546,11 +548,11 @@ namespace PhysicalTherapyExercises
 
         void Exercise_CharacterNameChanged(object sender, TextChangedEventArgs _1)
         {
-            if (sender is RadioButton)
+            if (sender is TextBox)
             {
-                RadioButton item = sender as RadioButton;
+                TextBox item = sender as TextBox;
 
-                if (CharacterNameChanged((string)item.Content))
+                if (CharacterNameChanged(item.Text))
                 {
                     ClassCharacterVoices.Modified(true);
                     ShouldCommit();
@@ -560,9 +562,9 @@ namespace PhysicalTherapyExercises
 
         void Exercise_CharacterDescriptionChanged(object sender, TextChangedEventArgs _1)
         {
-            if (sender is TextBlock)
+            if (sender is TextBox)
             {
-                TextBlock item = sender as TextBlock;
+                TextBox item = sender as TextBox;
 
                 if (CharacterDescriptionChanged(item.Text))
                 {
