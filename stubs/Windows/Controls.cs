@@ -205,8 +205,9 @@ namespace Windows.UI.Xaml.Controls
             get { return text; }
             set
             {
-                if ((value ?? "") != text)
-                    Change(value ?? "", 0, 0);
+                string newText = (value ?? "").Replace("\r\n", "\r").Replace('\n', '\r'); // line ends are \r, as in Windows
+                if (newText != text)
+                    Change(newText, 0, 0);
             }
         }
 
