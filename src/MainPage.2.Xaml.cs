@@ -721,9 +721,6 @@ namespace PhysicalTherapyExercises
 
 			if (xbGroupS16.IsChecked.Value)
 			    {
-				if (! await GetCustomExercise ("Create a custom exercise"))
-					return;
-
 				bCreateCustomExercise = true;
 				bCustom = true;
 				page = "custom";
@@ -1059,9 +1056,6 @@ namespace PhysicalTherapyExercises
 		// Edit the created exercise text as a new, unnamed exercise
 		private async Task<bool> EditNewExercise(bool bCustomExercise)
 		    {
-			if (string.IsNullOrWhiteSpace (exerciseEditWindow.Text))
-				return false;
-
 			exercise.New ();
 			exercise.Text = exerciseEditWindow.Text;
 			await EditExercise ();
@@ -1077,11 +1071,15 @@ namespace PhysicalTherapyExercises
 			groupData.Title = "";
 			groupData.Exercises.Clear ();
 			groupData.Instructions.Clear ();
+			groupData.StartInstructions.Clear ();
+			groupData.Okay = true;
 
 			groupHeading.Text = heading;
 
 			popupCustomExercise.IsOpen = true;
 			while (popupCustomExercise.IsOpen) await Task.Delay (100);
+			if (! groupData.Okay)
+				return false;
 
 			groupData.Title = customTitle.Text.Trim();
 			groupData.Name = customName.Text.Trim();
@@ -1159,6 +1157,7 @@ namespace PhysicalTherapyExercises
 			    xbGroupB5.IsChecked.Value ||
 			    xbGroupB6.IsChecked.Value ||
 			    xbGroupB7.IsChecked.Value ||
+			    xbGroupS7.IsChecked.Value ||
 			    xbGroupS8.IsChecked.Value ||
 			    xbGroupS9.IsChecked.Value ||
 			    xbGroupS10.IsChecked.Value ||

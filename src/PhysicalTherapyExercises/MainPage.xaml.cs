@@ -124,7 +124,7 @@ namespace PhysicalTherapyExercises
                         results += "\r\n";
                         results += "<PT.E; To start, sit down now.>\r\n";
                         groupName.Text = "The Stand, Turn-around, and Sit Down, Balance Exercise";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -165,7 +165,7 @@ namespace PhysicalTherapyExercises
                         results += "<PT.E; [G] The March In-place Balance Exercises>\r\n";
                         results += "<PT.E; [I] Stand straight on one leg and raise the other leg to hip level, hold, and down.>\r\n";
                         groupName.Text = "The March In-place Balance Exercises";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -249,7 +249,7 @@ namespace PhysicalTherapyExercises
                         results += "\r\n";
                         results += "<PT.E; March the left-right cycles.>\r\n";
                         groupName.Text = "The Advanced Marching In-place Balance and Coordination Exercise";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -275,67 +275,8 @@ namespace PhysicalTherapyExercises
                     //
                     // A custom balance exercise
                     //
-                    if (xbGroupB7.IsChecked == true)
-                    {
-                        if (await GetCustomExercise("Create a custom balance exercise"))
-                        {
-                            results += "<Pause 2>\r\n";
-                            results += $"<PT.E; [G] {groupData.Title}>\r\n";
-                            results += $"<PT.E; {groupData.Name}>\r\n";
-                            foreach (var i in groupData.Instructions)
-                                results += $"<PT.E; [I] {i}>\r\n";
-                            results += "\r\n";
-                            if (groupData.StartInstructions.Count > 0)
-                            {
-                                foreach (var i in groupData.StartInstructions)
-                                    results += $"<PT.E; {i}\r\n";
-                                results += "\r\n";
-                            }
-
-                            groupName.Text = groupData.Title;
-
-                            if (await GetGroupData(true, true))
-                            {
-                                for (int round = 1; round < groupData.Rounds + 1; round++)
-                                {
-                                    results += "\r\n";
-                                    if (groupData.Rounds > 1)
-                                        results += $"<PT.E; [G] Round {round}>\r\n";
-
-                                    if (groupData.Steps == 1)
-                                    {
-                                        foreach (var exercise in groupData.Exercises)
-                                        {
-                                            if (exercise.Contains("<"))
-                                                results += $"{exercise}\r\n";
-                                            else
-                                                results += $"<PT.E; {exercise}>\r\n";
-                                        }
-                                    }
-                                    else
-                                    {
-                                        for (int step = 1; step < (groupData.Steps + 1); step++)
-                                        {
-                                            foreach (var exercise in groupData.Exercises)
-                                            {
-                                                if (exercise.Contains("<"))
-                                                    results += $"{exercise}\r\n";
-                                                else
-                                                    results += $"<PT.E; {step}, {exercise}>\r\n";
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                            else
-                                return;
-
-                            results += "<PT.E; Stop.>\r\n";
-                            results += "\r\n";
-                        }
-                        else
-                            return;
-                    }
+                    if (xbGroupB7.IsChecked == true && !await AddCustomExercise("Create a custom balance exercise"))
+                        return;
                 }
             }
             catch (Exception ex)
@@ -378,7 +319,7 @@ namespace PhysicalTherapyExercises
                         results += "<PT.E; [I] Then lift all toes and hold while standing on both heals and repeat.>\r\n";
                         results += "<Pause 1>\r\n";
                         groupName.Text = "The Heal-lift and Toe-lift Exercises";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -423,7 +364,7 @@ namespace PhysicalTherapyExercises
                         results += "<PT.E; [I] Standing straight on one left leg, lift heal high, hold position, lower heal, and repeat.>\r\n";
                         results += "<PT.E; [I] Then lift all toes and hold while standing on the heal and repeat.>\r\n";
                         groupName.Text = "The One-leg Heal-lift and Toe-lift Exercises";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -490,7 +431,7 @@ namespace PhysicalTherapyExercises
                         results += "<PT.E; [I] Standing straight, lift both heals high, hold position, lower heals, and repeat.>\r\n";
                         results += "<PT.E; [I] Then lift all toes and hold while standing on both heals and repeat.>\r\n";
                         groupName.Text = "The Heal-lift and Toe-lift Exercises";
-                        if (await GetGroupData(true, true))
+                        if (await GetGroupData(true, true, false, false))
                         {
                             for (int round = 1; round < groupData.Rounds + 1; round++)
                             {
@@ -788,7 +729,7 @@ namespace PhysicalTherapyExercises
                     //
                     if (xbGroupS16.IsChecked == true)
                     {
-                        if (!await GetCustomExercise("Create a custom strength exercise"))
+                        if (!await AddCustomExercise("Create a custom strength exercise"))
                             return;
                     }
                 }
@@ -856,6 +797,70 @@ namespace PhysicalTherapyExercises
                     await ClassMessage.Show("Could not save the exercise [SaveAs]",
                         $"Exercise: {file.DisplayName}\r\n{ex.Message}");
                 }
+            }
+
+            // A custom exercise: its form, its group data and its statements
+            async Task<bool> AddCustomExercise(string heading)
+            {
+                if (await GetCustomExercise(heading))
+                {
+                    results += "<Pause 2>\r\n";
+                    results += $"<PT.E; [G] {groupData.Title}>\r\n";
+                    results += $"<PT.E; {groupData.Name}>\r\n";
+                    foreach (var i in groupData.Instructions)
+                        results += $"<PT.E; [I] {i}>\r\n";
+                    results += "\r\n";
+                    if (groupData.StartInstructions.Count > 0)
+                    {
+                        foreach (var i in groupData.StartInstructions)
+                            results += $"<PT.E; {i}>\r\n";
+                        results += "\r\n";
+                    }
+
+                    groupName.Text = groupData.Title;
+
+                    if (await GetGroupData(true, true, false, false))
+                    {
+                        for (int round = 1; round < groupData.Rounds + 1; round++)
+                        {
+                            results += "\r\n";
+                            if (groupData.Rounds > 1)
+                                results += $"<PT.E; [G] Round {round}>\r\n";
+
+                            if (groupData.Steps == 1)
+                            {
+                                foreach (var exercise in groupData.Exercises)
+                                {
+                                    if (exercise.Contains("<"))
+                                        results += $"{exercise}\r\n";
+                                    else
+                                        results += $"<PT.E; {exercise}>\r\n";
+                                }
+                            }
+                            else
+                            {
+                                for (int step = 1; step < (groupData.Steps + 1); step++)
+                                {
+                                    foreach (var exercise in groupData.Exercises)
+                                    {
+                                        if (exercise.Contains("<"))
+                                            results += $"{exercise}\r\n";
+                                        else
+                                            results += $"<PT.E; {step}, {exercise}>\r\n";
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    else
+                        return false;
+
+                    results += "<PT.E; Stop.>\r\n";
+                    results += "\r\n";
+                }
+                else
+                    return false;
+                return true;
             }
         } // SaveAs
     }
