@@ -31,53 +31,54 @@ public class CreateExercisesTests
     {
         using var run = new ProgramRun();
         string file = Path.Combine(run.Documents, "created");
-        string output = run.RunAfterFirstStart(OpenForm.Concat(new[] { "tap xbGroupB1", "tap xbGroupS13", "tap xbGroupS16", "tap bnCreateExercise", "Yes",
-            "show groupName", "select cbDuration 10", "show bnGroupOkay", "select cbRounds 1", "tap bnGroupOkay",
-            "show groupName", "select cbSteps 2", "show bnGroupOkay", "select cbHolds 3", "tap bnGroupOkay",
+        string output = run.RunAfterFirstStart(OpenForm.Concat(new[] { "tap xbGroupS13", "tap xbGroupS16", "tap bnCreateExercise", "Yes",
+            "show groupName", "select cbRounds 1", "select cbSteps 2", "show bnGroupOkay", "select cbHolds 3", "tap bnGroupOkay",
             "show groupHeading", "type customTitle My strength", "type customName Wall push", "show bnCustomOkay",
             "type customStartInstructions Face the wall.", "type customExercises Push the wall", "tap bnCustomOkay",
-            "show groupName", "select cbRounds 2", "tap bnGroupOkay", file, "show exerciseListView", "tap appExercisesStart" }).ToArray());
+            "show groupName", "select cbRounds 2", "select cbSteps 1", "tap bnGroupOkay", file, "show exerciseListView",
+            "tap appExerciseOptions", "tap skipInstructions", "tap exerciseOptionsClose", "tap appExercisesStart" }).ToArray());
 
-        Assert.Equal(new[] { "groupName: Single Leg Balance Exercise", "groupName: The Sitting Squats Muscle Strengthening Warm-up Exercise",
-            "groupName: My strength" }, Shown(output, "groupName"));
-        Assert.Equal(new[] { "bnGroupOkay: OK (disabled)", "bnGroupOkay: OK (disabled)" }, Shown(output, "bnGroupOkay"));
+        Assert.Equal(new[] { "groupName: The Sitting Squats Muscle Strengthening Warm-up Exercise", "groupName: My strength" }, Shown(output, "groupName"));
+        Assert.Contains("bnGroupOkay: OK (disabled)", output);
         Assert.Contains("groupHeading: Create a custom strength exercise", output);
         Assert.Contains("bnCustomOkay: OK (disabled)", output);
         Assert.Contains("picker: Save the custom exercise file (.exercise)", output);
 
         string text = File.ReadAllText(file + ".exercise");
         Assert.All(text.Split("\r\n"), line => Assert.Matches("^(<[^<>]+>)?$", line));
-        Assert.Contains("<PT.E; [G] Left and Right Single Leg Balance Exercise>", text);
-        Assert.Contains("<PT.E; Right leg balance:>\r\n<PT.E; [SayStartNow]>\r\n<Count.E 10>", text);
-        Assert.Contains("<Pause 2>\r\n<PT.E; [G] The Sitting Squats Muscle Strengthening Warm-up Exercise>", text);
+        Assert.Contains("<PT.E; [G] Muscle strengthening Exercises>\r\n<PT.E; Muscle strengthening exercises.>\r\n<PT.E; [I] Stand next to", text);
         Assert.Contains("<PT.E; Repeat the sitting squats ten times.>\r\n<PT.E; [SayStart]>\r\n"
             + "<PT.E; 1, Squat, hold, 3, 2, 1, and stand.>\r\n<PT.E; and 2, Squat, hold, 3, 2, 1, and stand, and Stop.>\r\n\r\n<Pause 2>", text);
         Assert.Contains("<PT.E; [G] My strength>\r\n<PT.E; Wall push>\r\n\r\n<PT.E; Face the wall.>", text);
-        Assert.Contains("<PT.E; [G] Round 2>\r\n<PT.E; 1, Push the wall>\r\n<PT.E; 2, Push the wall>\r\n<PT.E; Stop.>", text);
+        Assert.Contains("<PT.E; [G] Round 1>\r\n<PT.E; Push the wall>\r\n\r\n<PT.E; [G] Round 2>\r\n<PT.E; Push the wall>\r\n<PT.E; Stop.>", text);
 
         Assert.Contains("0 [x] <Title: Physical Therapy Exercises>", output);
         Assert.Contains("] <PT.E; [G] My strength>", output);
         Assert.DoesNotContain("statement format error", output);
-        Assert.Contains("speaks (Microsoft David): 2, Push the wall", output);
+        Assert.Contains("speaks (Microsoft David): and 2, Squat, hold, 3, 2, 1, and stand, and Stop.", output);
         Assert.Contains("speaks (Microsoft David): The end.", output);
     }
 
     [Fact]
-    public void CancellingAtTheConfirmationTheCustomFormTheGroupDataOrThePickerWritesNoFile()
+    public void CancellingAtTheConfirmationAGroupsDataTheCustomFormOrThePickerWritesNoFile()
     {
         using var run = new ProgramRun();
         string[] custom = { "type customTitle My strength", "type customName Wall push", "type customExercises Push the wall" };
-        string output = run.RunAfterFirstStart(OpenForm.Concat(new[] { "tap xbGroupS16", "tap bnCreateExercise", "No", "tap bnCreateExercise", "Yes" })
-            .Concat(custom).Concat(new[] { "tap customClose", "show popupGroupData" }).Concat(OpenForm).Concat(new[] { "tap bnCreateExercise", "Yes" })
-            .Concat(custom).Concat(new[] { "tap bnCustomOkay", "tap groupDataClose", "show popupCreateExercises", "tap bnCreateExercise", "Yes" })
-            .Concat(custom).Concat(new[] { "tap bnCustomOkay", "select cbRounds 1", "select cbSteps 1", "tap bnGroupOkay", "", "show exerciseWindowStatus" }).ToArray());
+        string output = run.RunAfterFirstStart(OpenForm.Concat(new[] { "tap xbGroupS16", "tap bnCreateExercise", "No", "tap bnCreateExercise", "Yes",
+                "show groupHeading" }).Concat(custom).Concat(new[] { "tap customClose", "show popupGroupData" }).Concat(OpenForm)
+            .Concat(new[] { "tap xbGroupB1", "tap bnCreateExercise", "Yes", "show groupName", "select cbDuration 10", "show bnGroupOkay",
+                "tap groupDataClose", "show popupCreateExercises", "tap bnCreateExercise", "Yes", "select cbRounds 1", "tap bnGroupOkay" })
+            .Concat(custom).Concat(new[] { "tap bnCustomOkay", "select cbSteps 1", "tap bnGroupOkay", "", "show exerciseWindowStatus" }).ToArray());
 
         Assert.Equal(4, output.Split("dialog: Possibly destructive operation").Length - 1);
-        Assert.Contains("popupGroupData: closed", output);
+        Assert.Contains("groupHeading: Create a custom strength exercise", output);
+        Assert.Contains("groupName: Single Leg Balance Exercise", output);
+        Assert.Contains("bnGroupOkay: OK (disabled)", output);
         Assert.Contains("popupCreateExercises: open", output);
+        Assert.Contains("popupGroupData: closed", output);
         Assert.Equal(1, output.Split("picker: Save the custom exercise file").Length - 1);
         Assert.Contains("exerciseWindowStatus: Select an exercise . . .", output);
-        Assert.DoesNotContain("Unknown command", output);
+        Assert.DoesNotContain("is not enabled", output);
         Assert.Empty(Directory.GetFiles(run.Documents, "*.exercise"));
     }
 }
