@@ -127,12 +127,7 @@ namespace Windows.UI.Xaml.Controls
         {
         }
 
-        // Nothing is dragged here
-        public event TypedEventHandler<ListViewBase, DragItemsCompletedEventArgs> DragItemsCompleted
-        {
-            add { }
-            remove { }
-        }
+        public event TypedEventHandler<ListViewBase, DragItemsCompletedEventArgs> DragItemsCompleted;
 
         public ListViewSelectionMode SelectionMode { get; set; } = ListViewSelectionMode.Single;
         public bool CanReorderItems { get; set; }
@@ -143,6 +138,19 @@ namespace Windows.UI.Xaml.Controls
         // Nothing scrolls here
         public void ScrollIntoView(object item)
         {
+        }
+
+        // The user drags an item to another position (the console's "slide NAME[INDEX] POSITION")
+        internal void StandInReorder(object item, int position)
+        {
+            if (!CanReorderItems)
+            {
+                StandIn.Output.WriteLine($"{Name} does not reorder its items.");
+                return;
+            }
+            Items.Remove(item);
+            Items.Insert(Math.Clamp(position, 0, Items.Count), item);
+            DragItemsCompleted?.Invoke(this, new DragItemsCompletedEventArgs());
         }
 
         public void SelectRange(ItemIndexRange itemIndexRange)
@@ -380,6 +388,14 @@ namespace Windows.UI.Xaml.Controls.Primitives
             if (Parent is Selector list && list.Items.Contains(this))
                 list.TapItem(this);
             RaiseTapped();
+        }
+
+        internal override void StandInSlide(double value)
+        {
+            if (Parent is ListViewBase list && list.Items.Contains(this))
+                list.StandInReorder(this, (int)value);
+            else
+                base.StandInSlide(value);
         }
 
         internal override string StandInShow()

@@ -319,6 +319,11 @@ namespace Windows.UI.Xaml.Controls
         {
             return Children;
         }
+
+        internal override object StandInItem(int index)
+        {
+            return index >= 0 && index < Children.Count ? Children[index] : null;
+        }
     }
 
     public class StackPanel : Panel

@@ -260,21 +260,15 @@ namespace StandIn
             }
         }
 
-        // The element of that name, or "NAME[INDEX]", the item at that index in a list
+        // The element of that name, or "NAME[INDEX]", the item at that index in a list; "NAME[INDEX][INNER]"
+        // is the element at that index inside the item
         private static object Find(string name)
         {
-            int index = -1;
-            int bracket = name.IndexOf('[');
-            if (bracket > 0 && name.EndsWith("]"))
-            {
-                index = int.Parse(name.Substring(bracket + 1, name.Length - bracket - 2), CultureInfo.InvariantCulture);
-                name = name.Substring(0, bracket);
-            }
-
-            FrameworkElement found = Descendants(Window.Current?.Content).OfType<FrameworkElement>().FirstOrDefault(element => element.Name == name);
-            if (found == null || index < 0)
-                return found;
-            return found.StandInItem(index);
+            string[] indexes = name.Split('[');
+            object found = Descendants(Window.Current?.Content).OfType<FrameworkElement>().FirstOrDefault(element => element.Name == indexes[0]);
+            foreach (string index in indexes.Skip(1))
+                found = (found as FrameworkElement)?.StandInItem(int.Parse(index.TrimEnd(']'), CultureInfo.InvariantCulture));
+            return found;
         }
 
         private static IEnumerable<object> Descendants(object root)

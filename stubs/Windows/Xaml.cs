@@ -362,6 +362,11 @@ namespace Windows.UI.Xaml.Controls
                 yield return content;
         }
 
+        internal override object StandInItem(int index)
+        {
+            return (content as FrameworkElement)?.StandInItem(index);
+        }
+
         internal override string StandInShow()
         {
             return content is FrameworkElement ? base.StandInShow() : $"{content}";
