@@ -677,9 +677,9 @@ namespace PhysicalTherapyExercises
         /// </summary>
         /// <param name="e"></param>
         /// <param name="_"></param>
-        private async void Exercise_SequencerAdd(object e, RoutedEventArgs _)
+        private void Exercise_SequencerAdd(object e, RoutedEventArgs _)
         {
-            await exerciseSequencerList.FileAdd(exercise);
+            ExerciseSequencerOpen();
         }
 /*      Exercise_SequencerRemove                                                    */
 

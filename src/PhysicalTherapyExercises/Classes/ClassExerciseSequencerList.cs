@@ -196,19 +196,6 @@ namespace PhysicalTherapyExercises
             Modified = false;
         }
 
-        // Add the opened exercise at the end of the sequence
-        public async Task FileAdd(ClassExercise exercise)
-        {
-            if (!exercise.IsOpened || exercise.File == null)
-            {
-                await ClassMessage.Show("Add an exercise to the sequence", "Open the exercise to add first.");
-                return;
-            }
-
-            var data = new ClassExerciseSequencerData(exercise.File) { Index = Dictionary.Count + 1 };
-            Add(data.ExerciseName, data);
-        }
-
         // Ask to save a changed sequence
         public async Task ShouldSave()
         {

@@ -272,8 +272,6 @@ namespace PhysicalTherapyExercises
 
 		public string Title { get { return Name; } } // The exercise's name
 
-		public StorageFile File { get { return file; } } // The opened exercise file
-
 		public bool IsReadOnly { get; set; } // True when the exercise may not be edited
 
 		public bool IsModified { get; set; } // True if the current text is different from the opened text
