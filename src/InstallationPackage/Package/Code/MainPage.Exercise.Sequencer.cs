@@ -84,6 +84,7 @@ namespace PhysicalTherapyExercises
 				if (!string.IsNullOrWhiteSpace(path))
 					{
 					Settings.Values["exerciseSequencerFile"] = path;			// Save the path 
+					await UpdateSequencerGridView();
 					if (string.IsNullOrWhiteSpace(path))
 						{
 						exerciseSequencerFile.Text = "";			
@@ -109,7 +110,6 @@ namespace PhysicalTherapyExercises
 							await ClassMessage.Show("Could not open the next in sequence exercise", e1.Message);
 							}
 						}	
-					await UpdateSequencerGridView();
 					}
 				}
 			catch (Exception e)
@@ -280,6 +280,7 @@ namespace PhysicalTherapyExercises
 						await ClassMessage.Show("Add sequencer exercise failed", $"Exercise_SequencerAdd at ExerciseSequencerListGridViewAdd:\r\n{e.Message}\r\n{nameOfFile}");
 						}
 					}
+				exerciseSequencerListTextBlock.Text = $"Completed: {exerciseSequencerList.GetNumberCompleted()} of {exerciseSequencerList.Dictionary.Count}";
 				}
 			catch (Exception e)
 				{
