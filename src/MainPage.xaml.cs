@@ -434,10 +434,11 @@ namespace PhysicalTherapyExercises
                         await ClassMessage.Show("Could not open the next sequencer exercise", ex.Message);
                     }
 
-                    exerciseEditWindow.Text = "The exercise sequence has ended.";
-
                     bExerciseCompleted = false;
                     await ExerciseClose();
+
+                    exerciseEditWindow.Text = "The exercise sequence has ended.";
+                    exercise.IsModified = false;
                 }
             }
         Stop: 
