@@ -1,0 +1,136 @@
+namespace PhysicalTherapyExercises.Tests;
+
+// The exercise sequencer: popupExerciseSequencer, its sequence files, its list and the runs it drives.
+public class SequencerTests
+{
+    // Exercises a, b and c in the documents folder, and "mine.sequence" holding them with those completed marks
+    private static string Sequence(ProgramRun run, params bool[] completed)
+    {
+        var lines = new List<string>();
+        for (int i = 0; i < completed.Length; i++)
+        {
+            string name = ((char)('a' + i)).ToString();
+            File.WriteAllText(Path.Combine(run.Documents, name + ".exercise"), $"<Title: {name}>\r\n<PT.E; [G] Group {name}>\r\n<PT.E; Hello {name}.>");
+            lines.Add($"{i + 1}|{completed[i]}|{name}.exercise");
+        }
+        File.WriteAllLines(Path.Combine(run.Documents, "mine.sequence"), lines);
+        return Path.Combine(run.Documents, "mine.sequence");
+    }
+
+    private static string[] Open(string file) => new[] { "tap appExerciseSequencer", "tap exerciseSequencerFiles", "tap exerciseSequencerFileOpen", file };
+
+    [Fact]
+    public void NewAddAndSaveAsWriteTheFileWhichTheNextStartReopensThenSaveAndCloseAskingToSave()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, false);
+        File.Delete(file);
+        string first = run.RunAfterFirstStart("tap appExerciseSequencer", "tap exerciseSequencerFiles", "tap exerciseSequencerFileNew",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerAdd", Path.Combine(run.Documents, "a.exercise") + ";" + Path.Combine(run.Documents, "b.exercise"),
+            "tap exerciseSequencerListGridView[1][0]", "show exerciseSequencerListTextBlock",
+            "tap exerciseSequencerFiles", "tap exerciseSequencerFileSaveAs", Path.Combine(run.Documents, "mine"));
+
+        Assert.Contains("exerciseSequencerListTextBlock: Completed: 1 of 2", first);
+        Assert.Equal(new[] { "1|False|a.exercise", "2|True|b.exercise" }, File.ReadAllLines(file));
+
+        string next = run.Run("tap appExerciseSequencer", "show exerciseSequencerListGridView", "slide exerciseSequencerListGridView[1] 0",
+            "tap exerciseSequencerFiles", "tap exerciseSequencerFileSave", "tap exerciseSequencerListGridView[1][0]",
+            "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No", "show exerciseSequencerListGridView");
+
+        Assert.Contains("0 [ ] [ ] a\n  1 [ ] [x] b", next);
+        Assert.Equal(new[] { "1|True|b.exercise", "2|False|a.exercise" }, File.ReadAllLines(file).OrderBy(line => line));
+        Assert.Contains("dialog: The exercise sequence has changed | Do you want to save the changes?", next);
+        Assert.Contains("exerciseSequencerListGridView: 0 items", next);
+    }
+
+    [Fact]
+    public void OpenOpensTheNextUncheckedOfThatFileThenRemoveUncheckAllAndClear()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, true, false);
+        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "show exerciseWindowStatus",
+            "tap exerciseSequencerListGridView[0]", "tap exerciseSequencerOptions", "tap exerciseSequenceFileRemove",
+            "show exerciseSequencerListGridView", "show exerciseSequencerListTextBlock",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerUncheckAll", "show exerciseSequencerListTextBlock",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes", "show exerciseSequencerListGridView", "show exerciseSequencerListTextBlock" }).ToArray());
+
+        Assert.Contains("exerciseWindowStatus: Exercise: a", output);
+        Assert.Contains("2 items, 0 selected\n  0 [ ] [x] b\n  1 [ ] [ ] c", output);
+        Assert.Contains("exerciseSequencerListTextBlock: Completed: 1 of 2", output);
+        Assert.Contains("exerciseSequencerListTextBlock: Completed: 0 of 2", output);
+        Assert.Equal(new[] { "2|False|b.exercise", "3|False|c.exercise" }, File.ReadAllLines(file));
+        Assert.Contains("exerciseSequencerListGridView: 0 items", output);
+        Assert.Contains("exerciseSequencerListTextBlock: The excercise sequence list is empty.", output);
+    }
+
+    [Fact]
+    public void ACheckBoxMarksCompletedAndOpensTheNextUncheckedAndANameOpensThatExercise()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, true, false);
+        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap exerciseSequencerListGridView[0][0]",
+            "show exerciseWindowStatus", "show exerciseSequencerListTextBlock",
+            "tap exerciseSequencerListGridView[1][1]", "Yes", "show exerciseWindowStatus", "show popupExerciseSequencer" }).ToArray());
+
+        Assert.Contains("exerciseWindowStatus: Exercise: c", output);
+        Assert.Contains("exerciseSequencerListTextBlock: Completed: 2 of 3", output);
+        Assert.Contains("exerciseWindowStatus: Exercise: b", output);
+        Assert.Contains("popupExerciseSequencer: closed", output);
+        Assert.Equal(new[] { "1|True|a.exercise", "2|True|b.exercise", "3|False|c.exercise" }, File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void EnablingOpensTheNextUncheckedOrOffersToRestartWhenAllAreDone()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, true, false);
+        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap exerciseSequencerListGridView[0][1]",
+            "tap appExerciseSequencer", "tap exerciseSequencerEnabled", "show exerciseWindowStatus",
+            "tap exerciseSequencerListGridView[1][0]", "tap exerciseSequencerEnabled", "tap exerciseSequencerEnabled", "Yes",
+            "show exerciseWindowStatus", "show exerciseSequencerListGridView" }).ToArray());
+
+        Assert.Contains("exerciseWindowStatus: Exercise: b", output);
+        Assert.Contains("dialog: The prior session exercise sequence ended | Do you want to restart the sequence?", output);
+        Assert.Contains("exerciseWindowStatus: Exercise: a", output);
+        Assert.Contains("0 [ ] [ ] a\n  1 [ ] [ ] b", output);
+        Assert.Equal(new[] { "1|False|a.exercise", "2|False|b.exercise" }, File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void StartWithTheSequencerEnabledRunsEachUncheckedExerciseTicksItOffAndEnds()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, true, false);
+        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap exerciseSequencerEnabled", "tap exerciseSequencerClose",
+            "tap appExercisesStart", "show exerciseEditWindow" }).ToArray());
+
+        Assert.Contains("speaks (Microsoft David): Hello a.", output);
+        Assert.DoesNotContain("Hello b.", output);
+        Assert.Contains("speaks (Microsoft David): Hello c.", output);
+        Assert.DoesNotContain("dialog:", output.Substring(output.IndexOf("> tap appExercisesStart")));
+        Assert.Contains("exerciseEditWindow: The exercise sequence has ended.", output);
+        Assert.Equal(new[] { "1|True|a.exercise", "2|True|b.exercise", "3|True|c.exercise" }, File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void FirstLastPriorAndNextExerciseOpenThoseOfTheSequenceOrSayWhyNot()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, true, false);
+        string output = run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file)).Concat(new[] {
+            "say Next exercise", "tap exerciseSequencerEnabled",
+            "say Last exercise", "show exerciseWindowStatus", "say Prior exercise", "show exerciseWindowStatus",
+            "say First exercise", "show exerciseWindowStatus", "say Prior exercise", "say Next exercise", "show exerciseWindowStatus",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes", "say First exercise",
+            "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No", "say Last exercise" }).ToArray());
+
+        string[] said = output.Split('\n').Where(line => line.StartsWith("speaks") && !line.Contains("heard") && !line.Contains("ready", StringComparison.OrdinalIgnoreCase)
+            || line.StartsWith("exerciseWindowStatus")).ToArray();
+        Assert.Equal(new[] {
+            "speaks (Microsoft David): The exercise sequencer is not enabled.",
+            "exerciseWindowStatus: Exercise: c", "exerciseWindowStatus: Exercise: b", "exerciseWindowStatus: Exercise: a",
+            "speaks (Microsoft David): Could not find a prior file.", "exerciseWindowStatus: Exercise: b",
+            "speaks (Microsoft David): The exercise sequence list is empty.",
+            "speaks (Microsoft David): The exercise sequence file is not open." }, said.SkipWhile(line => !line.Contains("not enabled")));
+    }
+}
