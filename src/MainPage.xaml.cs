@@ -309,9 +309,9 @@ namespace PhysicalTherapyExercises
                 }
             }
 
-            ClassDisplay.KeepActive();
-
         Start:
+
+            ClassDisplay.KeepActive();
 
             bExerciseStarted = true;
             bExerciseStopped = false;
