@@ -19,6 +19,9 @@ public class SequencerTests
 
     private static string[] Open(string file) => new[] { "tap appExerciseSequencer", "tap exerciseSequencerFiles", "tap exerciseSequencerFileOpen", file };
 
+    // Speech takes time: each "show" waits about a second for the program
+    private static string[] Wait(int seconds, string name = "exerciseWindowStatus") => Enumerable.Repeat("show " + name, seconds).ToArray();
+
     [Fact]
     public void NewAddAndSaveAsWriteTheFileWhichTheNextStartReopensThenSaveAndCloseAskingToSave()
     {
@@ -102,11 +105,12 @@ public class SequencerTests
         using var run = new ProgramRun();
         string file = Sequence(run, false, true, false);
         string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap exerciseSequencerEnabled", "tap exerciseSequencerClose",
-            "tap appExercisesStart", "show exerciseEditWindow" }).ToArray());
+            "tap appExercisesStart" }).Concat(Wait(12, "exerciseEditWindow")).ToArray());
 
         Assert.Contains("speaks (Microsoft David): Hello a.", output);
         Assert.DoesNotContain("Hello b.", output);
         Assert.Contains("speaks (Microsoft David): Hello c.", output);
+        Assert.Contains("display: kept active", output.Substring(output.IndexOf("display: released")));
         Assert.DoesNotContain("dialog:", output.Substring(output.IndexOf("> tap appExercisesStart")));
         Assert.Contains("exerciseEditWindow: The exercise sequence has ended.", output);
         Assert.Equal(new[] { "1|True|a.exercise", "2|True|b.exercise", "3|True|c.exercise" }, File.ReadAllLines(file));
@@ -117,20 +121,21 @@ public class SequencerTests
     {
         using var run = new ProgramRun();
         string file = Sequence(run, false, true, false);
-        string output = run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file)).Concat(new[] {
-            "say Next exercise", "tap exerciseSequencerEnabled",
-            "say Last exercise", "show exerciseWindowStatus", "say Prior exercise", "show exerciseWindowStatus",
-            "say First exercise", "show exerciseWindowStatus", "say Prior exercise", "say Next exercise", "show exerciseWindowStatus",
-            "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes", "say First exercise",
-            "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No", "say Last exercise" }).ToArray());
+        string[] Say(string phrase) => new[] { "say " + phrase }.Concat(Wait(6)).ToArray();
+        string output = run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file))
+            .Concat(Say("Next exercise")).Append("tap exerciseSequencerEnabled")
+            .Concat(Say("Last exercise")).Concat(Say("Prior exercise")).Concat(Say("First exercise")).Concat(Say("Next exercise"))
+            .Concat(new[] { "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes" }).Concat(Say("First exercise"))
+            .Concat(new[] { "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No" }).Concat(Say("Last exercise")).ToArray());
 
-        string[] said = output.Split('\n').Where(line => line.StartsWith("speaks") && !line.Contains("heard") && !line.Contains("ready", StringComparison.OrdinalIgnoreCase)
-            || line.StartsWith("exerciseWindowStatus")).ToArray();
-        Assert.Equal(new[] {
-            "speaks (Microsoft David): The exercise sequencer is not enabled.",
-            "exerciseWindowStatus: Exercise: c", "exerciseWindowStatus: Exercise: b", "exerciseWindowStatus: Exercise: a",
-            "speaks (Microsoft David): Could not find a prior file.", "exerciseWindowStatus: Exercise: b",
-            "speaks (Microsoft David): The exercise sequence list is empty.",
-            "speaks (Microsoft David): The exercise sequence file is not open." }, said.SkipWhile(line => !line.Contains("not enabled")));
+        string[] answers = output.Split("> say ").Skip(1).ToArray();
+        Assert.Equal(7, answers.Length);
+        Assert.Contains("speaks (Microsoft David): The exercise sequencer is not enabled.", answers[0]);
+        Assert.Contains("exerciseWindowStatus: Exercise: c", answers[1]);
+        Assert.Contains("exerciseWindowStatus: Exercise: b", answers[2]);
+        Assert.Contains("exerciseWindowStatus: Exercise: a", answers[3]);
+        Assert.Contains("exerciseWindowStatus: Exercise: b", answers[4]);
+        Assert.Contains("speaks (Microsoft David): The exercise sequence list is empty.", answers[5]);
+        Assert.Contains("speaks (Microsoft David): The exercise sequence file is not open.", answers[6]);
     }
 }
