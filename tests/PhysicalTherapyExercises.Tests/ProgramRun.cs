@@ -44,6 +44,12 @@ public sealed class ProgramRun : IDisposable
         return output.Result + error.Result;
     }
 
+    // What the program said, in order: the text of each "speaks (VOICE): TEXT" line
+    public static string[] Spoken(string output)
+    {
+        return output.Split('\n').Where(line => line.StartsWith("speaks (")).Select(line => line.Substring(line.IndexOf(": ") + 2).TrimEnd('\r')).ToArray();
+    }
+
     public void Dispose()
     {
         Directory.Delete(AppData, true);

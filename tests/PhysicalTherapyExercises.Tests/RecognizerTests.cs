@@ -10,11 +10,6 @@ public class RecognizerTests
         return new[] { "say " + phrase }.Concat(Enumerable.Repeat("show appStatusBlock", seconds));
     }
 
-    private static string[] Spoken(string output)
-    {
-        return output.Split('\n').Where(line => line.StartsWith("speaks (")).Select(line => line.Substring(line.IndexOf(": ") + 2).TrimEnd('\r')).ToArray();
-    }
-
     private static string WriteExercise(ProgramRun run)
     {
         string file = Path.Combine(run.Documents, "voice.exercise");
@@ -35,19 +30,19 @@ public class RecognizerTests
             "tap appExercisesRecognition", "tap xbUseNoSpeechRecognizer" }.Concat(Say("Hello?", 1)).ToArray());
         string last = run.Run("show xbUseNoSpeechRecognizer");
 
-        Assert.Equal(new[] { "Listening.", "Listening." }, Spoken(first.Substring(first.IndexOf("> tap xbUseEnglishSpeechRecognizer"))));
+        Assert.Equal(new[] { "Listening.", "Listening." }, ProgramRun.Spoken(first.Substring(first.IndexOf("> tap xbUseEnglishSpeechRecognizer"))));
         Assert.Contains("appStatusBlock: Recognizer state: Capturing", first);
         Assert.Contains("tbSpeechRecognizerStartSilence: 20000 (red)", first);
         Assert.Contains("tbSpeechRecognizerEndSilence: x (red)", first);
         Assert.Contains("tbSpeechRecognizerEndSilence: 150\n", first.Replace("\r", ""));
         Assert.Contains("0 [x] English (United States) (en-US)", first);
         Assert.Contains("1 [ ] Spanish (Mexico) (es-MX)", first);
-        Assert.Equal(new[] { "Listening." }, Spoken(next));
+        Assert.Equal(new[] { "Listening." }, ProgramRun.Spoken(next));
         Assert.Contains("xbUseEnglishSpeechRecognizer: [x] English recognizer", next);
         Assert.Contains("xbIgnoreSayStart: [x] Ignore say start", next);
         Assert.Contains("4 [x] 5", next);
         Assert.Contains("xbUseNoSpeechRecognizer: [x] No recognizer", last);
-        Assert.Empty(Spoken(last));
+        Assert.Empty(ProgramRun.Spoken(last));
     }
 
     [Fact]
@@ -62,7 +57,7 @@ public class RecognizerTests
             .Concat(Say("Close exercise", 3)).Append("say Open exercise").Append(file).Append("show appStatusBlock").Append("say Start"));
         string output = run.RunAfterFirstStart(input.ToArray());
 
-        string spoken = string.Join(" | ", Spoken(output));
+        string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("I heard you say: First group | Group one | I heard you say: Next group. | Group two | I heard you say: Last group | Group two | " +
             "I heard you say: Prior group | Group one | I heard you say: Repeat group. | Group one | Ready. | The exercise is reset. | " +
             "I heard you say: Close exercise. | I heard you say: Open exercise. | Ready. | Starting. | Group one | One. | Group two | Two.", spoken);
@@ -80,7 +75,7 @@ public class RecognizerTests
             .Append("say What can I say?").Concat(Say("", 13).Skip(1).Prepend("show popupWhatCanISay")).Append("say Exit program"));
         string output = run.RunAfterFirstStart(input.ToArray());
 
-        string spoken = string.Join(" | ", Spoken(output));
+        string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("I heard you say: Open sequencer. | Ready. | I heard you say: Enable sequencer. | " +
             "I heard you say: First exercise. | Ready. | The sequencer exercise is ready. | I heard you say: Next exercise. | Ready. | The sequencer exercise is ready. | " +
             "I heard you say: Last exercise. | Ready. | The sequencer exercise is ready. | I heard you say: Prior exercise. | Ready. | The sequencer exercise is ready. | " +
@@ -99,7 +94,7 @@ public class RecognizerTests
             "tap xbUseEnglishSpeechRecognizer", "show appStatusBlock", "show appStatusBlock", "tap appExercisesStart", "show appStatusBlock",
             "show appStatusBlock", "show appStatusBlock", "show appStatusBlock" }.Concat(Say("Start", 3)).Concat(Say("Stop", 3)).ToArray());
 
-        Assert.Equal(new[] { "Listening.", "Go", "When ready, say: Start", "Start now.", "Exercise stopped." }, Spoken(output));
+        Assert.Equal(new[] { "Listening.", "Go", "When ready, say: Start", "Start now.", "Exercise stopped." }, ProgramRun.Spoken(output));
         Assert.Contains("appStatusBlock: Say: Start", output);
     }
 
@@ -118,7 +113,7 @@ public class RecognizerTests
             .Concat(Say("", 5).Skip(1)).Concat(Say("Empiece", 2)).Concat(Say("Pare", 3)));
         string output = run.RunAfterFirstStart(input.ToArray());
 
-        string spoken = string.Join(" | ", Spoken(output));
+        string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("Te oí decir: First group | Group one | Te oí decir: Próximo grupo. | Group two | Te oí decir: Last group | Group two | " +
             "Te oí decir: Grupo anterior. | Group one | Te oí decir: Repetir grupo. | Group one | El ejercicio se restablece. | Ready. | " +
             "I heard you say: Cerrar ejercicio. | Te oí decir: Abrir ejercicio. | Ready. | Vamos | Quándo listo, diga: Empiece | el ejercicio se detiene.", spoken);
@@ -138,7 +133,7 @@ public class RecognizerTests
             .Concat(Say("Desactivar secuenciador", 3)).Concat(Say("Cerrar secuenciador", 3)).Concat(Say("¿Qué puedo decir?", 14)).Append("say Salir programa"));
         string output = run.RunAfterFirstStart(input.ToArray());
 
-        string spoken = string.Join(" | ", Spoken(output));
+        string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("Te oí decir: Abrir secuenciador. | ", spoken);
         foreach (string heard in new[] { "Activar secuenciador.", "Primer ejercicio.", "Próximo ejercicio.", "Último ejercicio.",
             "Ejercicio anterior.", "Desactivar secuenciador.", "Cerrar secuenciador. | Se puede decir: Hola" })

@@ -3,11 +3,6 @@ namespace PhysicalTherapyExercises.Tests;
 // Running an exercise: Start, Stop, Reset and the statements of ProcessExercise/ProcessStatements/ProcessStatement.
 public class RunningTests
 {
-    private static string[] Spoken(string output)
-    {
-        return output.Split('\n').Select(line => line.TrimEnd('\r')).Where(line => line.StartsWith("speaks (")).ToArray();
-    }
-
     private static string[] Open(string file)
     {
         return new[] { "tap appExerciseFileFolders", "tap exerciseOpen", file };
@@ -31,7 +26,7 @@ public class RunningTests
             .Concat(Open(file)).Append("tap appExercisesStart").ToArray());
 
         Assert.Equal(new[] { "Group one", "An instruction.", "Hello there.", "¿Hola?", "Repeating 2 times", "Again.", "Again.",
-            "Get ready.", "Get ready.", "Start now.", "0", "5", "10" }, Spoken(output).Select(line => line.Substring(line.IndexOf(": ") + 2)));
+            "Get ready.", "Get ready.", "Start now.", "0", "5", "10" }, ProgramRun.Spoken(output));
         Assert.Contains("speaks (Microsoft Raul): ¿Hola?", output);
         int start = output.IndexOf("> tap appExercisesStart");
         Assert.True(output.IndexOf("display: kept active", start) < output.IndexOf("speaks (", start));
@@ -46,7 +41,7 @@ public class RunningTests
         string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap appExerciseOptions", "tap skipInstructions",
             "tap exerciseOptionsClose", "tap appExercisesStart" }).ToArray());
 
-        Assert.Equal(new[] { "speaks (Microsoft David): Down", "speaks (Microsoft David): 10", "speaks (Microsoft David): 5" }, Spoken(output));
+        Assert.Equal(new[] { "Down", "10", "5" }, ProgramRun.Spoken(output));
     }
 
     [Fact]
@@ -102,7 +97,7 @@ public class RunningTests
             "tap appExercisesRestart", "show exerciseListView", "tap appExercisesStart", "show exerciseWindowStatus", "tap appExercisesStop" }).ToArray());
 
         Assert.Equal(new[] { "One", "Two", "0", "Three", "A long sentence that takes a while to say, about four seconds in all.", "One" },
-            Spoken(output).Select(line => line.Substring(line.IndexOf(": ") + 2)));
+            ProgramRun.Spoken(output));
         string[] lists = output.Split("exerciseListView: ").Skip(1).ToArray();
         Assert.Contains("2 [x] <Pause 30>", lists[0]);
         Assert.Contains("4 [x] <Count.E 90>", lists[1]);
@@ -125,7 +120,7 @@ public class RunningTests
             .ToArray());
 
         string[] runs = output.Split(new[] { "> tap appExercisesStart", "> doubletap" }, StringSplitOptions.None).Skip(1)
-            .Select(part => string.Join(" ", Spoken(part).Select(line => line.Substring(line.IndexOf(": ") + 2)))).ToArray();
+            .Select(part => string.Join(" ", ProgramRun.Spoken(part))).ToArray();
         Assert.Equal("Two. Three.", runs[0]);
         Assert.StartsWith("Two. Three. Two.", runs[1]);
         Assert.StartsWith("One Two. Three. Four. One", runs[2]);
