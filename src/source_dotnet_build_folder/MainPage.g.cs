@@ -477,15 +477,6 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private string GetText(int i, int length)
-        {
-            if (i + length > exerciseEditWindow.Text.Length)
-            {
-                length = exerciseEditWindow.Text.Length - i;
-            }
-            return exerciseEditWindow.Text.Substring(i, length);
-        }
-
         private static string GetDigits(string value)
         {
             string digits = "";
