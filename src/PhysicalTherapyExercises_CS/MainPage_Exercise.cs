@@ -34,6 +34,16 @@ namespace PhysicalTherapyExercises
         }
         private async void Exercise_EditPaste(object e, TappedRoutedEventArgs _)
         {
+            if (exerciseEditWindow.IsReadOnly)
+            {
+                return;
+            }
+
+            if (!Clipboard.GetContent().Contains(StandardDataFormats.Text))
+            {
+                return;
+            }
+
             ExerciseEditWindowPaste();
         }
         private void Exercise_EnglishProsody(object e, TappedRoutedEventArgs _)
@@ -360,6 +370,12 @@ namespace PhysicalTherapyExercises
                 exerciseEditPaste.Visibility = Visibility.Collapsed;
                 exerciseEditCopy.Visibility = Visibility.Collapsed;
                 exerciseEditCut.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                exerciseEditPaste.Visibility = Visibility.Visible;
+                exerciseEditCopy.Visibility = Visibility.Visible;
+                exerciseEditCut.Visibility = Visibility.Visible;
             }
         }
         private void Exercise_UseEnglishSynthesizers(object e, Windows.UI.Xaml.RoutedEventArgs _)

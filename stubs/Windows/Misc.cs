@@ -28,11 +28,21 @@ namespace Windows.ApplicationModel.DataTransfer
             this.text = text;
         }
 
+        public bool Contains(string formatId)
+        {
+            return formatId == StandardDataFormats.Text && text != null;
+        }
+
         // The text; throws as Windows does when the clipboard holds none
         public IAsyncOperation<string> GetTextAsync()
         {
             return StandIn.Async.Operation(() => text ?? throw new COMException("Invalid FORMATETC structure. (0x80040064)", unchecked((int)0x80040064)));
         }
+    }
+
+    public static class StandardDataFormats
+    {
+        public static string Text => "Text";
     }
 
     public static class Clipboard

@@ -75,11 +75,14 @@ public class ExerciseFileTests
         string file = Path.Combine(run.Documents, "edit.exercise");
         File.WriteAllText(file, "<Title: T>\r\n<PT.E; One.>\r\n<PT.E; Two.>");
         string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExerciseEdit",
-            "select exerciseEditWindow One.", "tap appExerciseFileFolders", "tap exerciseEditCut", "show exerciseEditWindow",
+            "tap appExerciseFileFolders", "tap exerciseEditPaste", "show exerciseEditWindow", "show exerciseWindowStatus",
+            "select exerciseEditWindow One.", "tap exerciseEditCut", "show exerciseEditWindow",
             "tap exerciseEditPaste", "tap exerciseEditPaste", "show exerciseEditWindow",
             "select exerciseEditWindow Two.", "tap exerciseEditCopy", "select exerciseEditWindow Title: T", "tap exerciseEditPaste",
             "show exerciseEditWindow", "show exerciseWindowStatus");
 
+        Assert.Contains("exerciseEditWindow: <Title: T>\\n<PT.E; One.>\\n<PT.E; Two.>", output);
+        Assert.Contains("exerciseWindowStatus: Edit: edit", output);
         Assert.Contains("exerciseEditWindow: <Title: T>\\n<PT.E; >\\n<PT.E; Two.>", output);
         Assert.Contains("exerciseEditWindow: <Title: T>\\n<PT.E; One.One.>\\n<PT.E; Two.>", output);
         Assert.Contains("exerciseEditWindow: <Two.>\\n<PT.E; One.One.>\\n<PT.E; Two.>", output);
