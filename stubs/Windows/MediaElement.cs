@@ -88,6 +88,9 @@ namespace Windows.UI.Xaml.Controls
         {
             if (CurrentState == state)
                 return;
+            bool playing = state == MediaElementState.Opening || state == MediaElementState.Playing;
+            if (playing != (CurrentState == MediaElementState.Opening || CurrentState == MediaElementState.Playing))
+                StandIn.Console.Waits(playing ? 1 : -1);
             CurrentState = state;
             CurrentStateChanged?.Invoke(this, new RoutedEventArgs());
         }

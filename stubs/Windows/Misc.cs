@@ -92,7 +92,10 @@ namespace Windows.System.Display
         public void RequestActive()
         {
             if (requests++ == 0)
+            {
                 StandIn.Output.WriteLine("display: kept active");
+                StandIn.Console.Waits(1);
+            }
         }
 
         public void RequestRelease()
@@ -100,7 +103,10 @@ namespace Windows.System.Display
             if (requests == 0)
                 throw new OverflowException("Arithmetic result exceeded 32 bits. (0x80070216)");
             if (--requests == 0)
+            {
                 StandIn.Output.WriteLine("display: released");
+                StandIn.Console.Waits(-1);
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ namespace StandIn
         {
             public override void Post(SendOrPostCallback callback, object state)
             {
-                Enqueue(() => callback(state));
+                Enqueue(() => callback(state), state);
             }
 
             public override void Send(SendOrPostCallback callback, object state)
@@ -50,21 +50,34 @@ namespace StandIn
             }
         }
 
-        private static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private static readonly BlockingCollection<(Action Action, object Resumes)> queue = new BlockingCollection<(Action, object)>();
         private static readonly Context context = new Context();
         private static Thread thread;
         private static int operations;
         private static int pending;
         private static volatile bool exiting;
+        private static volatile bool polling;
+        private static readonly Dictionary<object, (int Point, DateTime Since)> awaiting = new Dictionary<object, (int, DateTime)>();
+
+        // The program polls: the last thing run resumed an async method that awaits again where it was, after
+        // a wait there longer than a moment (a loop that waits for the user, not a pause in work for the screen)
+        public static bool IsPolling => polling;
 
         public static bool IsIdle => Volatile.Read(ref pending) == 0 && Volatile.Read(ref operations) == 0;
 
         public static bool IsQueueEmpty => Volatile.Read(ref pending) == 0;
 
-        public static void Enqueue(Action action)
+        public static void Enqueue(Action action, object resumes = null)
         {
             Interlocked.Increment(ref pending);
-            queue.Add(action);
+            queue.Add((action, resumes));
+        }
+
+        // Where an async method awaits: the state of its state machine (-1 running, -2 done); -1 for no method
+        private static int AwaitPoint(object method)
+        {
+            object machine = method?.GetType().GetField("StateMachine")?.GetValue(method);
+            return machine?.GetType().GetField("<>1__state")?.GetValue(machine) is int point ? point : -1;
         }
 
         // Runs the loop on the calling thread until Exit; an exception that nothing handles is raised as
@@ -76,8 +89,11 @@ namespace StandIn
             Enqueue(start);
             Console.Start();
 
-            foreach (Action action in queue.GetConsumingEnumerable())
+            foreach ((Action action, object resumes) in queue.GetConsumingEnumerable())
             {
+                object method = (resumes as Delegate)?.Target;
+                int point = AwaitPoint(method);
+                bool waited = method != null && awaiting.TryGetValue(method, out var since) && since.Point == point && (DateTime.UtcNow - since.Since).TotalMilliseconds >= 80;
                 try
                 {
                     action();
@@ -92,6 +108,12 @@ namespace StandIn
                 }
                 finally
                 {
+                    int now = AwaitPoint(method);
+                    polling = waited && now == point;
+                    if (now >= 0)
+                        awaiting[method] = (now, DateTime.UtcNow);
+                    else if (method != null)
+                        awaiting.Remove(method);
                     Interlocked.Decrement(ref pending);
                 }
                 if (exiting && queue.Count == 0)
@@ -103,7 +125,7 @@ namespace StandIn
         public static void Exit()
         {
             exiting = true;
-            queue.Add(() => { });
+            queue.Add((() => { }, null));
             Interlocked.Increment(ref pending);
         }
     }
@@ -134,16 +156,23 @@ namespace StandIn
 
     // The console: its input lines are the user's hands and voice. An open dialog or picker takes the
     // next line as its answer; a line that is no command is an answer that waits for its dialog or picker;
-    // commands run when the program waits for the user.
+    // commands run when the program waits for the user, never while it works.
     internal static class Console
     {
-        private const int Patience = 1000; // ms a command waits for a busy program before it acts anyway
+        private const int Patience = 1000; // ms between commands while the program waits in a task: speech, a run, a polling loop
         private const int Silence = 35000; // ms without output after which, at the end of input, a program that only waits ends
 
         private static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
         private static readonly string[] verbs = { "tap", "doubletap", "type", "select", "slide", "say", "resize", "show" };
         private static readonly ConcurrentQueue<TaskCompletionSource<string>> answers = new ConcurrentQueue<TaskCompletionSource<string>>();
         private static volatile bool ended;
+        private static int waits;
+
+        // The stand-in's waits for the user that are under way: speech playing, the display kept active for a run
+        public static void Waits(int change)
+        {
+            Interlocked.Add(ref waits, change);
+        }
 
         // Raised on the UI thread for each "say PHRASE" line: what the microphone hears.
         public static event Action<string> Heard;
@@ -195,7 +224,8 @@ namespace StandIn
                 bool idle = UiThread.IsIdle;
                 idleSince = idle ? (idleSince == DateTime.MaxValue ? DateTime.UtcNow : idleSince) : DateTime.MaxValue;
                 bool settled = idle && (DateTime.UtcNow - idleSince).TotalMilliseconds >= 30;
-                bool patient = UiThread.IsQueueEmpty && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Patience;
+                bool waitsForUser = UiThread.IsQueueEmpty && (Volatile.Read(ref waits) > 0 || UiThread.IsPolling);
+                bool patient = waitsForUser && (DateTime.UtcNow - lastCommand).TotalMilliseconds >= Patience;
 
                 bool answerWaits = lines.TryPeek(out string next) && !IsCommand(next);
                 if (!lines.IsEmpty && !answerWaits && (settled || patient))
@@ -252,10 +282,15 @@ namespace StandIn
 
             string[] target = rest.Split(' ', 2);
             string argument = target.Length > 1 ? target[1] : "";
-            object element = Find(target[0]);
+            object element = Find(target[0], out bool shown);
             if (element == null)
             {
                 Output.WriteLine($"There is no element '{target[0]}' to {verb}.");
+                return;
+            }
+            if (!shown && verb != "show")
+            {
+                Output.WriteLine($"{target[0]} is not shown.");
                 return;
             }
             if (element is Windows.UI.Xaml.Controls.Control control && !control.IsEnabled && verb != "show")
@@ -281,25 +316,30 @@ namespace StandIn
         }
 
         // The element of that name, or "NAME[INDEX]", the item at that index in a list; "NAME[INDEX][INNER]"
-        // is the element at that index inside the item
-        private static object Find(string name)
+        // is the element at that index inside the item. It is shown unless it, or an element it lies in, is
+        // collapsed, or it lies in a closed popup (a menu flyout's items lie in the button that opens it).
+        private static object Find(string name, out bool shown)
         {
             string[] indexes = name.Split('[');
-            object found = Descendants(Window.Current?.Content).OfType<FrameworkElement>().FirstOrDefault(element => element.Name == indexes[0]);
+            (object found, shown) = Descendants(Window.Current?.Content, true).FirstOrDefault(element => (element.Item1 as FrameworkElement)?.Name == indexes[0]);
             foreach (string index in indexes.Skip(1))
+            {
                 found = (found as FrameworkElement)?.StandInItem(int.Parse(index.TrimEnd(']'), CultureInfo.InvariantCulture));
+                shown = shown && !(found is UIElement { Visibility: Visibility.Collapsed });
+            }
             return found;
         }
 
-        private static IEnumerable<object> Descendants(object root)
+        private static IEnumerable<(object, bool)> Descendants(object root, bool shown)
         {
             if (root == null)
                 yield break;
-            yield return root;
+            shown = shown && !(root is UIElement { Visibility: Visibility.Collapsed });
+            yield return (root, shown);
             if (root is FrameworkElement element)
             {
                 foreach (object child in element.StandInChildren())
-                    foreach (object descendant in Descendants(child))
+                    foreach (var descendant in Descendants(child, shown && !(root is Windows.UI.Xaml.Controls.Primitives.Popup { IsOpen: false })))
                         yield return descendant;
             }
         }

@@ -5,12 +5,6 @@ namespace PhysicalTherapyExercises.Tests;
 // Help, About, the log file, the crash report, the disclaimer from its app bar button, Exit and a size change.
 public class HelpAndAppTests
 {
-    // Input after a start: comment lines let the start-up end first, as a command waits for a busy program up to a second
-    private static string[] Settled(params string[] input)
-    {
-        return new[] { "# the start-up ends", "#", "#", "#" }.Concat(input).ToArray();
-    }
-
     // The lines appear in this order in the output
     private static void InOrder(string output, params string[] lines)
     {
@@ -21,11 +15,11 @@ public class HelpAndAppTests
     public void HelpShowsTheTopicPagesFollowsTheHistoryAndFailsToReachOutsideTheMachine()
     {
         using var run = new ProgramRun();
-        string output = run.RunAfterFirstStart(Settled("tap appHelp", "tap helpContent", "show helpWebView", "show helpStatus", "tap helpViewClose", "show popupHelp",
+        string output = run.RunAfterFirstStart("tap appHelp", "tap helpContent", "show helpWebView", "show helpStatus", "tap helpViewClose", "show popupHelp",
             "tap helpLogFile", "show helpWebView", "show helpStatus", "tap helpViewClose", "show popupHelp",
-            "select helpTopicList The exercise options", "show helpWebView", "select helpTopics Exercise group data", "show helpWebView", "show helpStatus",
+            "tap appHelp", "select helpTopicList The exercise options", "show helpWebView", "select helpTopics Exercise group data", "show helpWebView", "show helpStatus",
             "tap helpBack", "show helpWebView", "show helpStatus", "show popupHelpView", "tap helpForward", "show helpWebView", "tap helpViewClose",
-            "tap helpOnline", "show helpStatus", "tap helpViewClose", "tap helpGoToWebSite", "show helpStatus", "show helpWebView"));
+            "tap appHelp", "tap helpOnline", "show helpStatus", "tap helpViewClose", "tap appHelp", "tap helpGoToWebSite", "show helpStatus", "show helpWebView");
 
         InOrder(output, "helpWebView: ms-appx-web:///help/topics/Content.html (Content)", "helpStatus: Content", "popupHelp: open",
             "helpWebView: ms-appx-web:///help/topics/The log-file.html (The log-file)", "helpStatus: The log-file", "popupHelp: closed",
@@ -39,7 +33,7 @@ public class HelpAndAppTests
     public void AboutShowsTheVersionsWithTheirFilesDatesThePublisherAndTheCopyright()
     {
         using var run = new ProgramRun();
-        string output = run.RunAfterFirstStart(Settled("tap appHelp", "tap helpAbout", "OK", "tap menuAbout", "Close", "show popupHelp"));
+        string output = run.RunAfterFirstStart("tap appHelp", "tap helpAbout", "OK", "tap menuAbout", "Close", "show popupHelp");
 
         string Date(string file) => File.GetLastWriteTime(Path.Combine(AppContext.BaseDirectory, file)).ToString("yyyy-MM-ddTHH:mm:sszzz");
         Assert.Contains($"dialog: Physical therapy exercises | Version: 2.2.1.0; {Date("PhysicalTherapyExercises.dll")}\n" +
@@ -54,7 +48,7 @@ public class HelpAndAppTests
         run.RunAfterFirstStart();
         File.AppendAllText(Path.Combine(run.AppData, "LocalState", "PTE.log"), "A line of the last start\r\n");
 
-        string output = run.Run(Settled("tap appLogFile", "show popupLogFile", "show tbLogFile", "tap logFileClose", "show popupLogFile"));
+        string output = run.Run("tap appLogFile", "show popupLogFile", "show tbLogFile", "tap logFileClose", "show popupLogFile");
 
         Assert.Matches(@"tbLogFile: Physical Therapy Exercises Log\\nStarted: [0-9/: ]+\\nApp loaded.\\n\n", output);
         InOrder(output, "popupLogFile: open", "popupLogFile: closed");
@@ -67,15 +61,15 @@ public class HelpAndAppTests
         string pending = Path.Combine(run.AppData, "LocalState", "AppCenter", "pending");
         string sent = Path.Combine(run.AppData, "LocalState", "AppCenter", "sent");
         // The opened exercise is deleted while the sequence still names it; "Open sequencer" then reads the sequence
-        string crash = run.RunAfterFirstStart(Settled("tap appExerciseFileFolders", "tap exerciseOpen", Path.Combine(run.Documents, "Exercises", "Installed", "e01 Warm up.exercise"),
-            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer"));
+        string crash = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", Path.Combine(run.Documents, "Exercises", "Installed", "e01 Warm up.exercise"),
+            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "tap appExercisesRecognition", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer");
 
         Assert.Contains("Unhandled exception. System.IO.FileNotFoundException", crash);
         string first = Assert.Single(Directory.GetFiles(pending));
         Assert.Contains("App Unhandled Exception:\r\nThe system cannot find the file specified.", File.ReadAllText(Path.Combine(run.AppData, "LocalState", "PTE.log")));
 
         string output = run.Run("show popupPermitCrashReport", "tap crashReportShow", "show tbLogFile", "tap logFileClose", "show popupPermitCrashReport",
-            "tap crashReportDoNotSend", "show popupPermitCrashReport", "#", "#", "#", "show exerciseWindowStatus", "say Open sequencer");
+            "tap crashReportDoNotSend", "show popupPermitCrashReport", "show exerciseWindowStatus", "say Open sequencer");
 
         InOrder(output, "popupPermitCrashReport: open", "tbLogFile: The crash report follows as:", "FileNotFoundException", "popupPermitCrashReport: open",
             "> tap crashReportDoNotSend", "popupPermitCrashReport: closed", "exerciseWindowStatus: Select an exercise . . .", "Unhandled exception.");
@@ -95,8 +89,8 @@ public class HelpAndAppTests
     public void TheDisclaimerFromItsButtonClosesOnAcceptAndEndsTheProgramOnReject()
     {
         using var run = new ProgramRun();
-        string output = run.RunAfterFirstStart(Settled("tap appDisclaimer", "show popupDisclaimer", "tap disclaimerAccept", "show popupDisclaimer",
-            "tap appDisclaimer", "tap disclaimerReject", "show exerciseWindowStatus"));
+        string output = run.RunAfterFirstStart("tap appDisclaimer", "show popupDisclaimer", "tap disclaimerAccept", "show popupDisclaimer",
+            "tap appDisclaimer", "tap disclaimerReject", "show exerciseWindowStatus");
 
         InOrder(output, "> tap appDisclaimer", "popupDisclaimer: open", "popupDisclaimer: closed", "> tap disclaimerReject");
         Assert.DoesNotContain("> show exerciseWindowStatus", output);
@@ -109,8 +103,8 @@ public class HelpAndAppTests
         using var run = new ProgramRun();
         string file = Path.Combine(run.Documents, "long.exercise");
         File.WriteAllText(file, "<Title: Long>\r\n<PT.E; Ready.>\r\n<Pause 30>\r\n<PT.E; Done.>\r\n");
-        string output = run.RunAfterFirstStart(Settled("tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExercisesStart",
-            "tap appExit", "No", "show appExercisesStop", "tap appExit", "Yes", "show exerciseWindowStatus"));
+        string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExercisesStart",
+            "tap appExit", "No", "show appExercisesStop", "tap appExit", "Yes", "show exerciseWindowStatus");
 
         InOrder(output, "dialog: Exit \"Physical Therapy Exercises\" | Do you want to exit? | buttons: Yes, No", "> No",
             "appExercisesStop: Stop\n", "> tap appExit", "> Yes");
@@ -122,8 +116,8 @@ public class HelpAndAppTests
     public void ASizeChangeLaysTheWindowsOutAgain()
     {
         using var run = new ProgramRun();
-        string output = run.RunAfterFirstStart(Settled("resize 500 700", "show logFileBorder", "show disclaimerBorder", "show exerciseSequencerBorder",
-            "resize 1000 800", "show logFileBorder"));
+        string output = run.RunAfterFirstStart("resize 500 700", "show logFileBorder", "show disclaimerBorder", "show exerciseSequencerBorder",
+            "resize 1000 800", "show logFileBorder");
 
         InOrder(output, "logFileBorder: Border width 500", "disclaimerBorder: Border width 496", "exerciseSequencerBorder: Border width 500",
             "logFileBorder: Border width 600");

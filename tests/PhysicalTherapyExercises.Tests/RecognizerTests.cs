@@ -22,10 +22,10 @@ public class RecognizerTests
     {
         using var run = new ProgramRun();
         string first = run.RunAfterFirstStart(new[] { "tap appExercisesRecognition", "tap xbUseEnglishSpeechRecognizer", "show appStatusBlock",
-            "type tbSpeechRecognizerStartSilence 20000", "type tbSpeechRecognizerEndSilence x", "show tbSpeechRecognizerStartSilence",
+            "tap appExercisesRecognition", "type tbSpeechRecognizerStartSilence 20000", "type tbSpeechRecognizerEndSilence x", "show tbSpeechRecognizerStartSilence",
             "show tbSpeechRecognizerEndSilence", "type tbSpeechRecognizerEndSilence", "show tbSpeechRecognizerEndSilence",
             "select cbSayStartPauseSeconds 5", "tap xbIgnoreSayStart", "tap recognizerReset", "show appStatusBlock", "show appStatusBlock",
-            "tap recognizerTest", "show recognizerTestListBox" });
+            "tap appExercisesRecognition", "tap recognizerTest", "show recognizerTestListBox" });
         string next = run.Run(new[] { "show xbUseEnglishSpeechRecognizer", "show xbIgnoreSayStart", "show cbSayStartPauseSeconds",
             "tap appExercisesRecognition", "tap xbUseNoSpeechRecognizer" }.Concat(Say("Hello?", 1)).ToArray());
         string last = run.Run("show xbUseNoSpeechRecognizer");

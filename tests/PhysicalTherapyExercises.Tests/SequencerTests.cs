@@ -122,7 +122,7 @@ public class SequencerTests
         using var run = new ProgramRun();
         string file = Sequence(run, false, true, false);
         string[] Say(string phrase) => new[] { "say " + phrase }.Concat(Wait(6)).ToArray();
-        string output = run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file))
+        string output = run.RunAfterFirstStart(new[] { "tap appExercisesRecognition", "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file))
             .Concat(Say("Next exercise")).Append("tap exerciseSequencerEnabled")
             .Concat(Say("Last exercise")).Concat(Say("Prior exercise")).Concat(Say("First exercise")).Concat(Say("Next exercise"))
             .Concat(new[] { "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes" }).Concat(Say("First exercise"))

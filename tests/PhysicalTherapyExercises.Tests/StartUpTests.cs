@@ -18,9 +18,11 @@ public class StartUpTests
             Assert.True(File.Exists(Path.Combine(run.Documents, "Exercises", file)), file);
         Assert.Contains("App loaded.", File.ReadAllText(Path.Combine(run.AppData, "LocalState", "PTE.log")));
 
-        string next = run.Run("show exerciseWindowStatus", "show exerciseListView");
+        string next = run.Run("show exerciseWindowStatus", "show exerciseListView", "tap exerciseOpen");
 
         Assert.DoesNotContain("dialog:", next);
+        Assert.Contains("exerciseOpen is not shown.", next);
+        Assert.DoesNotContain("picker:", next);
         Assert.Contains("exerciseWindowStatus: Exercise: e99 My complete routine", next);
         Assert.Contains("0 [x] <Title: My complete routine>", next);
     }

@@ -911,6 +911,8 @@ namespace PhysicalTherapyExercises
             await App.Log("ChkPnt-22");
             exerciseListView.IsEnabled = true;
             BottomAppBar.IsEnabled = true;
+            BottomAppBar.Visibility = Windows.UI.Xaml.Visibility.Visible;
+            appExit.Visibility = Windows.UI.Xaml.Visibility.Visible;
             TopAppBar.IsEnabled = true;
             await App.LogClear();
             await App.Log("App loaded.");
