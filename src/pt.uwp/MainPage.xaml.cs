@@ -204,6 +204,7 @@ namespace PhysicalTherapyExercises
                                     await Speak("PT", "E", "Starting.");
                                     try
                                     {
+                                        ContinuousRecognition.Resume(); // the run hears Start and Stop
                                         await ExerciseStart();
                                     }
                                     catch (Exception exception)
@@ -375,6 +376,7 @@ namespace PhysicalTherapyExercises
                                     await Speak("PT", "S", "Comenzando.");
                                     try
                                     {
+                                        ContinuousRecognition.Resume(); // the run hears Start and Stop
                                         await ExerciseStart();
                                     }
                                     catch (Exception exception)

@@ -91,10 +91,9 @@ public class RecognizerTests
         string file = Path.Combine(run.Documents, "saystart.exercise");
         File.WriteAllText(file, "<Title: S>\r\n<PT.E; [G] Go>\r\n<PT.E; [SayStartNow 1]>\r\n<Pause 30>\r\n<PT.E; Never.>");
         string output = run.RunAfterFirstStart(new[] { "tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExercisesRecognition",
-            "tap xbUseEnglishSpeechRecognizer", "show appStatusBlock", "show appStatusBlock", "tap appExercisesStart", "show appStatusBlock",
-            "show appStatusBlock", "show appStatusBlock", "show appStatusBlock" }.Concat(Say("Start", 3)).Concat(Say("Stop", 3)).ToArray());
+            "tap xbUseEnglishSpeechRecognizer", "show appStatusBlock", "show appStatusBlock" }.Concat(Say("Start", 6)).Concat(Say("Start", 3)).Concat(Say("Stop", 3)).ToArray());
 
-        Assert.Equal(new[] { "Listening.", "Go", "When ready, say: Start", "Start now.", "Exercise stopped." }, ProgramRun.Spoken(output));
+        Assert.Equal(new[] { "Listening.", "Starting.", "Go", "When ready, say: Start", "Start now.", "Exercise stopped." }, ProgramRun.Spoken(output));
         Assert.Contains("appStatusBlock: Say: Start", output);
     }
 
@@ -109,16 +108,16 @@ public class RecognizerTests
             "tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExercisesRecognition", "tap xbUseSpanishSpeechRecognizer", "show appStatusBlock" };
         input.AddRange(Say("¿Hola?", 2).Concat(Say("Primer grupo", 4)).Concat(Say("Próximo grupo", 4)).Concat(Say("Último grupo", 4))
             .Concat(Say("Grupo anterior", 4)).Concat(Say("Repetir grupo", 4)).Concat(Say("Reinicia ejercicio", 4)).Concat(Say("Cerrar ejercicio", 3))
-            .Append("say Abrir ejercicio").Append(sayStart).Concat(new[] { "show appStatusBlock", "show appStatusBlock", "tap appExercisesStart" })
-            .Concat(Say("", 5).Skip(1)).Concat(Say("Empiece", 2)).Concat(Say("Pare", 3)));
+            .Append("say Abrir ejercicio").Append(sayStart).Concat(new[] { "show appStatusBlock", "show appStatusBlock" })
+            .Concat(Say("Empiece", 7)).Concat(Say("Empiece", 2)).Concat(Say("Pare", 3)));
         string output = run.RunAfterFirstStart(input.ToArray());
 
         string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("Te oí decir: First group | Group one | Te oí decir: Próximo grupo. | Group two | Te oí decir: Last group | Group two | " +
             "Te oí decir: Grupo anterior. | Group one | Te oí decir: Repetir grupo. | Group one | El ejercicio se restablece. | Ready. | " +
-            "I heard you say: Cerrar ejercicio. | Te oí decir: Abrir ejercicio. | Ready. | Vamos | Quándo listo, diga: Empiece | el ejercicio se detiene.", spoken);
+            "I heard you say: Cerrar ejercicio. | Te oí decir: Abrir ejercicio. | Ready. | Comenzando. | Vamos | Quándo listo, diga: Empiece | el ejercicio se detiene.", spoken);
         Assert.Contains("appStatusBlock: Diga: Empiece", output);
-        Assert.DoesNotContain("Diga: Empiece", output.Substring(output.IndexOf("> say Empiece")));
+        Assert.DoesNotContain("Diga: Empiece", output.Substring(output.LastIndexOf("> say Empiece")));
         Assert.DoesNotContain("Nunca.", spoken);
     }
 
