@@ -57,6 +57,14 @@ public class CreateExercisesTests
         Assert.DoesNotContain("statement format error", output);
         Assert.Contains("speaks (Microsoft David): and 2, Squat, hold, 3, 2, 1, and stand, and Stop.", output);
         Assert.Contains("speaks (Microsoft David): The end.", output);
+
+        // At the next start, a balance exercise made with the shortest duration offered runs its counts
+        string balance = run.Run(OpenForm.Concat(new[] { "tap xbGroupB1", "tap bnCreateExercise", "Yes", "show cbDuration",
+            "select cbDuration 10", "select cbRounds 1", "tap bnGroupOkay", Path.Combine(run.Documents, "balance"), "tap appExercisesStart" }).ToArray());
+        Assert.Contains("cbDuration: 10 items, 0 selected\n  0 [ ] 10\n", balance.Replace("\r", ""));
+        Assert.DoesNotContain("statement format error", balance);
+        Assert.Equal(new[] { "Start now.", "0", "5", "10", "Left leg balance:", "Get ready.", "Start now.", "0", "5", "10", "The end." },
+            ProgramRun.Spoken(balance).Skip(5));
     }
 
     [Fact]

@@ -671,8 +671,7 @@ namespace PhysicalTherapyExercises
                 await Task.Delay(20); // Equivalent of DoEvents()
 
                 cbDuration.Items.Clear();
-                cbDuration.Items.Add(5); cbDuration.Items.Add(6); cbDuration.Items.Add(7);
-                cbDuration.Items.Add(8); cbDuration.Items.Add(10); cbDuration.Items.Add(15);
+                cbDuration.Items.Add(10); cbDuration.Items.Add(15);
                 cbDuration.Items.Add(20); cbDuration.Items.Add(30); cbDuration.Items.Add(40);
                 cbDuration.Items.Add(50); cbDuration.Items.Add(60); cbDuration.Items.Add(70);
                 cbDuration.Items.Add(80); cbDuration.Items.Add(90);
