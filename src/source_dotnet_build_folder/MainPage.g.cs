@@ -278,6 +278,7 @@ namespace PhysicalTherapyExercises
                     await new ClassExercise().WriteBytes(file, renamed);
                 }
             }
+            await ClassCharacterVoices.FileSave(docFolder);
             characterExerciseScan.Visibility = Visibility.Collapsed;
             characterExerciseName.Visibility = Visibility.Collapsed;
             await ExerciseClose();

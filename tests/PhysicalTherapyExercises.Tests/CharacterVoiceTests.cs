@@ -95,7 +95,10 @@ public class CharacterVoiceTests
             "type characterNewID x1", "tap characterAddID", "type characterNewID z9", "tap characterAddID", "show characterErrorID",
             "tap characterModifyClose", "select cbCharacters X1", "tap characterEdit", "tap characterEnglish", "tap SelectVoiceList[1]",
             "tap characterCommit", "tap characterModify", "tap characterDeleteID", "Yes", "Close",
-            "type characterNewID Y2", "tap characterRenameID", "Close", "show characterErrorID", "tap characterModifyClose",
+            "type characterNewID Y2", "tap characterRenameID", "Close", "show characterErrorID", "tap characterModifyClose");
+        // The rename is not committed: at the next start the renamed exercise speaks with the voice X1 had
+        string next = run.Run("tap appExerciseFileFolders", "tap exerciseOpen", exercise, "tap appExercisesStart",
+            "show exerciseWindowStatus", "show exerciseWindowStatus", "show exerciseWindowStatus", "tap appExercisesCharacters",
             "select cbCharacters Z9", "tap characterEdit", "tap characterModify", "tap characterDeleteID", "Yes", "show characterErrorID",
             "tap characterModifyClose", "show cbCharacters", "select cbCharacters Y2", "show characterEnglishVoice",
             "tap characterEdit", "type characterName Two", "tap characterCommit");
@@ -106,9 +109,10 @@ public class CharacterVoiceTests
         Assert.Contains("characterErrorID: added", output);
         Assert.Contains("dialog: Could not delete the character ID | The 'X1' character ID is used in exercise 'Duo'.", output);
         Assert.Contains("characterErrorID: renamed", output);
-        Assert.Contains("characterErrorID: deleted", output);
-        Assert.Contains("cbCharacters: 2 items, 0 selected\n  0 [ ] PT\n  1 [ ] Y2\n", output.Replace("\r", ""));
-        Assert.Contains("characterEnglishVoice: Microsoft David", output);
+        Assert.Contains("speaks (Microsoft David, pitch=+50% rate=+30%): One.", next);
+        Assert.Contains("characterErrorID: deleted", next);
+        Assert.Contains("cbCharacters: 2 items, 0 selected\n  0 [ ] PT\n  1 [ ] Y2\n", next.Replace("\r", ""));
+        Assert.Contains("characterEnglishVoice: Microsoft David", next);
         Assert.Equal("<Title: Duo>\r\n<Y2.E; One.>\r\n<Y2.S; Uno.>\r\n<PT.E; Two.>", File.ReadAllText(exercise));
         string written = File.ReadAllText(voices);
         Assert.Contains("<Speaker ID=\"Y2\" name=\"Two\"", written);
