@@ -704,7 +704,7 @@ namespace PhysicalTherapyExercises
                     {
                         ClassExerciseSequencerData data;
 
-                        data = exerciseSequencerList.GetPriorFile();
+                        data = exerciseSequencerList.GetPriorFile(exercise.IsOpened ? exercise.Name : "");
                         if (data != null)
                         {
                             try
@@ -760,7 +760,7 @@ namespace PhysicalTherapyExercises
                     {
                         ClassExerciseSequencerData data;
 
-                        data = exerciseSequencerList.GetNextFile();
+                        data = exerciseSequencerList.GetNextFile(exercise.IsOpened ? exercise.Name : "");
                         if (data != null)
                         {
                             try

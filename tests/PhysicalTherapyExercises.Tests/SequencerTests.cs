@@ -23,25 +23,28 @@ public class SequencerTests
     private static string[] Wait(int seconds, string name = "exerciseWindowStatus") => Enumerable.Repeat("show " + name, seconds).ToArray();
 
     [Fact]
-    public void NewAddAndSaveAsWriteTheFileWhichTheNextStartReopensThenSaveAndCloseAskingToSave()
+    public void NewAddRemoveAddAndSaveAsWriteTheFileWhichTheNextStartReopensThenDragAddSaveAndCloseAskingToSave()
     {
         using var run = new ProgramRun();
-        string file = Sequence(run, false, false);
+        string file = Sequence(run, false, false, false, false);
         File.Delete(file);
         string first = run.RunAfterFirstStart("tap appExerciseSequencer", "tap exerciseSequencerFiles", "tap exerciseSequencerFileNew",
-            "tap exerciseSequencerOptions", "tap exerciseSequencerAdd", Path.Combine(run.Documents, "a.exercise") + ";" + Path.Combine(run.Documents, "b.exercise"),
-            "tap exerciseSequencerListGridView[1][0]", "show exerciseSequencerListTextBlock",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerAdd", string.Join(";", "abc".Select(name => Path.Combine(run.Documents, name + ".exercise"))),
+            "select exerciseSequencerListGridView 1", "tap exerciseSequencerOptions", "tap exerciseSequenceFileRemove",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerAdd", Path.Combine(run.Documents, "b.exercise"),
+            "tap exerciseSequencerListGridView[2][0]", "show exerciseSequencerListTextBlock",
             "tap exerciseSequencerFiles", "tap exerciseSequencerFileSaveAs", Path.Combine(run.Documents, "mine"));
 
-        Assert.Contains("exerciseSequencerListTextBlock: Completed: 1 of 2", first);
-        Assert.Equal(new[] { "1|False|a.exercise", "2|True|b.exercise" }, File.ReadAllLines(file));
+        Assert.Contains("exerciseSequencerListTextBlock: Completed: 1 of 3", first);
+        Assert.Equal(new[] { "1|False|a.exercise", "2|False|c.exercise", "3|True|b.exercise" }, File.ReadAllLines(file));
 
-        string next = run.Run("tap appExerciseSequencer", "show exerciseSequencerListGridView", "slide exerciseSequencerListGridView[1] 0",
+        string next = run.Run("tap appExerciseSequencer", "show exerciseSequencerListGridView", "slide exerciseSequencerListGridView[2] 0",
+            "tap exerciseSequencerOptions", "tap exerciseSequencerAdd", Path.Combine(run.Documents, "d.exercise"),
             "tap exerciseSequencerFiles", "tap exerciseSequencerFileSave", "tap exerciseSequencerListGridView[1][0]",
             "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No", "show exerciseSequencerListGridView");
 
-        Assert.Contains("0 [ ] [ ] a\n  1 [ ] [x] b", next);
-        Assert.Equal(new[] { "1|True|b.exercise", "2|False|a.exercise" }, File.ReadAllLines(file).OrderBy(line => line));
+        Assert.Contains("0 [ ] [ ] a\n  1 [ ] [ ] c\n  2 [ ] [x] b", next);
+        Assert.Equal(new[] { "1|True|b.exercise", "2|False|a.exercise", "3|False|c.exercise", "4|False|d.exercise" }, File.ReadAllLines(file));
         Assert.Contains("dialog: The exercise sequence has changed | Do you want to save the changes?", next);
         Assert.Contains("exerciseSequencerListGridView: 0 items", next);
     }
@@ -121,21 +124,43 @@ public class SequencerTests
     {
         using var run = new ProgramRun();
         string file = Sequence(run, false, true, false);
-        string[] Say(string phrase) => new[] { "say " + phrase }.Concat(Wait(6)).ToArray();
+        string[] Say(string phrase, params string[] answers) => new[] { "say " + phrase }.Concat(answers).Concat(Wait(6)).ToArray();
         string output = run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file))
-            .Concat(Say("Next exercise")).Append("tap exerciseSequencerEnabled")
-            .Concat(Say("Last exercise")).Concat(Say("Prior exercise")).Concat(Say("First exercise")).Concat(Say("Next exercise"))
+            .Concat(Say("Next exercise")).Append("tap exerciseSequencerEnabled").Concat(Say("Next exercise"))
+            .Append("tap exerciseSequencerListGridView[0][0]").Concat(Say("Prior exercise", "No", "No")).Concat(Say("Last exercise")).Concat(Say("First exercise"))
             .Concat(new[] { "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes" }).Concat(Say("First exercise"))
             .Concat(new[] { "tap exerciseSequencerFiles", "tap exerciseSequencerFileClose", "No" }).Concat(Say("Last exercise")).ToArray());
 
         string[] answers = output.Split("> say ").Skip(1).ToArray();
         Assert.Equal(7, answers.Length);
         Assert.Contains("speaks (Microsoft David): The exercise sequencer is not enabled.", answers[0]);
-        Assert.Contains("exerciseWindowStatus: Exercise: c", answers[1]);
+        Assert.Contains("exerciseWindowStatus: Exercise: b", answers[1]);
         Assert.Contains("exerciseWindowStatus: Exercise: b", answers[2]);
-        Assert.Contains("exerciseWindowStatus: Exercise: a", answers[3]);
-        Assert.Contains("exerciseWindowStatus: Exercise: b", answers[4]);
+        Assert.Contains("exerciseWindowStatus: Exercise: c", answers[3]);
+        Assert.Contains("exerciseWindowStatus: Exercise: a", answers[4]);
         Assert.Contains("speaks (Microsoft David): The exercise sequence list is empty.", answers[5]);
         Assert.Contains("speaks (Microsoft David): The exercise sequence file is not open.", answers[6]);
+    }
+
+    [Fact]
+    public void AStartReadingASequenceWithoutAnExerciseSaysSoLoadsTheRestAndOpensThePriorExerciseAndAMissingSequenceFileIsAMessage()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, false, false);
+        run.RunAfterFirstStart(new[] { "tap xbUseEnglishSpeechRecognizer" }.Concat(Open(file)).Append("tap exerciseSequencerListGridView[0][1]").ToArray());
+        File.Delete(Path.Combine(run.Documents, "c.exercise"));
+        string second = run.Run(new[] { "Close" }.Concat(Wait(2)).Concat(new[] { "tap appExerciseSequencer", "show exerciseSequencerListGridView" }).ToArray());
+
+        Assert.Contains("dialog: Could not find the sequence exercise | " + Path.Combine(run.Documents, "c.exercise").Replace('/', '\\'), second);
+        Assert.Contains("exerciseWindowStatus: Exercise: a", second);
+        Assert.Contains("2 items, 1 selected\n  0 [x] [ ] a\n  1 [ ] [ ] b", second);
+
+        File.Delete(file);
+        string third = run.Run(new[] { "Close" }.Concat(Wait(2)).Concat(new[] { "say Open sequencer", "Close", "show exerciseWindowStatus" }).ToArray());
+
+        Assert.Equal(2, third.Split("dialog: Load the sequencer list failed | The system cannot find the file specified.").Length - 1);
+        Assert.Contains("exerciseWindowStatus: Exercise: a", third);
+        Assert.Contains("exerciseWindowStatus: Select an exercise . . .", third);
+        Assert.DoesNotContain("Unhandled exception", third);
     }
 }

@@ -20,8 +20,6 @@ namespace PhysicalTherapyExercises
         public bool IsOpened { get; private set; }
         public bool Modified { get; set; }
 
-        private int current = -1; // The position of the last first, last, prior or next file
-
         public void Add(string name, ClassExerciseSequencerData data)
         {
             Dictionary[name] = data;
@@ -31,14 +29,20 @@ namespace PhysicalTherapyExercises
         public void Remove(string name)
         {
             if (Dictionary.Remove(name))
+            {
+                // The Dictionary would put the next Add in the freed place: refill it in order
+                var rest = Dictionary.ToList();
+                Dictionary.Clear();
+                foreach (var pair in rest)
+                    Dictionary.Add(pair.Key, pair.Value);
                 Modified = true;
+            }
         }
 
         public void Clear()
         {
             Modified = Modified || Dictionary.Count > 0;
             Dictionary.Clear();
-            current = -1;
         }
 
         public int GetNumberCompleted()
@@ -56,21 +60,21 @@ namespace PhysicalTherapyExercises
             return GetFile(Dictionary.Count - 1);
         }
 
-        public ClassExerciseSequencerData GetPriorFile()
+        // The file before or after the named exercise (an exercise not in the list is before the first)
+        public ClassExerciseSequencerData GetPriorFile(string name)
         {
-            return GetFile(current - 1);
+            return GetFile(Dictionary.Keys.ToList().IndexOf(name) - 1);
         }
 
-        public ClassExerciseSequencerData GetNextFile()
+        public ClassExerciseSequencerData GetNextFile(string name)
         {
-            return GetFile(current + 1);
+            return GetFile(Dictionary.Keys.ToList().IndexOf(name) + 1);
         }
 
         private ClassExerciseSequencerData GetFile(int position)
         {
             if (position < 0 || position >= Dictionary.Count)
                 return null;
-            current = position;
             return Dictionary.Values.ElementAt(position);
         }
 
@@ -78,7 +82,6 @@ namespace PhysicalTherapyExercises
         {
             await ShouldSave();
             Dictionary.Clear();
-            current = -1;
             SequenceFile = "";
             IsOpened = true;
             Modified = false;
@@ -105,7 +108,16 @@ namespace PhysicalTherapyExercises
         {
             await ShouldSave();
 
-            StorageFile file = await StorageFile.GetFileFromPathAsync(path);
+            StorageFile file;
+            try
+            {
+                file = await StorageFile.GetFileFromPathAsync(path);
+            }
+            catch (FileNotFoundException ex)
+            {
+                await ClassMessage.Show("Load the sequencer list failed", ex.Message);
+                return false;
+            }
             StorageFolder folder = await file.GetParentAsync();
             var list = new List<ClassExerciseSequencerData>();
 
@@ -119,7 +131,18 @@ namespace PhysicalTherapyExercises
                 if (!Path.IsPathRooted(exercisePath) && !exercisePath.StartsWith("\\") && folder != null)
                     exercisePath = folder.Path + "\\" + exercisePath;
 
-                list.Add(new ClassExerciseSequencerData(await StorageFile.GetFileFromPathAsync(exercisePath))
+                StorageFile exerciseFile;
+                try
+                {
+                    exerciseFile = await StorageFile.GetFileFromPathAsync(exercisePath);
+                }
+                catch (FileNotFoundException ex)
+                {
+                    await ClassMessage.Show("Could not find the sequence exercise", $"{exercisePath}\r\n{ex.Message}");
+                    continue;
+                }
+
+                list.Add(new ClassExerciseSequencerData(exerciseFile)
                 {
                     Index = int.Parse(parts[0]),
                     ExerciseCompleted = bool.Parse(parts[1])
@@ -130,7 +153,6 @@ namespace PhysicalTherapyExercises
             foreach (var data in list.OrderBy(data => data.Index))
                 Dictionary[data.ExerciseName] = data;
 
-            current = -1;
             SequenceFile = file.Path;
             IsOpened = true;
             Modified = false;
@@ -190,7 +212,6 @@ namespace PhysicalTherapyExercises
         {
             await ShouldSave();
             Dictionary.Clear();
-            current = -1;
             SequenceFile = "";
             IsOpened = false;
             Modified = false;

@@ -64,7 +64,7 @@ namespace PhysicalTherapyExercises
 				StackPanel sp = gvi.Content as StackPanel; 
 				CheckBox cb = sp.Children [0] as CheckBox; 
 				string name = (string) cb.Tag; 
-				if (exerciseSequencerList.Dictionary.TryGetValue(name, out var data)) data.Index = ++index;
+				if (exerciseSequencerList.Dictionary.TryGetValue(name, out var data)) { data.Index = ++index; exerciseSequencerList.Remove(name); exerciseSequencerList.Add(name, data); }
 				}
 			exerciseSequencerList.Modified = true;
 			}
