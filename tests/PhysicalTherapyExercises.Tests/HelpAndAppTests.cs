@@ -60,18 +60,19 @@ public class HelpAndAppTests
         using var run = new ProgramRun();
         string pending = Path.Combine(run.AppData, "LocalState", "AppCenter", "pending");
         string sent = Path.Combine(run.AppData, "LocalState", "AppCenter", "sent");
-        // The opened exercise is deleted while the sequence still names it; "Open sequencer" then reads the sequence
-        string crash = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseOpen", Path.Combine(run.Documents, "Exercises", "Installed", "e01 Warm up.exercise"),
-            "tap appExerciseFileFolders", "tap exerciseDelete", "Yes", "tap appExercisesRecognition", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer");
+        // The sequence marks an exercise neither completed nor not; "Open sequencer" then reads the sequence
+        run.RunAfterFirstStart();
+        File.WriteAllText(Path.Combine(run.Documents, "Exercises", "My exercise routine.sequence"), "1|maybe|Installed\\e01 Warm up.exercise\r\n");
+        string crash = run.Run("tap appExercisesRecognition", "tap xbUseEnglishSpeechRecognizer", "say Open sequencer");
 
-        Assert.Contains("Unhandled exception. System.IO.FileNotFoundException", crash);
+        Assert.Contains("Unhandled exception. System.FormatException", crash);
         string first = Assert.Single(Directory.GetFiles(pending));
-        Assert.Contains("App Unhandled Exception:\r\nThe system cannot find the file specified.", File.ReadAllText(Path.Combine(run.AppData, "LocalState", "PTE.log")));
+        Assert.Contains("App Unhandled Exception:\r\nString 'maybe' was not recognized as a valid Boolean.", File.ReadAllText(Path.Combine(run.AppData, "LocalState", "PTE.log")));
 
         string output = run.Run("show popupPermitCrashReport", "tap crashReportShow", "show tbLogFile", "tap logFileClose", "show popupPermitCrashReport",
             "tap crashReportDoNotSend", "show popupPermitCrashReport", "show exerciseWindowStatus", "say Open sequencer");
 
-        InOrder(output, "popupPermitCrashReport: open", "tbLogFile: The crash report follows as:", "FileNotFoundException", "popupPermitCrashReport: open",
+        InOrder(output, "popupPermitCrashReport: open", "tbLogFile: The crash report follows as:", "FormatException", "popupPermitCrashReport: open",
             "> tap crashReportDoNotSend", "popupPermitCrashReport: closed", "exerciseWindowStatus: Select an exercise . . .", "Unhandled exception.");
         Assert.False(File.Exists(first));
         Assert.DoesNotContain(Directory.GetDirectories(sent), folder => folder.EndsWith(Path.GetFileNameWithoutExtension(first)));
@@ -82,7 +83,7 @@ public class HelpAndAppTests
         Assert.Empty(Directory.GetFiles(pending));
         Assert.True(File.Exists(Path.Combine(run.AppData, "LocalState", "AppCenter", "always-send")));
         string log = Assert.Single(Directory.GetFiles(Path.Combine(sent, Path.GetFileNameWithoutExtension(second)), "PTE crash log *.txt"));
-        Assert.Contains("FileNotFoundException", File.ReadAllText(log));
+        Assert.Contains("FormatException", File.ReadAllText(log));
     }
 
     [Fact]
