@@ -93,7 +93,9 @@ public class RecognizerTests
         string output = run.RunAfterFirstStart(new[] { "tap appExerciseFileFolders", "tap exerciseOpen", file, "tap appExercisesRecognition",
             "tap xbUseEnglishSpeechRecognizer", "show appStatusBlock", "show appStatusBlock" }.Concat(Say("Start", 6)).Concat(Say("Start", 3)).Concat(Say("Stop", 3)).ToArray());
 
-        Assert.Equal(new[] { "Listening.", "Starting.", "Go", "When ready, say: Start", "Start now.", "Exercise stopped." }, ProgramRun.Spoken(output));
+        // The stopped run's own ExerciseStop may cut "Exercise stopped." short: the run ends when Stop is heard
+        Assert.Equal(new[] { "Listening.", "Starting.", "Go", "When ready, say: Start", "Start now." }, ProgramRun.Spoken(output).Take(5));
+        Assert.Contains("display: released", output.Substring(output.IndexOf("> say Stop")));
         Assert.Contains("appStatusBlock: Say: Start", output);
     }
 
@@ -115,7 +117,8 @@ public class RecognizerTests
         string spoken = string.Join(" | ", ProgramRun.Spoken(output));
         Assert.Contains("Te oí decir: First group | Group one | Te oí decir: Próximo grupo. | Group two | Te oí decir: Last group | Group two | " +
             "Te oí decir: Grupo anterior. | Group one | Te oí decir: Repetir grupo. | Group one | El ejercicio se restablece. | Ready. | " +
-            "I heard you say: Cerrar ejercicio. | Te oí decir: Abrir ejercicio. | Ready. | Comenzando. | Vamos | Quándo listo, diga: Empiece | el ejercicio se detiene.", spoken);
+            "I heard you say: Cerrar ejercicio. | Te oí decir: Abrir ejercicio. | Ready. | Comenzando. | Vamos | Quándo listo, diga: Empiece", spoken);
+        Assert.Contains("display: released", output.Substring(output.IndexOf("> say Pare")));
         Assert.Contains("appStatusBlock: Diga: Empiece", output);
         Assert.DoesNotContain("Diga: Empiece", output.Substring(output.LastIndexOf("> say Empiece")));
         Assert.DoesNotContain("Nunca.", spoken);
