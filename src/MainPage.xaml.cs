@@ -225,6 +225,9 @@ namespace PhysicalTherapyExercises
                 return;
             }
 
+            // The changes could not be saved: the exercise stays open
+            if (exercise.IsModified) return;
+
             exerciseNew.Background = brushLightGray;
             exerciseNew.IsEnabled = true;
             exerciseEdit.Background = brushLightGray;
@@ -383,7 +386,7 @@ namespace PhysicalTherapyExercises
                                     {
                                         CheckBox cb = panel.Children[0] as CheckBox;
 
-                                        if (cb.IsChecked != true)
+                                        if (cb.IsChecked != true && (string)cb.Tag == exercise.Name)
                                         {
                                             cb.IsChecked = true;
 

@@ -117,7 +117,7 @@ namespace PhysicalTherapyExercises
             {
                 foreach (VoiceInformation vi in SpeechSynthesizer.AllVoices)
                 {
-                    if (vi.Language.Contains("en-") || vi.Language.Contains("es-") && !voices.ContainsKey(vi.DisplayName))
+                    if ((vi.Language.Contains("en-") || vi.Language.Contains("es-")) && !voices.ContainsKey(vi.DisplayName))
                     {
                         voices.Add(vi.DisplayName, vi);
                     }
@@ -250,6 +250,8 @@ namespace PhysicalTherapyExercises
             int speechRate = 0;
 
             string language = vd.Voice.Language;
+
+            text = System.Security.SecurityElement.Escape(text);
 
             // SSML Speech Synthesis Markup Language used by speech synthesizer
             // SSML <Prosody> https://www.w3.org/TR/speech-synthesis/#S3.2.4

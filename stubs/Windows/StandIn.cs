@@ -67,6 +67,8 @@ namespace StandIn
 
         public static bool IsQueueEmpty => Volatile.Read(ref pending) == 0;
 
+        public static bool IsCurrent => Thread.CurrentThread == thread;
+
         public static void Enqueue(Action action, object resumes = null)
         {
             Interlocked.Increment(ref pending);

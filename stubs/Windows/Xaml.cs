@@ -454,6 +454,8 @@ namespace Windows.UI.Core
     {
         internal static CoreDispatcher Current { get; } = new CoreDispatcher();
 
+        public bool HasThreadAccess => StandIn.UiThread.IsCurrent;
+
         // Runs the handler on the UI thread
         public IAsyncAction RunAsync(CoreDispatcherPriority priority, DispatchedHandler agileCallback)
         {

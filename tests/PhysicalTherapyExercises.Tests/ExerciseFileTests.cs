@@ -12,12 +12,12 @@ public class ExerciseFileTests
         string file = Path.Combine(run.Documents, "mine");
         string output = run.RunAfterFirstStart("tap appExerciseFileFolders", "tap exerciseNew", "type exerciseEditWindow <Title: Mine>\\n<PT.E; Hello.>",
             "tap appExerciseFileFolders", "tap exerciseSave", file,
-            "type exerciseEditWindow <Title: Mine>\\n<PT.E; Hello again.>",
+            "type exerciseEditWindow <Title: Mine>\\n<PT.E; Hello again, 5 €.>",
             "tap appExerciseFileFolders", "tap exerciseSave", "show exerciseWindowStatus");
 
         Assert.Contains("picker: Specify the file name (.exercise)", output);
         Assert.Contains("exerciseWindowStatus: Modified: mine", output);
-        Assert.Equal("<Title: Mine>\r\n<PT.E; Hello again.>", File.ReadAllText(file + ".exercise"));
+        Assert.Equal(Encoding.UTF8.GetBytes("<Title: Mine>\r\n<PT.E; Hello again, 5 €.>"), File.ReadAllBytes(file + ".exercise"));
     }
 
     [Fact]

@@ -20,12 +20,12 @@ public class RunningTests
     {
         using var run = new ProgramRun();
         string file = Write(run, "all", "<Title: All>", "<PT.E; [G] Group one>", "<PT.E; [I] An instruction.>", "<Comment: not spoken>",
-            "<PT.E; Hello there.>", "<PT.S; ¿Hola?>", "<Pause 1>", "<Repeat 2>", "<PT.E; Again.>", "<End>",
+            "<PT.E; Hello there.>", "<PT.E; Salt & pepper.>", "<PT.S; ¿Hola?>", "<Pause 1>", "<Repeat 2>", "<PT.E; Again.>", "<End>",
             "<PT.E; [SayStart 1]>", "<PT.E; [SayStartNow 1]>", "<Count.E 10>", "<PT.E; [Stop]>", "<PT.E; Not spoken.>");
         string output = run.RunAfterFirstStart(new[] { "tap appExercisesSpeech", "tap xbUseSpanishSpeechSynthesizers", "tap synthesizerSettingsClose" }
             .Concat(Open(file)).Append("tap appExercisesStart").ToArray());
 
-        Assert.Equal(new[] { "Group one", "An instruction.", "Hello there.", "¿Hola?", "Repeating 2 times", "Again.", "Again.",
+        Assert.Equal(new[] { "Group one", "An instruction.", "Hello there.", "Salt & pepper.", "¿Hola?", "Repeating 2 times", "Again.", "Again.",
             "Get ready.", "Get ready.", "Start now.", "0", "5", "10" }, ProgramRun.Spoken(output));
         Assert.Contains("speaks (Microsoft Raul): ¿Hola?", output);
         int start = output.IndexOf("> tap appExercisesStart");
@@ -110,14 +110,15 @@ public class RunningTests
     {
         using var run = new ProgramRun();
         string file = Write(run, "range", "<Title: Range>", "<PT.E; [G] One>", "<PT.E; Two.>", "<PT.E; Three.>", "<PT.E; Four.>");
+        string repeat = Write(run, "repeat", "<Title: Repeat>", "<PT.E; [G] One>", "<Repeat 2>", "<PT.E; Again.>", "<End>", "<PT.E; After.>");
         string[] wait = { "show exerciseWindowStatus", "show exerciseWindowStatus", "show exerciseWindowStatus" };
         string output = run.RunAfterFirstStart(Open(file)
             .Concat(new[] { "select exerciseListView 2..3", "tap appExercisesStart" }).Concat(wait)
             .Concat(new[] { "tap appExerciseOptions", "tap exerciseRepeatSelection", "tap exerciseOptionsClose", "select exerciseListView 2..3", "tap appExercisesStart" })
             .Concat(wait).Concat(new[] { "tap appExercisesStop", "tap appExerciseOptions", "tap exerciseRepeatSelection", "tap exerciseRepeatExercise",
                 "tap exerciseOptionsClose", "tap appExercisesRestart", "tap appExercisesStart" }).Concat(wait).Concat(wait)
-            .Concat(new[] { "tap appExercisesStop", "tap appExerciseOptions", "tap exerciseRepeatExercise", "tap exerciseOptionsClose", "doubletap exerciseListView[3]" })
-            .ToArray());
+            .Concat(new[] { "tap appExercisesStop", "tap appExerciseOptions", "tap exerciseRepeatExercise", "tap exerciseOptionsClose", "doubletap exerciseListView[3]" }).Concat(wait).Concat(wait)
+            .Concat(Open(repeat)).Concat(new[] { "select exerciseListView 2..4", "tap appExercisesStart" }).Concat(wait).ToArray());
 
         string[] runs = output.Split(new[] { "> tap appExercisesStart", "> doubletap" }, StringSplitOptions.None).Skip(1)
             .Select(part => string.Join(" ", ProgramRun.Spoken(part))).ToArray();
@@ -125,5 +126,6 @@ public class RunningTests
         Assert.StartsWith("Two. Three. Two.", runs[1]);
         Assert.StartsWith("One Two. Three. Four. One", runs[2]);
         Assert.Equal("Three. Four.", runs[3]);
+        Assert.Equal("Repeating 2 times Again. Again.", runs[4]);
     }
 }

@@ -54,12 +54,15 @@ public class SequencerTests
     {
         using var run = new ProgramRun();
         string file = Sequence(run, false, true, false);
-        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "show exerciseWindowStatus",
+        string output = run.RunAfterFirstStart(Open("").Concat(new[] { "show appExerciseSequencer", "show exerciseWindowStatus", "tap exerciseSequencerClose" })
+            .Concat(Open(file)).Concat(new[] { "show exerciseWindowStatus",
             "tap exerciseSequencerListGridView[0]", "tap exerciseSequencerOptions", "tap exerciseSequenceFileRemove",
             "show exerciseSequencerListGridView", "show exerciseSequencerListTextBlock",
             "tap exerciseSequencerOptions", "tap exerciseSequencerUncheckAll", "show exerciseSequencerListTextBlock",
             "tap exerciseSequencerOptions", "tap exerciseSequencerClear", "Yes", "show exerciseSequencerListGridView", "show exerciseSequencerListTextBlock" }).ToArray());
 
+        Assert.Contains("appExerciseSequencer: Sequencer\n", output);
+        Assert.Contains("exerciseWindowStatus: Select an exercise . . .", output);
         Assert.Contains("exerciseWindowStatus: Exercise: a", output);
         Assert.Contains("2 items, 0 selected\n  0 [ ] [x] b\n  1 [ ] [ ] c", output);
         Assert.Contains("exerciseSequencerListTextBlock: Completed: 1 of 2", output);
@@ -116,6 +119,18 @@ public class SequencerTests
         Assert.Contains("display: kept active", output.Substring(output.IndexOf("display: released")));
         Assert.DoesNotContain("dialog:", output.Substring(output.IndexOf("> tap appExercisesStart")));
         Assert.Contains("exerciseEditWindow: The exercise sequence has ended.", output);
+        Assert.Equal(new[] { "1|True|a.exercise", "2|True|b.exercise", "3|True|c.exercise" }, File.ReadAllLines(file));
+    }
+
+    [Fact]
+    public void AnExerciseOpenedFromTheListIsTheOneTickedOffWhenItsRunEnds()
+    {
+        using var run = new ProgramRun();
+        string file = Sequence(run, false, false, false);
+        string output = run.RunAfterFirstStart(Open(file).Concat(new[] { "tap exerciseSequencerEnabled", "tap exerciseSequencerListGridView[1][1]",
+            "tap appExercisesStart" }).Concat(Wait(14, "exerciseEditWindow")).ToArray());
+
+        Assert.Equal(new[] { "Group b", "Hello b.", "Group a", "Hello a.", "Group c", "Hello c." }, ProgramRun.Spoken(output));
         Assert.Equal(new[] { "1|True|a.exercise", "2|True|b.exercise", "3|True|c.exercise" }, File.ReadAllLines(file));
     }
 

@@ -136,7 +136,8 @@ namespace PhysicalTherapyExercises
 			}
 			catch (Exception e)
 			{
-				await Log(string.Format("App.Log \"{0}\" \r\n{1}\r\n{2}",  text, e.Message, e.StackTrace));
+				if (!text.StartsWith("App.Log \""))	//  Log the failure once, not the failure to log it
+					await Log(string.Format("App.Log \"{0}\" \r\n{1}\r\n{2}",  text, e.Message, e.StackTrace));
 			}
 		}
 

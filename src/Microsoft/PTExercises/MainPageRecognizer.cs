@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 
 using Windows.Media.SpeechRecognition;
+using Windows.UI.Core;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
@@ -105,6 +106,13 @@ namespace PhysicalTherapyExercises
 
         private async void ContinuousRecognition_Completed(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionCompletedEventArgs args)
         {
+            // The session raises this event on a background thread: handle it on the UI thread
+            if (!Dispatcher.HasThreadAccess)
+            {
+                await Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => ContinuousRecognition_Completed(sender, args));
+                return;
+            }
+
             if (args.Status != SpeechRecognitionResultStatus.Success)
             {
                 string status;

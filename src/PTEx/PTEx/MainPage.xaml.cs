@@ -409,13 +409,15 @@ namespace PhysicalTherapyExercises {
                return await ReportError(exerciseData);
             }
 
+            int secondsSpoken = -1; // each number is announced once
             if(backwards) {
                int secondsCounting = seconds;
                DateTime time = DateTime.Now;
                while(secondsCounting > 0 && !bExerciseStopped) {
                   secondsCounting = seconds - (int)(DateTime.Now - time).TotalSeconds;
                   if(secondsCounting == 0) { break; }
-                  if(secondsCounting % 5 == 0) {
+                  if(secondsCounting % 5 == 0 && secondsCounting != secondsSpoken) {
+                     secondsSpoken = secondsCounting;
                      if(voiceID == "E") {
                         await Speak("PT", voiceID, string.Format("{0}", secondsCounting));
                      } else {
@@ -430,7 +432,8 @@ namespace PhysicalTherapyExercises {
                DateTime time = DateTime.Now;
                while(secondsCounting < seconds && !bExerciseStopped) {
                   secondsCounting = (int)(DateTime.Now - time).TotalSeconds;
-                  if(secondsCounting % 5 == 0) {
+                  if(secondsCounting % 5 == 0 && secondsCounting != secondsSpoken) {
+                     secondsSpoken = secondsCounting;
                      if(voiceID == "E") {
                         await Speak("PT", voiceID, string.Format("{0}", secondsCounting));
                      } else {
@@ -569,7 +572,7 @@ namespace PhysicalTherapyExercises {
       }
 
       private async Task<int> FindRepeatEnd() {
-         for(int index = exerciseData.Int0 + 1; index < iStopIndex; ++index) {
+         for(int index = exerciseData.Int0 + 1; index <= iStopIndex && index < exerciseListView.Items.Count; ++index) {
             string toUpper = ((TextBox)((ListViewItem)exerciseListView.Items[index]).Content).Text;
             if(toUpper.ToUpper() == "<END>") { return index; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Windows.Storage;
 using Windows.UI.Xaml.Controls;
@@ -225,10 +226,12 @@ namespace PhysicalTherapyExercises
 			}
 			// Replace all newlines with Windows newlines
 			string t = newText.Replace("\r", "\r\n");
-			// Convert string to byte[]
+			// Convert string to byte[], as UTF-8 when a character does not fit in a byte
 			byte[] fileBytes = new byte[t.Length];
 			for (int i = 0; i < t.Length; i++)
 				fileBytes[i] = (byte)t[i];
+			if (t.Any(c => c > 255))
+				fileBytes = System.Text.Encoding.UTF8.GetBytes(t);
 			try
 			{
 				await FileIO.WriteBytesAsync(file, fileBytes);
@@ -252,7 +255,12 @@ namespace PhysicalTherapyExercises
 			{
 				await ShouldSave();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				// Keep the changes open
+				await ClassMessage.Show("Could not save the exercise", ex.Message);
+				return;
+			}
 			OriginalText = "";
 			IsModified = false;
 			IsOpened = false;

@@ -116,6 +116,8 @@ namespace PhysicalTherapyExercises
 				{
 				await ClassMessage.Show("Load the sequencer list failed", e.Message);
 				}
+			appExerciseSequencer.IsEnabled = true;		// Also when nothing was loaded 
+			UpdateSequencerStatus();
 			}
 		//		------------------------------------------------------------------------------------------
 
