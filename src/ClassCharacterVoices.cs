@@ -233,8 +233,9 @@ namespace PhysicalTherapyExercises
                       }
                   }
               }
-            catch(Exception)
+            catch(Exception e)
               {
+              throw new Exception("InstallExercises installationFolder folder:\r\n" + folder1 + "\r\n" + e.Message);
               }
             }
         }
@@ -268,9 +269,9 @@ namespace PhysicalTherapyExercises
                 try
                     {
                     string subPath = path.Substring(0,i);
-                    folderName = path.Substring(i + 1);
 
-                    await ClassCharacterVoices.CreateDirectory(subPath,folderName);
+                    await ClassCharacterVoices.CreateDirectory(subPath,path.Substring(i + 1));
+                    if (folderName != "") await (await StorageFolder.GetFolderFromPathAsync(path)).CreateFolderAsync(folderName);
                     }
                 catch (Exception)
                     {
@@ -389,6 +390,7 @@ namespace PhysicalTherapyExercises
                   {
                   if (reader.IsStartElement() && (reader.Name.ToString() == "Speaker"))
                     {
+                    id = name = description = gender = "";
                     if (reader.HasAttributes)
                       {
                       while (reader.MoveToNextAttribute())

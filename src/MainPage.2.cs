@@ -88,7 +88,7 @@ namespace PhysicalTherapyExercises
 			//Get the current start position
 			int start = exerciseEditWindow.SelectionStart;
 			//Paste the clipboard text
-			if (string.IsNullOrWhiteSpace(exerciseEditWindow.SelectedText)) exerciseEditWindow.Text = exerciseEditWindow.Text.Insert(start, clipboardText);
+			if (exerciseEditWindow.SelectionLength == 0) exerciseEditWindow.Text = exerciseEditWindow.Text.Insert(start, clipboardText);
 			else exerciseEditWindow.SelectedText = clipboardText;
 			//Move the caret to the end of the pasted text
 			exerciseEditWindow.SelectionStart = start + clipboardText.Length;

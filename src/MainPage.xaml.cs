@@ -155,7 +155,7 @@ namespace PhysicalTherapyExercises
                     exerciseSequencerList.Add(part.ExerciseName, part);
                 }
 
-                exerciseSequencerList.Modified = modified;
+                exerciseSequencerList.Modified = modified || bReindex;
                 await exerciseSequencerList.ShouldSave();
             }
             catch (Exception ex)

@@ -15,7 +15,8 @@ namespace PhysicalTherapyExercises
                 {
                     StreamingCaptureMode = StreamingCaptureMode.Audio
                 };
-                await new MediaCapture().InitializeAsync(settings);
+                using (var capture = new MediaCapture())
+                    await capture.InitializeAsync(settings);
                 return true;
             }
             catch (UnauthorizedAccessException)

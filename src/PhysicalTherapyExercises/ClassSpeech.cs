@@ -347,9 +347,10 @@ namespace PhysicalTherapyExercises
             DateTime startSpeechTime = DateTime.Now;
             synth.Voice = voiceInformation;
 
+            SpeechSynthesisStream stream = null;
+
             try
             {
-                SpeechSynthesisStream stream;
                 try
                 {
                     // Create a stream from the text. This will be played using a media element.
@@ -391,7 +392,8 @@ namespace PhysicalTherapyExercises
             }
             finally
             {
-                // We're done - release the synthesizer object.
+                // We're done - release the synthesizer and its stream.
+                stream?.Dispose();
                 synth.Dispose();
                 synth = null;
             }

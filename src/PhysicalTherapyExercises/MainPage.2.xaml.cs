@@ -261,6 +261,10 @@ namespace PhysicalTherapyExercises
                 Dictionary<string, string> exProperties = new Dictionary<string, string>();
                 exProperties.Add("ContinuousRecognition.StartAsync", ex.Message);
                 Crashes.TrackError(ex, exProperties);
+
+                // Not listening: the recognizer may be started again
+                bDoNotStartRecognizer = false;
+                return;
             }
 
             if (xbUseEnglishSpeechRecognizer.IsChecked == true)

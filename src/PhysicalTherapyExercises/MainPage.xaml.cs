@@ -130,7 +130,7 @@ namespace PhysicalTherapyExercises
                             {
                                 results += "\r\n";
                                 if (groupData.Rounds > 1)
-                                    results += $"<PT.E; [G] Round {round}>";
+                                    results += $"<PT.E; [G] Round {round}>\r\n";
                                 results += "<PT.E; Left turn.>\r\n";
                                 results += "<PT.E; [SayStart]>\r\n";
                                 for (int step = 1; step < groupData.Steps + 1; step++)

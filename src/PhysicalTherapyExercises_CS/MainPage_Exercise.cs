@@ -437,8 +437,6 @@ namespace PhysicalTherapyExercises
         }
         private void Exercise_SpeechRecognizerStartSilence(object e, Windows.UI.Xaml.RoutedEventArgs _)
         {
-            Settings.Values["tbSpeechRecognizerStartSilence"] = tbSpeechRecognizerStartSilence.Text;
-
             tbSpeechRecognizerStartSilence.Background = brushWhite;
 
             if (String.IsNullOrWhiteSpace(tbSpeechRecognizerStartSilence.Text))
@@ -467,13 +465,12 @@ namespace PhysicalTherapyExercises
                 else
                 {
                     startSilenceTimeout = (int)starttimeout;
+                    Settings.Values["tbSpeechRecognizerStartSilence"] = tbSpeechRecognizerStartSilence.Text;
                 }
             }
         }
         private void Exercise_SpeechRecognizerEndSilence(object e, Windows.UI.Xaml.RoutedEventArgs _)
         {
-            Settings.Values["tbSpeechRecognizerEndSilence"] = tbSpeechRecognizerEndSilence.Text;
-
             tbSpeechRecognizerEndSilence.Background = brushWhite;
 
             if (String.IsNullOrWhiteSpace(tbSpeechRecognizerEndSilence.Text))
@@ -502,6 +499,7 @@ namespace PhysicalTherapyExercises
                 else
                 {
                     endSilenceTimeout = (int)endtimeout;
+                    Settings.Values["tbSpeechRecognizerEndSilence"] = tbSpeechRecognizerEndSilence.Text;
                 }
             }
         }

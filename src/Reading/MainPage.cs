@@ -123,7 +123,7 @@ namespace PhysicalTherapyExercises
             //
             if (hasSpeechOptions)
             {
-                optionStartIndex = 1;
+                optionStartIndex++;
                 optionEndIndex = text.IndexOf(']', optionStartIndex);
                 //
                 if (optionEndIndex < 0)

@@ -276,7 +276,7 @@ namespace PhysicalTherapyExercises
                             case COMMAND.Hello:
                                 String helloE = sHellos[randomHello.Next(0, sHellos.Length)];
                                 appStatusBlock.Text = helloE;
-                                await Speak("PT", "E", helloE);
+                                await Speak("PT", "S", helloE);
                                 break;
                             case COMMAND.ResetExercise:
                                 appStatusBlock.Text = "El ejercicio se restablece.";
@@ -317,22 +317,22 @@ namespace PhysicalTherapyExercises
                                 break;
                             case COMMAND.FirstExercise:
                                 appStatusBlock.Text = "Te oí decir: Primer ejercicio.";
-                                await Speak("PT", "E", "Te oí decir: Primer ejercicio.");
+                                await Speak("PT", "S", "Te oí decir: Primer ejercicio.");
                                 await ExerciseFileFirst();
                                 break;
                             case COMMAND.LastExercise:
                                 appStatusBlock.Text = "Te oí decir: Último ejercicio.";
-                                await Speak("PT", "E", "Te oí decir: Último ejercicio.");
+                                await Speak("PT", "S", "Te oí decir: Último ejercicio.");
                                 await ExerciseFileLast();
                                 break;
                             case COMMAND.FirstGroup:
                                 appStatusBlock.Text = "Te oí decir: First group";
-                                await Speak("PT", "E", "Te oí decir: First group");
+                                await Speak("PT", "S", "Te oí decir: First group");
                                 await ExerciseGroupFirst();
                                 break;
                             case COMMAND.LastGroup:
                                 appStatusBlock.Text = "Te oí decir: Last group";
-                                await Speak("PT", "E", "Te oí decir: Last group");
+                                await Speak("PT", "S", "Te oí decir: Last group");
                                 await ExerciseGroupLast();
                                 break;
                             case COMMAND.PriorExercise:
@@ -357,7 +357,7 @@ namespace PhysicalTherapyExercises
                                 break;
                             case COMMAND.RepeatGroup:
                                 appStatusBlock.Text = "Te oí decir: Repetir grupo.";
-                                await Speak("PT", "E", "Te oí decir: Repetir grupo.");
+                                await Speak("PT", "S", "Te oí decir: Repetir grupo.");
                                 await ExerciseGroupRepeat();
                                 break;
                             case COMMAND.Start:

@@ -12,8 +12,12 @@ namespace Windows.Media.Capture
         public StreamingCaptureMode StreamingCaptureMode { get; set; }
     }
 
-    public sealed class MediaCapture
+    public sealed class MediaCapture : global::System.IDisposable
     {
+        public void Dispose()
+        {
+        }
+
         public IAsyncAction InitializeAsync(MediaCaptureInitializationSettings mediaCaptureInitializationSettings)
         {
             return StandIn.Async.Action(() => { });

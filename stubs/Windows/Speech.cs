@@ -58,6 +58,10 @@ namespace Windows.Media.SpeechSynthesis
 
         internal string Voice { get; }
         internal string Text { get; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public sealed class SpeechSynthesizer : IDisposable

@@ -49,7 +49,7 @@ namespace PhysicalTherapyExercises
 
 				return new[]
 				{
-					ErrorAttachmentLog.AttachmentWithText(CrashLogText, string.Format("PTE crash log {0}.txt", DateTime.Now.ToString("yyyy/MM/dd HH/mm/ss"))),
+					ErrorAttachmentLog.AttachmentWithText(CrashLogText, string.Format("PTE crash log {0}.txt", DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"))),
 				};
 			};
 

@@ -29,7 +29,7 @@ namespace PhysicalTherapyExercises
             }
             catch (Exception ex)
             {
-              await  ClassMessage.Show("Exercise", "DeleteAllExercises:\r\n" + ex.Message);
+              throw new Exception("DeleteAllExercises " + folder.Name + ":\r\n" + ex.Message);
             }
         }
    

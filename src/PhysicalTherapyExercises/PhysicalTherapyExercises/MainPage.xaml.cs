@@ -35,6 +35,7 @@ namespace PhysicalTherapyExercises
 
         private async void Help_Online(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
         {
+            bReopenHelp = true;
             SetHelpViewHeight();
             popupHelp.IsOpen = false;
             popupHelpView.IsOpen = true;

@@ -140,8 +140,7 @@ namespace PhysicalTherapyExercises
 			}
 			else
 			{
-				await ClassMessage.Show("Could not read the dictionary lines", String.Format("File: {0}", file.Name));
-				return null;
+				lines = new[] { text };
 			}
 			return lines;
 		}

@@ -101,7 +101,7 @@ namespace PhysicalTherapyExercises
 								await Task.Delay (20);
 								}
 							if (exercise.IsNew) exerciseWindowStatus.Text = "Exercise is NEW"; 
-							else exerciseWindowStatus.Text = "Select an exercise . . .";
+							else if (!exercise.IsOpened) exerciseWindowStatus.Text = "Select an exercise . . .";
 							appExerciseSequencer.IsEnabled = true;
 							UpdateSequencerStatus();			// Needed even if nothing opens 
 							}	
