@@ -181,7 +181,7 @@ namespace PhysicalTherapyExercises
 			{
 				log = log + "\r\n" + e.Exception.StackTrace;
 			}
-			Task.Run(() => { return Log(log); });
+			Task.Run(() => { return Log(log); }).Wait();	//  The app ends after this handler: the log is written first
 		}
 
 		protected override void OnLaunched(LaunchActivatedEventArgs e)
