@@ -65,13 +65,13 @@ namespace PhysicalTherapyExercises
 				return true;
 			};
 
-			Microsoft.AppCenter.Crashes.Crashes.FailedToSendErrorReport += (sender, _1) =>
+			Microsoft.AppCenter.Crashes.Crashes.FailedToSendErrorReport += (sender, e) =>
 			{
 			};
-			Microsoft.AppCenter.Crashes.Crashes.SendingErrorReport += (sender, _1) =>
+			Microsoft.AppCenter.Crashes.Crashes.SendingErrorReport += (sender, e) =>
 			{
 			};
-			Microsoft.AppCenter.Crashes.Crashes.SentErrorReport += (sender, _1) =>
+			Microsoft.AppCenter.Crashes.Crashes.SentErrorReport += (sender, e) =>
 			{
 			};
 

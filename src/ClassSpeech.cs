@@ -453,17 +453,17 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private static void MediaElement_CurrentStateChanged(object e, RoutedEventArgs _1)
+        private static void MediaElement_CurrentStateChanged(object sender, RoutedEventArgs e)
         {
             mainPage.SpeechStatus(mediaElement.CurrentState.ToString());
         }
 
-        private static void MediaElement_MediaFailed(object i, ExceptionRoutedEventArgs e)
+        private static void MediaElement_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
             mainPage.SpeechFailed(e.ErrorMessage);
         }
 
-        private static void MediaElement_MediaEnded(object e, RoutedEventArgs _1)
+        private static void MediaElement_MediaEnded(object sender, RoutedEventArgs e)
         {
             mainPage.SpeechEnded();
         }

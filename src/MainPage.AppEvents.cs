@@ -55,7 +55,7 @@ namespace PhysicalTherapyExercises
             InitializeComponent();
         }
 
-        private void App_Suspending(object i, Windows.ApplicationModel.SuspendingEventArgs e)
+        private void App_Suspending(object sender, Windows.ApplicationModel.SuspendingEventArgs e)
         {
             // Ensure that required application state is persisted here.
 
@@ -63,7 +63,7 @@ namespace PhysicalTherapyExercises
             deferral?.Complete();
         }
 
-        private void App_SizeChanged(object e, SizeChangedEventArgs _1)
+        private void App_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             ResizeExerciseWindows();
         }
@@ -145,18 +145,18 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private void App_Resuming(object e, object _1)
+        private void App_Resuming(object sender, object e)
         {
         }
 
-        private async void App_ExerciseSequencerClose(object e, object _1)
+        private async void App_ExerciseSequencerClose(object sender, object e)
         {
             // Triggered whenever the user closes the popup
 
             await exerciseSequencerList.ShouldSave();
         }
 
-        private async void App_Exit(object e, TappedRoutedEventArgs _1)
+        private async void App_Exit(object sender, TappedRoutedEventArgs e)
         {
             // Exit the application
             if (await ClassMessage.ShowYesNo("Exit \"Physical Therapy Exercises\"", "Do you want to exit?"))
@@ -167,7 +167,7 @@ namespace PhysicalTherapyExercises
             return;
         }
 
-        private void App_ExerciseFilesCommands(object e, TappedRoutedEventArgs _1)
+        private void App_ExerciseFilesCommands(object sender, TappedRoutedEventArgs e)
         {
             // Allows running commands on the exercise files
 
@@ -180,7 +180,7 @@ namespace PhysicalTherapyExercises
             popupExerciseFiles.IsOpen = true;
         }
 
-        private void App_ExercisesCommandsClose(object e, TappedRoutedEventArgs _1)
+        private void App_ExercisesCommandsClose(object sender, TappedRoutedEventArgs e)
         {
             popupExerciseFiles.IsOpen = false;
         }

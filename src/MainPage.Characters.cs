@@ -33,7 +33,7 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
     {
-        async void Exercise_SequencerEnabled(object e, RoutedEventArgs _1)
+        async void Exercise_SequencerEnabled(object sender, RoutedEventArgs e)
         {
             Settings.Values["exerciseSequencerEnabled"] = exerciseSequencerEnabled.IsChecked.Value;
 
@@ -142,22 +142,22 @@ namespace PhysicalTherapyExercises
             appExerciseSequencer.Background = brushLightYellow;
         }
 
-        async void Exercise_InstallExercises(object e, TappedRoutedEventArgs _1)
+        async void Exercise_InstallExercises(object sender, TappedRoutedEventArgs e)
         {
             InstallCurrentExercises();
         }
 
-        void Exercise_Options(object e, TappedRoutedEventArgs _1)
+        void Exercise_Options(object sender, TappedRoutedEventArgs e)
         {
             popupExerciseOptions.IsOpen = true;
         }
 
-        void Exercise_OptionsClose(object e, TappedRoutedEventArgs _1)
+        void Exercise_OptionsClose(object sender, TappedRoutedEventArgs e)
         {
             popupExerciseOptions.IsOpen = false;
         }
 
-        void Exercise_CharacterSelectChanged(object e, SelectionChangedEventArgs _1)
+        void Exercise_CharacterSelectChanged(object sender, SelectionChangedEventArgs e)
         {
             bSpeaking = false;
             characterEdit.IsChecked = false;
@@ -166,7 +166,7 @@ namespace PhysicalTherapyExercises
             CharacterSelectionChanged();
         }
 
-        void Exercise_CharacterSettings(object e, TappedRoutedEventArgs _1)
+        void Exercise_CharacterSettings(object sender, TappedRoutedEventArgs e)
         {
             characterEdit.IsChecked = false;
 
@@ -179,12 +179,12 @@ namespace PhysicalTherapyExercises
             CharacterSelectionChanged();
         }
 
-        void Exercise_CharactersClose(object e, TappedRoutedEventArgs _1)
+        void Exercise_CharactersClose(object sender, TappedRoutedEventArgs e)
         {
             popupCharacterVoices.IsOpen = false;
         }
 
-        void Exercise_VoiceSelected(object sender, TappedRoutedEventArgs _1)
+        void Exercise_VoiceSelected(object sender, TappedRoutedEventArgs e)
         {
             popupSelectVoice.IsOpen = false;
 
@@ -282,12 +282,12 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_SelectVoiceClose(object e, TappedRoutedEventArgs _1)
+        void Exercise_SelectVoiceClose(object sender, TappedRoutedEventArgs e)
         {
             popupSelectVoice.IsOpen = false;
         }
 
-        void Exercise_CharacterEdit(object e, RoutedEventArgs _1)
+        void Exercise_CharacterEdit(object sender, RoutedEventArgs e)
         {
             CharacterSelectionChanged();
 
@@ -299,7 +299,7 @@ namespace PhysicalTherapyExercises
             bSpeaking = false;
         }
 
-        void Exercise_CharacterModify(object e, TappedRoutedEventArgs _1)
+        void Exercise_CharacterModify(object sender, TappedRoutedEventArgs e)
         {
             popupCharacterVoices.IsOpen = false;
 
@@ -329,7 +329,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterNewIDChanged(object e, TextChangedEventArgs _1)
+        void Exercise_CharacterNewIDChanged(object sender, TextChangedEventArgs e)
         {
             string text = characterNewID.Text.ToUpper().Trim();
 
@@ -363,14 +363,14 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterModifyClose(object e, TappedRoutedEventArgs _1)
+        void Exercise_CharacterModifyClose(object sender, TappedRoutedEventArgs e)
         {
             popupCharacterModify.IsOpen = false;
 
             popupCharacterVoices.IsOpen = true;
         }
 
-        async void Exercise_CharacterAdd(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterAdd(object sender, TappedRoutedEventArgs e)
         {
             string text = characterNewID.Text.ToUpper().Trim();
 
@@ -416,7 +416,7 @@ namespace PhysicalTherapyExercises
             characterErrorID.Text = "added";
         }
 
-        async void Exercise_CharacterDelete(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterDelete(object sender, TappedRoutedEventArgs e)
         {
             string text = characterOldID.Text.ToUpper().Trim();
 
@@ -449,7 +449,7 @@ namespace PhysicalTherapyExercises
             characterErrorID.Text = "deleted";
         }
 
-        async void Exercise_CharacterRename(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterRename(object sender, TappedRoutedEventArgs e)
         {
             string newID = characterNewID.Text.ToUpper().Trim();
 
@@ -529,7 +529,7 @@ namespace PhysicalTherapyExercises
             characterErrorID.Text = "renamed";
         }
 
-        async void Exercise_CharacterCommit(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterCommit(object sender, TappedRoutedEventArgs e)
         {
             // Don't allow changes until the save is finished.
 
@@ -546,7 +546,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterNameChanged(object sender, TextChangedEventArgs _1)
+        void Exercise_CharacterNameChanged(object sender, TextChangedEventArgs e)
         {
             if (sender is TextBox)
             {
@@ -560,7 +560,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterDescriptionChanged(object sender, TextChangedEventArgs _1)
+        void Exercise_CharacterDescriptionChanged(object sender, TextChangedEventArgs e)
         {
             if (sender is TextBox)
             {
@@ -574,7 +574,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterGenderChanged(object sender, RoutedEventArgs _1)
+        void Exercise_CharacterGenderChanged(object sender, RoutedEventArgs e)
         {
             if (sender is RadioButton)
             {
@@ -588,7 +588,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_EnglishVoice(object e, TappedRoutedEventArgs _1)
+        void Exercise_EnglishVoice(object sender, TappedRoutedEventArgs e)
         {
             string ID = cbCharacters.SelectedItem as string;
             if (string.IsNullOrWhiteSpace(ID))
@@ -631,7 +631,7 @@ namespace PhysicalTherapyExercises
             popupSelectVoice.IsOpen = true;
         }
 
-        async void Exercise_CharacterEnglishSpeak(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterEnglishSpeak(object sender, TappedRoutedEventArgs e)
         {
             if (bSpeaking)
             {
@@ -683,7 +683,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterEnglishSampleChanged(object e, TextChangedEventArgs _1)
+        void Exercise_CharacterEnglishSampleChanged(object sender, TextChangedEventArgs e)
         {
             if (CharacterSampleTextChanged("E", characterEnglishSample.Text))
             {
@@ -692,7 +692,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_SpanishVoice(object e, TappedRoutedEventArgs _1)
+        void Exercise_SpanishVoice(object sender, TappedRoutedEventArgs e)
         {
             string ID = cbCharacters.SelectedItem as string;
 
@@ -735,7 +735,7 @@ namespace PhysicalTherapyExercises
             popupSelectVoice.IsOpen = true;
         }
 
-        async void Exercise_CharacterSpanishSpeak(object e, TappedRoutedEventArgs _1)
+        async void Exercise_CharacterSpanishSpeak(object sender, TappedRoutedEventArgs e)
         {
             if (bSpeaking)
             {
@@ -787,7 +787,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        void Exercise_CharacterSpanishSampleChanged(object e, TextChangedEventArgs _1)
+        void Exercise_CharacterSpanishSampleChanged(object sender, TextChangedEventArgs e)
         {
             if (CharacterSampleTextChanged("S", characterSpanishSample.Text))
             {

@@ -448,7 +448,7 @@ namespace PhysicalTherapyExercises
                 case "appExit": ((UIElement)target).Tapped += App_Exit; break;
                 case "menuReopenExercise": ((MenuFlyoutItem)target).Click += async (sender, e) => await ResetOpenExerciseClicked(); break;
                 case "menuSpeechRecognitionTest": ((MenuFlyoutItem)target).Click += async (sender, e) => await OpenStandardExercise(); break;
-                case "menuCharacterVoiceTest": ((MenuFlyoutItem)target).Click += async (sender, e) => await Exercise_MenuFlyoutClick(sender, e); break;
+                case "menuCharacterVoiceTest": ((MenuFlyoutItem)target).Click += async (sender, e) => await MenuFlyoutCharacterVoiceTest_Click(sender, e); break;
                 case "menuUseNoSpeechRecognizer": ((MenuFlyoutItem)target).Click += MenuFlyoutUseNoSpeechRecognizer_Click; break;
                 case "menuAbout": ((MenuFlyoutItem)target).Click += MenuFlyoutAbout_Click; break;
 

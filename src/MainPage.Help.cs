@@ -33,7 +33,7 @@ namespace PhysicalTherapyExercises
         ClassExercise exercise;
         bool bReopenHelp;
 
-        private async void Help_Online(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_Online(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             bReopenHelp = true;
             SetHelpViewHeight();
@@ -44,7 +44,7 @@ namespace PhysicalTherapyExercises
             helpWebView.Navigate(new Uri("http://help.example/PhysicalTherapyExercises/PhysicalTherapyExercises-Help/Topics/Content.html"));
         }
 
-        private async void Help_Content(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_Content(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("Content");
         }
@@ -67,7 +67,7 @@ namespace PhysicalTherapyExercises
             return JsonValue.CreateStringValue(properties.DateModified.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:sszzz"));
         }
 
-        private async void Help_About(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_About(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             try
             {
@@ -106,7 +106,7 @@ namespace PhysicalTherapyExercises
                 await about.ShowAsync();
             }
         }
-        private void Help_NavigateForward(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Help_NavigateForward(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             if (helpWebView.CanGoForward)
             {
@@ -114,7 +114,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private void Help_NavigateBack(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Help_NavigateBack(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             if (helpWebView.CanGoBack)
             {
@@ -122,40 +122,40 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private void Help_RefreshPage(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Help_RefreshPage(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             helpWebView.Refresh();
             helpBack.IsEnabled = helpWebView.CanGoBack;
             helpForward.IsEnabled = helpWebView.CanGoForward;
         }
 
-        private void Help_Close(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Help_Close(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             popupHelp.IsOpen = false;
         }
 
-        private void Help_ViewClose(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Help_ViewClose(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             popupHelpView.IsOpen = false;
             popupHelp.IsOpen = bReopenHelp;
         }
 
-        private void HelpWebView_LoadCompleted(object e, NavigationEventArgs _1)
+        private void HelpWebView_LoadCompleted(object sender, NavigationEventArgs e)
         {
             helpStatus.Text = "WebView load completed";
         }
 
-        private void HelpWebView_Loaded(object e, RoutedEventArgs _1)
+        private void HelpWebView_Loaded(object sender, RoutedEventArgs e)
         {
             helpStatus.Text = "WebView loaded";
         }
 
-        private void HelpWebView_Loading(FrameworkElement e, object args)
+        private void HelpWebView_Loading(FrameworkElement sender, object args)
         {
             helpStatus.Text = "WebView loading";
         }
 
-        private void HelpWebView_UnviewableContentIdentified(WebView e, WebViewUnviewableContentIdentifiedEventArgs args)
+        private void HelpWebView_UnviewableContentIdentified(WebView sender, WebViewUnviewableContentIdentifiedEventArgs args)
         {
             helpStatus.Text = "WebView unviewable content identified";
         }
@@ -170,12 +170,12 @@ namespace PhysicalTherapyExercises
             helpStatus.Text = "WebView unsafe content warning identified";
         }
 
-        private void HelpWebView_Unloaded(object e, RoutedEventArgs _1)
+        private void HelpWebView_Unloaded(object sender, RoutedEventArgs e)
         {
             helpStatus.Text = "WebView unloaded";
         }
 
-        private void HelpWebView_Tapped(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void HelpWebView_Tapped(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             helpStatus.Text = "WebView tapped";
         }
@@ -190,7 +190,7 @@ namespace PhysicalTherapyExercises
             helpStatus.Text = "WebView content loading";
         }
 
-        private void HelpWebView_SizeChanged(object e, Windows.UI.Xaml.SizeChangedEventArgs _1)
+        private void HelpWebView_SizeChanged(object sender, Windows.UI.Xaml.SizeChangedEventArgs e)
         {
             helpStatus.Text = "WebView size changed";
         }
@@ -201,7 +201,7 @@ namespace PhysicalTherapyExercises
             helpStatus.Text = "WebView navigation started: " + helpWebView.DocumentTitle;
         }
 
-        private void HelpWebView_NavigationFailed(object i, WebViewNavigationFailedEventArgs e)
+        private void HelpWebView_NavigationFailed(object sender, WebViewNavigationFailedEventArgs e)
         {
             helpStatus.Text = "WebView navigation failed: " + e.WebErrorStatus.ToString();
         }
@@ -219,71 +219,71 @@ namespace PhysicalTherapyExercises
 
 
 
-        private async void Help_SynthesizerSettings(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_SynthesizerSettings(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The text-to-speech settings", false);
         }
 
-        private async void Help_RecognizerSettings(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_RecognizerSettings(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The speech recognition settings", false);
         }
 
-        private async void Help_CharacterVoiceProsody(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_CharacterVoiceProsody(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The character voice prosody form", false);
         }
 
-        private async void Help_CharacterModify(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_CharacterModify(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The character modify form", false);
         }
-        private async void Help_ExerciseCommands(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_ExerciseCommands(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The exercise file commands", false);
         }
 
-        private async void Help_ExerciseOptions(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_ExerciseOptions(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The exercise options", false);
         }
 
-        private async void Help_InstalledVoices(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_InstalledVoices(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("How to install voices", false);
         }
 
-        private async void Help_SelectVoice(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_SelectVoice(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The select voice form", false);
         }
 
-        private async void Help_Characters(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_Characters(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The character voices", false);
         }
 
-        private async void Help_CreateExercises(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_CreateExercises(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("Create exercises", false);
         }
 
-        private async void Help_GroupData(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_GroupData(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("Exercise group data", false);
         }
 
-        private async void Help_CustomGroupData(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_CustomGroupData(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("Custom exercise data", false);
         }
 
-        private async void Help_ExerciseSequencer(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_ExerciseSequencer(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The exercise sequencer", false);
         }
 
-        private async void Help_LogFile(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Help_LogFile(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await ShowTopic("The log-file", false);
         }

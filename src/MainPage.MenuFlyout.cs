@@ -174,7 +174,7 @@ namespace PhysicalTherapyExercises {
 			}
 		}
 
-		private async Task Exercise_MenuFlyoutClick(object sender, RoutedEventArgs e) {
+		private async Task MenuFlyoutCharacterVoiceTest_Click(object sender, RoutedEventArgs e) {
 			try {
 				StorageFile file;
 				file = await this.exercisesFolder.GetFileAsync("Character Voice Test.exercise");

@@ -119,19 +119,19 @@ namespace PhysicalTherapyExercises {
          return false;
       }
 
-      private void Exercise_RecognizerSettings(object e, TappedRoutedEventArgs _) {
+      private void Exercise_RecognizerSettings(object sender, TappedRoutedEventArgs e) {
          popupRecognizerSettings.IsOpen = true;
       }
 
-      private void Exercise_RecognizerSettingsClose(object e, TappedRoutedEventArgs _) {
+      private void Exercise_RecognizerSettingsClose(object sender, TappedRoutedEventArgs e) {
          popupRecognizerSettings.IsOpen = false;
       }
 
-      private void Exercise_SynthesizerSettings(object e, TappedRoutedEventArgs _) {
+      private void Exercise_SynthesizerSettings(object sender, TappedRoutedEventArgs e) {
          popupSynthesizerSettings.IsOpen = true;
       }
 
-      private void Exercise_SynthesizerSettingsClose(object e, TappedRoutedEventArgs _) {
+      private void Exercise_SynthesizerSettingsClose(object sender, TappedRoutedEventArgs e) {
          popupSynthesizerSettings.IsOpen = false;
       }
 

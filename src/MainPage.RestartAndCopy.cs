@@ -11,7 +11,7 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
     {
-        async Task onClickRestartProgram(object self, RoutedEventArgs e)
+        async Task onClickRestartProgram(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -41,7 +41,7 @@ namespace PhysicalTherapyExercises
     {
         // Exercise Sequencer methods
 
-        private async void App_ExerciseSequencerOpen(object e, TappedRoutedEventArgs _)
+        private async void App_ExerciseSequencerOpen(object sender, TappedRoutedEventArgs e)
         {
             if (popupExerciseSequencer.IsOpen) { return; }
 
@@ -106,7 +106,7 @@ namespace PhysicalTherapyExercises
 
 // https://learn.microsoft.com/en-us/windows/apps/design/input/scroll-into-view-xaml#scroll-an-item-into-view-xaml-and-c
 
-        private async void App_ExerciseSequencerClose(object e, TappedRoutedEventArgs _)
+        private async void App_ExerciseSequencerClose(object sender, TappedRoutedEventArgs e)
         {
             await ExerciseSequencerClose();
         }
@@ -173,30 +173,30 @@ namespace PhysicalTherapyExercises
 
         // Help event handler methods
 
-        private void App_Help(object e, TappedRoutedEventArgs _)
+        private void App_Help(object sender, TappedRoutedEventArgs e)
         {
             popupHelp.IsOpen = true;
         }
 
-        private async void App_LogFile(object e, TappedRoutedEventArgs _)
+        private async void App_LogFile(object sender, TappedRoutedEventArgs e)
         {
             await ShowLogFile();
         }
 
         // Disclaimer event handler methods
 
-        private void App_Disclaimer(object e, TappedRoutedEventArgs _)
+        private void App_Disclaimer(object sender, TappedRoutedEventArgs e)
         {
             popupDisclaimer.IsOpen = true;
         }
 
-        private void Disclaimer_Accept(object e, RoutedEventArgs _)
+        private void Disclaimer_Accept(object sender, RoutedEventArgs e)
         {
             Settings.Values["showDisclaimer"] = false;
             popupDisclaimer.IsOpen = false;
         }
 
-        private void Disclaimer_Reject(object e, RoutedEventArgs _)
+        private void Disclaimer_Reject(object sender, RoutedEventArgs e)
         {
             Settings.Values["showDisclaimer"] = null;
             popupDisclaimer.IsOpen = false;

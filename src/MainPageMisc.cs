@@ -5,7 +5,7 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage
     {
-        private void Current_UnhandledException(object i, Windows.UI.Xaml.UnhandledExceptionEventArgs e)
+        private void Current_UnhandledException(object sender, Windows.UI.Xaml.UnhandledExceptionEventArgs e)
         {
             string text = string.Format("MainPage Unhandled Exception:\r\n{0}", e.Message);
 
@@ -18,7 +18,7 @@ namespace PhysicalTherapyExercises
             Task.Run(() => App.Log(text));
         }
 
-        private async void Synthesizer_ListInstalledVoices(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Synthesizer_ListInstalledVoices(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             // Indicate we opened the installed voices
             popupInstalledVoices.IsOpen = true;
@@ -36,13 +36,13 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private void Synthesizer_ListInstalledVoicesClose(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private void Synthesizer_ListInstalledVoicesClose(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             // Indicate we closed the installed voices
             popupInstalledVoices.IsOpen = false;
         }
 
-        private async void Synthesizer_OpenCharacterVoiceTest(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Synthesizer_OpenCharacterVoiceTest(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await OpenCharacterVoiceTest();
         }

@@ -21,7 +21,7 @@ namespace PhysicalTherapyExercises
                 await ClassMessage.Show("The continuous recognizer encountered an error", $"{method}:\r\n{text}");
         }
 
-        private async void Recognizer_Reset(object sender, TappedRoutedEventArgs _1)
+        private async void Recognizer_Reset(object sender, TappedRoutedEventArgs e)
         {
             // Restart button handler for the speech recognizer
 
@@ -221,7 +221,7 @@ namespace PhysicalTherapyExercises
             await UpdateProcessingDisplay(true);
         }
 
-        private void Recognizer_SayStartPauseSecondsChanged(object e, Windows.UI.Xaml.Controls.SelectionChangedEventArgs _1)
+        private void Recognizer_SayStartPauseSecondsChanged(object sender, Windows.UI.Xaml.Controls.SelectionChangedEventArgs e)
         {
             // User wants to changed the time in recognizer mode.
 
@@ -229,7 +229,7 @@ namespace PhysicalTherapyExercises
             iSayStartPauseSeconds = (int)cbSayStartPauseSeconds.SelectedItem;
         }
 
-        private async void Recognizer_OpenRecognizerTest(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _1)
+        private async void Recognizer_OpenRecognizerTest(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             await OpenRecognizerTest();
         }

@@ -89,7 +89,7 @@ namespace PhysicalTherapyExercises
             return;
         }
 
-        private void App_Unloaded(object e, RoutedEventArgs _1)
+        private void App_Unloaded(object sender, RoutedEventArgs e)
         {
         }
     }

@@ -24,7 +24,7 @@ namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
     {
-        private void Exercise_EditCopy(object e, TappedRoutedEventArgs _)
+        private void Exercise_EditCopy(object sender, TappedRoutedEventArgs e)
         {
             if (String.IsNullOrWhiteSpace(exerciseEditWindow.SelectedText)) return;
 
@@ -32,7 +32,7 @@ namespace PhysicalTherapyExercises
             _package.SetText(exerciseEditWindow.SelectedText);
             Clipboard.SetContent(_package);
         }
-        private async void Exercise_EditPaste(object e, TappedRoutedEventArgs _)
+        private async void Exercise_EditPaste(object sender, TappedRoutedEventArgs e)
         {
             if (exerciseEditWindow.IsReadOnly)
             {
@@ -46,7 +46,7 @@ namespace PhysicalTherapyExercises
 
             ExerciseEditWindowPaste();
         }
-        private void Exercise_EnglishProsody(object e, TappedRoutedEventArgs _)
+        private void Exercise_EnglishProsody(object sender, TappedRoutedEventArgs e)
         {
        /*  return if no character name selected  */
 
@@ -68,7 +68,7 @@ namespace PhysicalTherapyExercises
             }
         }
 
-        private void Exercise_SpanishProsody(object e, TappedRoutedEventArgs _)
+        private void Exercise_SpanishProsody(object sender, TappedRoutedEventArgs e)
         {
         /*  return if no character name selected  */
 
@@ -91,7 +91,7 @@ namespace PhysicalTherapyExercises
         }
 /*      Exercise_ProsodyClose                                                           */
 
-        private void Exercise_ProsodyClose(object e, TappedRoutedEventArgs _)
+        private void Exercise_ProsodyClose(object sender, TappedRoutedEventArgs e)
         {
             this.popupCharacterVoices.IsOpen = true;
             this.popupProsodyEnglish.IsOpen = false;
@@ -285,9 +285,9 @@ namespace PhysicalTherapyExercises
         /// <summary>
         /// Executed when the exercise edit window text is modified or loaded by code.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private void Exercise_TextChanged(object e, Windows.UI.Xaml.Controls.TextChangedEventArgs _)
+        private void Exercise_TextChanged(object sender, Windows.UI.Xaml.Controls.TextChangedEventArgs e)
         {
             bool modified = false;
 
@@ -378,17 +378,17 @@ namespace PhysicalTherapyExercises
                 exerciseEditCut.Visibility = Visibility.Visible;
             }
         }
-        private void Exercise_UseEnglishSynthesizers(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercise_UseEnglishSynthesizers(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             Settings.Values["xbUseEnglishSpeechSynthesizers"] = xbUseEnglishSpeechSynthesizers.IsChecked;
             this.ShouldUseSynthesizers();
         }
-        private void Exercise_UseSpanishSynthesizers(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercise_UseSpanishSynthesizers(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             Settings.Values["xbUseSpanishSpeechSynthesizers"] = xbUseSpanishSpeechSynthesizers.IsChecked;
             this.ShouldUseSynthesizers();
         }
-        private async void Exercise_UseEnglishRecognizer(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Exercise_UseEnglishRecognizer(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             if (xbUseEnglishSpeechRecognizer.IsChecked.Value)
             {
@@ -402,7 +402,7 @@ namespace PhysicalTherapyExercises
                 await this.ShouldUseRecognizers();
             }
         }
-        private async void Exercise_UseSpanishRecognizer(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Exercise_UseSpanishRecognizer(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             if (xbUseSpanishSpeechRecognizer.IsChecked.Value)
             {
@@ -416,7 +416,7 @@ namespace PhysicalTherapyExercises
                 await this.ShouldUseRecognizers();
             }
         }
-        private async void Exercise_UseNoRecognizer(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private async void Exercise_UseNoRecognizer(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             Settings.Values["xbUseEnglishSpeechRecognizer"] = false;
             Settings.Values["xbUseSpanishSpeechRecognizer"] = false;
@@ -427,15 +427,15 @@ namespace PhysicalTherapyExercises
 
             await this.ShouldUseRecognizers();
         }
-        private void Exercise_IgnoreSayStart(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercise_IgnoreSayStart(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             Settings.Values["xbIgnoreSayStart"] = xbIgnoreSayStart.IsChecked.Value;
         }
-        private void Exercie_SkipInstructions(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercie_SkipInstructions(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             this.Execise_SkipInstructions();
         }
-        private void Exercise_SpeechRecognizerStartSilence(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercise_SpeechRecognizerStartSilence(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             tbSpeechRecognizerStartSilence.Background = brushWhite;
 
@@ -469,7 +469,7 @@ namespace PhysicalTherapyExercises
                 }
             }
         }
-        private void Exercise_SpeechRecognizerEndSilence(object e, Windows.UI.Xaml.RoutedEventArgs _)
+        private void Exercise_SpeechRecognizerEndSilence(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
             tbSpeechRecognizerEndSilence.Background = brushWhite;
 
@@ -503,7 +503,7 @@ namespace PhysicalTherapyExercises
                 }
             }
         }
-        private void Exercise_WhatCanISayClose(object e, Windows.UI.Xaml.Input.TappedRoutedEventArgs _)
+        private void Exercise_WhatCanISayClose(object sender, Windows.UI.Xaml.Input.TappedRoutedEventArgs e)
         {
             popupWhatCanISay.IsOpen = false;
             ClassSpeech.Stop();
@@ -575,9 +575,9 @@ namespace PhysicalTherapyExercises
 /// <summary>
 /// Called when a new exercise sequence file is created.
 /// </summary>
+/// <param name="sender"></param>
 /// <param name="e"></param>
-/// <param name="_"></param>
-        private async void Exercise_SequencerFileNew(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerFileNew(object sender, RoutedEventArgs e)
         {
             await exerciseSequencerList.FileNew();
 
@@ -591,9 +591,9 @@ namespace PhysicalTherapyExercises
         /// <summary>
         /// Called when an exercise sequence file is opened.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private async void Exercise_SequencerFileOpen(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerFileOpen(object sender, RoutedEventArgs e)
         {
             await OpenExerciseSequencerList();
         }
@@ -602,9 +602,9 @@ namespace PhysicalTherapyExercises
         /// <summary>
         /// Called when an exercise sequence file is saved.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private async void Exercise_SequencerFileSave(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerFileSave(object sender, RoutedEventArgs e)
         {
             await exerciseSequencerList.FileSave();
         }
@@ -613,9 +613,9 @@ namespace PhysicalTherapyExercises
         /// <summary>
         /// Called when an exercise sequence file is saved under a new name.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private async void Exercise_SequencerFileSaveAs(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerFileSaveAs(object sender, RoutedEventArgs e)
         {
             string s = await exerciseSequencerList.FileSaveAs();
 
@@ -624,11 +624,11 @@ namespace PhysicalTherapyExercises
 /*      Exercise_SequencerFileClose                                                 */
 
 /// <summary>
+/// <param name="sender"></param>
 /// Called when an exercise sequence file is closed.
 /// </summary>
 /// <param name="e"></param>
-/// <param name="_"></param>
-        private async void Exercise_SequencerFileClose(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerFileClose(object sender, RoutedEventArgs e)
         {
             bool yeschanges = exerciseSequencerList.Modified;
 
@@ -646,11 +646,11 @@ namespace PhysicalTherapyExercises
 /*      Exercise_SequencerUncheckAll                                                */
 
         /// <summary>
+        /// <param name="sender"></param>
         /// Called when the check box items in the exercise sequence file are unchecked.
         /// </summary>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private async void Exercise_SequencerUncheckAll(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerUncheckAll(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -687,22 +687,22 @@ namespace PhysicalTherapyExercises
 /*      Exercise_SequencerAdd                                                       */
 
         /// <summary>
+        /// <param name="sender"></param>
         /// Called when a new exercise has to be added in the exercise file.
         /// </summary>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private void Exercise_SequencerAdd(object e, RoutedEventArgs _)
+        private void Exercise_SequencerAdd(object sender, RoutedEventArgs e)
         {
             ExerciseSequencerOpen();
         }
 /*      Exercise_SequencerRemove                                                    */
 
         /// <summary>
+        /// <param name="sender"></param>
         /// Called when an exercise is removed from the exercise sequence file.
         /// </summary>
         /// <param name="e"></param>
-        /// <param name="_"></param>
-        private async void Exercise_SequencerRemove(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerRemove(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -738,11 +738,11 @@ namespace PhysicalTherapyExercises
 /*      Exercise_SequencerClear                                                     */
 
 /// <summary>
+/// <param name="sender"></param>
 /// Called when all the exercises are cleared from the exercise sequence file.
 /// </summary>
 /// <param name="e"></param>
-/// <param name="_"></param>
-        private async void Exercise_SequencerClear(object e, RoutedEventArgs _)
+        private async void Exercise_SequencerClear(object sender, RoutedEventArgs e)
         {
             if (await ClassMessage.ShowYesNo("Clear the exercise sequencer list", "Do you really want to remove all exercises?"))
             {
