@@ -42,7 +42,7 @@ namespace PhysicalTherapyExercises
           writer.WriteAttributeString("name", voiceData.Voice.DisplayName);
           }
 
-      writer.WriteAttributeString("volume", voiceData.Volumn.ToString());
+      writer.WriteAttributeString("volume", voiceData.Volume.ToString());
       writer.WriteAttributeString("pitch", voiceData.Pitch.ToString());
       writer.WriteAttributeString("rate", voiceData.Rate.ToString());
       writer.WriteAttributeString("sample", voiceData.Text);
@@ -437,7 +437,7 @@ namespace PhysicalTherapyExercises
                     string sample = "";
                     string voiceName = "";
                     string language = "";
-                    int volumn = 6;
+                    int volume = 6;
                     int pitch = 5;
                     int rate = 6/2;
                     while (reader.Read())
@@ -459,7 +459,7 @@ namespace PhysicalTherapyExercises
                               }
                             else if(reader.Name.ToUpper()=="VOLUME")
                               {
-                              volumn = Convert.ToInt32(reader.Value);
+                              volume = Convert.ToInt32(reader.Value);
                               }
                             else if (reader.Name.ToUpper() == "PITCH")
                               {
@@ -497,10 +497,10 @@ namespace PhysicalTherapyExercises
 
                           if (voiceData != null)
                             {
-                            if (volumn < 0)
-                                volumn = 0;
-                            else if (volumn > 6)
-                                volumn = 6;
+                            if (volume < 0)
+                                volume = 0;
+                            else if (volume > 6)
+                                volume = 6;
 
                             if (pitch < 0)
                                 pitch = 0;
@@ -516,7 +516,7 @@ namespace PhysicalTherapyExercises
 
                             voiceData.Voice = voice;
                             voiceData.Text = sample;
-                            voiceData.Volumn = volumn;
+                            voiceData.Volume = volume;
                             voiceData.Pitch = pitch;
                             voiceData.Rate = rate;
                             }

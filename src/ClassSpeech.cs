@@ -243,7 +243,7 @@ namespace PhysicalTherapyExercises
             string st = "";
             int rate = vd.Rate;
             int pitch = vd.Pitch;
-            int volume = vd.Volumn;
+            int volume = vd.Volume;
 
             int speechVolume = 0;
             int speechPitch = 0;

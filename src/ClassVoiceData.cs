@@ -6,7 +6,7 @@ namespace PhysicalTherapyExercises
 	{
 		public VoiceInformation Voice { get; set; } // The installed voice
 		public string Text { get; set; } = ""; // The sample text
-		public int Volumn { get; set; } = 6; // Volume 0 to 6
+		public int Volume { get; set; } = 6; // Volume 0 to 6
 		public int Pitch { get; set; } = 5; // Pitch 0 to 5
 		public int Rate { get; set; } = 3; // Rate 0 to 3
 	}

@@ -455,7 +455,7 @@ namespace PhysicalTherapyExercises
                 // The crash report, the log file and the disclaimer
                 case "crashReportShow": ((ButtonBase)target).Click += Crash_ReportShow; break;
                 case "crashReportSend": ((ButtonBase)target).Click += Crash_ReportSend; break;
-                case "crashReportAlwaysSend": ((ButtonBase)target).Click += Crash_ReportAlwaySend; break;
+                case "crashReportAlwaysSend": ((ButtonBase)target).Click += Crash_ReportAlwaysSend; break;
                 case "crashReportDoNotSend": ((ButtonBase)target).Click += Crash_ReportDoNotSend; break;
                 case "logFileClose": ((UIElement)target).Tapped += Crash_ReportClose; break;
                 case "disclaimerAccept": ((ButtonBase)target).Click += Disclaimer_Accept; break;
@@ -503,7 +503,7 @@ namespace PhysicalTherapyExercises
                 case "exerciseCommandsClose": ((UIElement)target).Tapped += App_ExercisesCommandsClose; break;
                 case "exerciseEditWindow": ((TextBox)target).TextChanged += Exercise_TextChanged; break;
                 case "xbUseCustomExercises": ((ButtonBase)target).Click += Exercise_UseCustomExercises; break;
-                case "skipInstructions": ((ButtonBase)target).Click += Exercie_SkipInstructions; break;
+                case "skipInstructions": ((ButtonBase)target).Click += Exercise_SkipInstructions; break;
                 case "exerciseCreateExercisesOpen": ((ButtonBase)target).Click += Exercise_CreateExercisesOpen; break;
                 case "exerciseOptionsClose": ((UIElement)target).Tapped += Exercise_OptionsClose; break;
 

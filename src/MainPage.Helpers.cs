@@ -132,7 +132,7 @@ namespace PhysicalTherapyExercises
             xbUseNoSpeechRecognizer.IsChecked = true;
         }
 
-        private void Execise_SkipInstructions()
+        private void ShouldSkipInstructions()
         {
             if (skipInstructions.IsChecked.Value)
             {
@@ -638,7 +638,7 @@ namespace PhysicalTherapyExercises
             await CrashReportClear();
         }
 
-        private async void Crash_ReportAlwaySend(object sender, RoutedEventArgs e)
+        private async void Crash_ReportAlwaysSend(object sender, RoutedEventArgs e)
         {
             Crashes.NotifyUserConfirmation(UserConfirmation.AlwaysSend);
             await CrashReportClear();

@@ -37,8 +37,8 @@ namespace PhysicalTherapyExercises {
          if(data != null) {
             if(voiceID == "E") {
                if(vpr == "V") {
-                  if(data.EnglishVoice.Volumn != value) {
-                     data.EnglishVoice.Volumn = value;
+                  if(data.EnglishVoice.Volume != value) {
+                     data.EnglishVoice.Volume = value;
                      return true;
                   }
                } else if(vpr == "P") {
@@ -54,8 +54,8 @@ namespace PhysicalTherapyExercises {
                }
             } else if(voiceID == "S") {
                if(vpr == "V") {
-                  if(data.SpanishVoice.Volumn != value) {
-                     data.SpanishVoice.Volumn = value;
+                  if(data.SpanishVoice.Volume != value) {
+                     data.SpanishVoice.Volume = value;
                      return true;
                   }
                } else if(vpr == "P") {

@@ -109,7 +109,7 @@ namespace PhysicalTherapyExercises
             speechRecognizer.Timeouts.BabbleTimeout = TimeSpan.FromMilliseconds(babbleTimeout);
 
             speechRecognizer.RecognitionQualityDegrading += Recognizer_QualityDegrading;
-            speechRecognizer.HypothesisGenerated += Recognizer_Hypothisis;
+            speechRecognizer.HypothesisGenerated += Recognizer_Hypothesis;
             speechRecognizer.StateChanged += Recognizer_StateChanged;
 
             List<string> recChoices = new List<string>();

@@ -234,13 +234,13 @@ namespace PhysicalTherapyExercises
             await OpenRecognizerTest();
         }
 
-        private async void Recognizer_Hypothisis(SpeechRecognizer e, SpeechRecognitionHypothesisGeneratedEventArgs args)
+        private async void Recognizer_Hypothesis(SpeechRecognizer sender, SpeechRecognitionHypothesisGeneratedEventArgs args)
         {
             // Recognition Handler after recognizer.HypothesisGenerated is Partial
 
-            String hypothis = args.Hypothesis.Text;
+            String hypothesis = args.Hypothesis.Text;
 
-            await SetRecognizerHypothesis(hypothis);
+            await SetRecognizerHypothesis(hypothesis);
         }
 
         private async Task<bool> CommandRecognitionRetry(SpeechRecognitionResult result, SpeechRecognitionResultStatus resultStatus, String resultText)

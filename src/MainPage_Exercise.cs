@@ -60,7 +60,7 @@ namespace PhysicalTherapyExercises
             {
 /*              set english sliders                                                 */
 
-                prosodyEnglishVolume.Value = (double)cd.EnglishVoice.Volumn;
+                prosodyEnglishVolume.Value = (double)cd.EnglishVoice.Volume;
                 prosodyEnglishPitch.Value = (double)cd.EnglishVoice.Pitch;
                 prosodyEnglishRate.Value = (double)cd.EnglishVoice.Rate;
 
@@ -82,7 +82,7 @@ namespace PhysicalTherapyExercises
             {
                 // set spanish sliders
 
-                prosodySpanishVolume.Value = (double)cd.SpanishVoice.Volumn;
+                prosodySpanishVolume.Value = (double)cd.SpanishVoice.Volume;
                 prosodySpanishPitch.Value = (double)cd.SpanishVoice.Pitch;
                 prosodySpanishRate.Value = (double)cd.SpanishVoice.Rate;
 
@@ -431,9 +431,9 @@ namespace PhysicalTherapyExercises
         {
             Settings.Values["xbIgnoreSayStart"] = xbIgnoreSayStart.IsChecked.Value;
         }
-        private void Exercie_SkipInstructions(object sender, Windows.UI.Xaml.RoutedEventArgs e)
+        private void Exercise_SkipInstructions(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
-            this.Execise_SkipInstructions();
+            this.ShouldSkipInstructions();
         }
         private void Exercise_SpeechRecognizerStartSilence(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
