@@ -153,32 +153,32 @@ namespace PhysicalTherapyExercises
 
       try
         {
-        foreach (StorageFolder folder1 in folders)
+        foreach (StorageFolder sourceFolder in folders)
             {
-            string path = folder1.Path.Replace(exercisesFolder.Path, folder.Path);
+            string path = sourceFolder.Path.Replace(exercisesFolder.Path, folder.Path);
             try
               {
               await ClassCharacterVoices.CreateDirectory(path);
               }
             catch (Exception e)
               {
-              throw new Exception("InstallExercises installationFolder create directory:\r\n" + folder1 + "\r\n" + e.Message);
+              throw new Exception("InstallExercises installationFolder create directory:\r\n" + sourceFolder + "\r\n" + e.Message);
               }
 
             try
               {
-              StorageFolder folder0;
+              StorageFolder targetFolder;
 
-              if ((folder0 = await Windows.Storage.StorageFolder.GetFolderFromPathAsync(path))!=null)
+              if ((targetFolder = await Windows.Storage.StorageFolder.GetFolderFromPathAsync(path))!=null)
                   {
                   try
                       {
-                      IReadOnlyList<StorageFile> files = await folder1.GetFilesAsync();
+                      IReadOnlyList<StorageFile> files = await sourceFolder.GetFilesAsync();
                       foreach(var f in files)
                           {
                           try
                               {
-                              await f.CopyAsync(folder0);
+                              await f.CopyAsync(targetFolder);
                               }
                           catch (Exception e1)
                               {
@@ -210,7 +210,7 @@ namespace PhysicalTherapyExercises
 
                               try
                                   {
-                                  await f.CopyAsync(folder0, f.Name, NameCollisionOption.ReplaceExisting);
+                                  await f.CopyAsync(targetFolder, f.Name, NameCollisionOption.ReplaceExisting);
                                   }
                               catch (Exception e2)
                                   {
@@ -229,13 +229,13 @@ namespace PhysicalTherapyExercises
                       }
                   catch (Exception e)
                       {
-                      throw new Exception("InstallExercises installationFolder files:\r\n" + folder1 + "\r\n" + e.Message);
+                      throw new Exception("InstallExercises installationFolder files:\r\n" + sourceFolder + "\r\n" + e.Message);
                       }
                   }
               }
             catch(Exception e)
               {
-              throw new Exception("InstallExercises installationFolder folder:\r\n" + folder1 + "\r\n" + e.Message);
+              throw new Exception("InstallExercises installationFolder folder:\r\n" + sourceFolder + "\r\n" + e.Message);
               }
             }
         }
@@ -305,8 +305,6 @@ namespace PhysicalTherapyExercises
           {
           throw new Exception(string.Format("ClassCharacterVoices.FileOpen 'Desktop.voices'\r\n{0}", e.Message));
           }
-
-        ClassExercise ex = new ClassExercise();
 
         string s;
         try
@@ -388,7 +386,7 @@ namespace PhysicalTherapyExercises
                 {
                 while (reader.Read())
                   {
-                  if (reader.IsStartElement() && (reader.Name.ToString() == "Speaker"))
+                  if (reader.IsStartElement() && (reader.Name == "Speaker"))
                     {
                     id = name = description = gender = "";
                     if (reader.HasAttributes)
@@ -442,14 +440,14 @@ namespace PhysicalTherapyExercises
                     int rate = 6/2;
                     while (reader.Read())
                       {
-                      if ((reader.Name.ToString().ToUpper() == "SPEAKER") && (reader.NodeType == XmlNodeType.EndElement))
+                      if ((reader.Name.ToUpper() == "SPEAKER") && (reader.NodeType == XmlNodeType.EndElement))
                         {
                         break;
                         }
 
                       if(reader.IsStartElement())
                         {
-                        if ((reader.Name.ToString().ToUpper() == "VOICE")  && reader.HasAttributes)
+                        if ((reader.Name.ToUpper() == "VOICE")  && reader.HasAttributes)
                           {
                           while(reader.MoveToNextAttribute())
                             {
@@ -605,18 +603,14 @@ namespace PhysicalTherapyExercises
           writer.WriteAttributeString("description", characterData.Description);
           writer.WriteAttributeString("gender", characterData.Gender);
 
-          ClassVoiceData voiceData ;
-
           if(characterData.EnglishVoice != null)
             {
-            voiceData = characterData.EnglishVoice;
-            WriteVoiceData(writer, voiceData);
+            WriteVoiceData(writer, characterData.EnglishVoice);
             }
 
           if(characterData.SpanishVoice != null)
             {
-            voiceData = characterData.SpanishVoice;
-            WriteVoiceData(writer, voiceData);
+            WriteVoiceData(writer, characterData.SpanishVoice);
             }
 
           writer.WriteEndElement();
@@ -727,11 +721,9 @@ namespace PhysicalTherapyExercises
 
     public static ClassCharacterData GetCharacterData(string speakerID)
       {
-      string s = speakerID.ToUpper();
-
       ClassCharacterData characterData ;
 
-      if(CharacterDataList.TryGetValue(s, out characterData))
+      if(CharacterDataList.TryGetValue(speakerID.ToUpper(), out characterData))
           {
           return characterData;
           }
@@ -754,9 +746,9 @@ namespace PhysicalTherapyExercises
 
     public static void UpdateIdentifierComboBox(ComboBox cb)
       {
-      foreach (var i in CharacterDataList.Keys)
+      foreach (var key in CharacterDataList.Keys)
         {
-        ClassCharacterData characterData = CharacterDataList[i];
+        ClassCharacterData characterData = CharacterDataList[key];
 
         cb.Items.Add(characterData.SpeakerID);
         }

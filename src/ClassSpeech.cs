@@ -240,7 +240,6 @@ namespace PhysicalTherapyExercises
             string r = "";
             string p = "";
             string v = "";
-            string st = "";
             int rate = vd.Rate;
             int pitch = vd.Pitch;
             int volume = vd.Volume;
@@ -322,9 +321,9 @@ namespace PhysicalTherapyExercises
 
             string sSsmlText = "<speak version=\"1.0\" xml:lang=\"" + language + "\">";
 
-            if ((volume != 6) || (pitch != 0) || (rate != 0) || st != "")
+            if ((volume != 6) || (pitch != 0) || (rate != 0))
             {
-                sSsmlText += "<prosody " + v + p + r + st + " >" + text + "</prosody>";
+                sSsmlText += "<prosody " + v + p + r + " >" + text + "</prosody>";
             }
             else
             {

@@ -135,8 +135,8 @@ namespace PhysicalTherapyExercises
             {
                 foreach (ListViewItem item in listView.Items)
                 {
-                    var x = (TextBox)item.Content;
-                    x.Width = ActualWidth - 40;
+                    var textBox = (TextBox)item.Content;
+                    textBox.Width = ActualWidth - 40;
                 }
             }
             catch (Exception ex)

@@ -170,9 +170,9 @@ namespace PhysicalTherapyExercises
         {
             characterEdit.IsChecked = false;
 
-            double highSpace = GetWorkingHeight();
+            double workingHeight = GetWorkingHeight();
 
-            charactersScrollViewer.Height = ActualHeight - highSpace;
+            charactersScrollViewer.Height = ActualHeight - workingHeight;
 
             popupCharacterVoices.IsOpen = true;
 
@@ -606,11 +606,9 @@ namespace PhysicalTherapyExercises
                     VoiceInformation information = ClassSpeech.GetVoice(voice_name);
                     if (information.Language.Contains("en-"))
                     {
-                        string language = $"{voice_name}-{information.Language}";
-
                         ListViewItem item = new ListViewItem()
                         {
-                            Content = language,
+                            Content = $"{voice_name}-{information.Language}",
                             Foreground = brushBlack,
                             Tag = ID
                         };
@@ -710,11 +708,9 @@ namespace PhysicalTherapyExercises
                     VoiceInformation information = ClassSpeech.GetVoice(voice_name);
                     if (information.Language.Contains("es-"))
                     {
-                        string language = $"{voice_name}-{information.Language}";
-
                         ListViewItem item = new ListViewItem()
                         {
-                            Content = language,
+                            Content = $"{voice_name}-{information.Language}",
                             Foreground = brushBlack,
                             Tag = ID
                         };

@@ -862,7 +862,7 @@ namespace PhysicalTherapyExercises
                     return false;
                 return true;
             }
-        } // SaveAs
+        } // CreateExercises
     }
 
 }

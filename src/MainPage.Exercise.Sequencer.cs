@@ -121,14 +121,10 @@ namespace PhysicalTherapyExercises
 			}
 		//		------------------------------------------------------------------------------------------
 
-		//		----------------------------------------------
-
 		private async void UseCustomExercises_Tapped (object sender, TappedRoutedEventArgs e)
 			{
 			await UseInstalledExercises(); 
 			}
-		//		----------------------------------------------
-
 		//		----------------------------------------------
 
 		private async void UseInstalledExercises_Tapped (object sender, TappedRoutedEventArgs e)

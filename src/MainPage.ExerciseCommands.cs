@@ -32,8 +32,6 @@ using Windows.Media;
 using Windows.System.Threading;
 using Windows.System.Display;
 
-using ClassMessage = PhysicalTherapyExercises.ClassMessage;
-
 using Windows.Media.SpeechRecognition;
 using Windows.UI.Core;
 using Windows.Foundation;
@@ -163,7 +161,7 @@ namespace PhysicalTherapyExercises
 						    {
 							exerciseData.Statement = tb.Text.Trim ();
 							exerciseData.Int0 = i;
-							bool aB = exerciseListViewScrollViewer.ChangeView (null, dOffset, null);
+							exerciseListViewScrollViewer.ChangeView (null, dOffset, null);
 
 							await Task.Delay (20);
 							break;
@@ -356,13 +354,13 @@ namespace PhysicalTherapyExercises
 
 		static async Task DoRestartRequest()
 		    {
-			var result2 = await CoreApplication.RequestRestartAsync ("");
-			if (result2 != AppRestartFailureReason.RestartPending)
+			var reason = await CoreApplication.RequestRestartAsync ("");
+			if (reason != AppRestartFailureReason.RestartPending)
 			    {
-				var result3 = await ClassMessage.ShowYesNo ("Could not restart App",
+				var shutDown = await ClassMessage.ShowYesNo ("Could not restart App",
 				    "Do you want to shut down the app?" +
 				    "If you do, you will need to restart the app manually.");
-				if (result3)
+				if (shutDown)
 				    {
 					Application.Current.Exit ();
 				    }

@@ -26,7 +26,7 @@ namespace PhysicalTherapyExercises
 {
 	public sealed partial class MainPage : Page
 	{
-		#region METHOD--Exercise Delete--STARTED---------------------------------------------------------------------------------
+		#region Exercise Delete
 		/// <summary>
 		/// Deletes one or more exercise files.
 		/// </summary>
@@ -77,7 +77,7 @@ namespace PhysicalTherapyExercises
 			}
 		}
 		#endregion
-		#region METHOD--Exercise Edit Window Paste--STARTED----------------------------------------------------------------------
+		#region Exercise Edit Window Paste
 		/// <summary>
 		/// Pastes text from the clipboard into the exercise edit window.
 		/// </summary>
@@ -97,7 +97,7 @@ namespace PhysicalTherapyExercises
 			exercise.IsModified = true;
 		}
 		#endregion
-		#region METHOD--Install Exercises--STARTED-------------------------------------------------------------------------------
+		#region Install Exercises
 		/// <summary>
 		/// Installs a copy of the Exercises folder in the storage directory for the current user.
 		/// </summary>
@@ -126,7 +126,7 @@ namespace PhysicalTherapyExercises
 			}
 		}
 		#endregion
-		#region METHOD--Exercise Open--STARTED-----------------------------------------------------------------------------------
+		#region Exercise Open
 		/// <summary>
 		/// Opens an exercise or exercise sequencer from file.
 		/// </summary>

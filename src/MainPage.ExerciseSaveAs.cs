@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -7,7 +5,7 @@ using Windows.Storage;
 using Windows.Storage.Pickers;
 
 namespace PhysicalTherapyExercises {
-    public sealed partial class MainPage : global::Windows.UI.Xaml.Controls.Page, global::System.IDisposable, global::Windows.UI.Xaml.Markup.IComponentConnector, global::Windows.UI.Xaml.Markup.IComponentConnector2
+    public sealed partial class MainPage : Windows.UI.Xaml.Controls.Page
     {
         private async Task ExerciseSaveAs()
         {
@@ -32,7 +30,7 @@ namespace PhysicalTherapyExercises {
                 // Dropdown of file types the user can save the file as
                 savePicker.FileTypeChoices.Add("Exercises", new List<string>() { ".exercise" });
 
-                StorageFile? exeFile;
+                StorageFile exeFile;
                 try
                 {
                     // Show the file picker.
@@ -61,7 +59,6 @@ namespace PhysicalTherapyExercises {
 
                 exerciseNew.Content = "New";
                 exerciseNew.Background = brushLightGray;
-                exeFile = null;
             }
             catch (Exception ex)
             {
@@ -70,4 +67,3 @@ namespace PhysicalTherapyExercises {
         }
     }
 }
-    #pragma warning restore 1591

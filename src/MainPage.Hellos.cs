@@ -1,6 +1,6 @@
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
-using System; // Exception
+using System; // Random
 using Windows.ApplicationModel;
 using Windows.Media.SpeechSynthesis;
 using Windows.Storage;

@@ -25,7 +25,6 @@ namespace PhysicalTherapyExercises
                 int i = 0;
                 int n = exerciseListView.SelectedItems.Count;
                 int count = exerciseListView.Items.Count;
-                Exception error = null;
                 try
                 {
                     ListViewItem first = (ListViewItem)exerciseListView.SelectedItems[0];
@@ -68,11 +67,7 @@ namespace PhysicalTherapyExercises
                 }
                 catch (Exception ex)
                 {
-                    error = ex;
-                }
-                if (error != null)
-                {
-                    await ClassMessage.Show("Could not set the exercise selected range", string.Format("Range {0} to {1} of {2}: {3}", i, i + n, count, error.Message));
+                    await ClassMessage.Show("Could not set the exercise selected range", string.Format("Range {0} to {1} of {2}: {3}", i, i + n, count, ex.Message));
                 }
             }
         }
@@ -337,31 +332,31 @@ namespace PhysicalTherapyExercises
             statement = statement.ToUpper();
             if (GetMatch(statement, "<COMMENT: "))
             {
-                return 0;
+                return (int)EnumExerciseKeyWord.COMMENT;
             }
             if (GetMatch(statement, "<REPEAT "))
             {
-                return 1;
+                return (int)EnumExerciseKeyWord.REPEAT;
             }
             if (GetMatch(statement, "<TITLE: "))
             {
-                return 2;
+                return (int)EnumExerciseKeyWord.TITLE;
             }
             if (GetMatch(statement, "<GROUP: "))
             {
-                return 3;
+                return (int)EnumExerciseKeyWord.GROUP;
             }
             if (GetMatch(statement, "<COUNT."))
             {
-                return 4;
+                return (int)EnumExerciseKeyWord.COUNT;
             }
             if (GetMatch(statement, "<PAUSE "))
             {
-                return 5;
+                return (int)EnumExerciseKeyWord.PAUSE;
             }
             if (GetMatch(statement, "<END>"))
             {
-                return 7;
+                return (int)EnumExerciseKeyWord.END;
             }
             return -1;
         }

@@ -220,14 +220,14 @@ namespace PhysicalTherapyExercises
                         Settings.Values["checkForNeededVoices"] = false;
                         Windows.UI.Xaml.Controls.StackPanel listVoices = new Windows.UI.Xaml.Controls.StackPanel();
                         header = "Installed Desktop Voices";
-                        string str = "In the list below, if you do not see the US English male David; then, you should tap the 'Download' button and" +
+                        string instructions = "In the list below, if you do not see the US English male David; then, you should tap the 'Download' button and" +
                             " obtain the voice from Microsoft. The program has assigned the exercise speaking character 'PT.E' with the David English" +
                             " text-to-speech voice. Optionally,  you can assign any other English voice to the 'PT' character. If you create" +
                             " Spanish voiced exercises, you will need to download a Spanish voice and assign the voice to your 'PT.S' equivalent" +
                             " character.";
                         Windows.UI.Xaml.Controls.TextBlock textBlock = new Windows.UI.Xaml.Controls.TextBlock
                         {
-                            Text = str,
+                            Text = instructions,
                             Foreground = this.brushBlack,
                             TextWrapping = Windows.UI.Xaml.TextWrapping.Wrap,
                             Padding = new Windows.UI.Xaml.Thickness(2, 2, 2, 2)
@@ -243,7 +243,7 @@ namespace PhysicalTherapyExercises
                             Padding = new Windows.UI.Xaml.Thickness(4, 4, 4, 4),
                             Height = 500
                         };
-                        var height500 = new Windows.UI.Xaml.Controls.ScrollViewer
+                        var scrollViewer = new Windows.UI.Xaml.Controls.ScrollViewer
                         {
                             Content = border
                         };
@@ -251,7 +251,7 @@ namespace PhysicalTherapyExercises
                         Windows.UI.Xaml.Controls.ContentDialog contentDialog = new Windows.UI.Xaml.Controls.ContentDialog
                         {
                             Title = header,
-                            Content = height500,
+                            Content = scrollViewer,
                             PrimaryButtonText = "Download",
                             CloseButtonText = "Continue"
                         };
@@ -340,8 +340,8 @@ namespace PhysicalTherapyExercises
                             CloseButtonText = "Exit"
                         };
 
-                        var showDialog = await contentDialog.ShowAsync();
-                        if (showDialog == Windows.UI.Xaml.Controls.ContentDialogResult.None)
+                        var dialogResult = await contentDialog.ShowAsync();
+                        if (dialogResult == Windows.UI.Xaml.Controls.ContentDialogResult.None)
                         {
                             Settings.Values["PhysicalTherapyExercisesFolder"] = null;
                             Windows.UI.Xaml.Application.Current.Exit();
@@ -367,18 +367,18 @@ namespace PhysicalTherapyExercises
                                 return;
                             }
                             // Is this your Physical Therapy Exercises document folder?
-                            showDialog = await ClassMessage.ShowYesNoCancel
+                            dialogResult = await ClassMessage.ShowYesNoCancel
                             (
                                 "Verify your document folder location",
                                 $"Is this your 'Physical Therapy Exercises' document folder:\r\n\r\n{docFolder.Path}\r\n\r\n"
                             );
-                            if (showDialog == Windows.UI.Xaml.Controls.ContentDialogResult.None)
+                            if (dialogResult == Windows.UI.Xaml.Controls.ContentDialogResult.None)
                             {
                                 Settings.Values["PhysicalTherapyExercisesFolder"] = null;
                                 Windows.UI.Xaml.Application.Current.Exit();
                                 return;
                             }
-                            if (showDialog == Windows.UI.Xaml.Controls.ContentDialogResult.Secondary)
+                            if (dialogResult == Windows.UI.Xaml.Controls.ContentDialogResult.Secondary)
                             {
                                 // Reselect the folder
                                 continue;
@@ -406,8 +406,8 @@ namespace PhysicalTherapyExercises
                     {
                         await App.Log("ChkPnt-7.2");
                         // Has the "Physical Therapy Exercises" folder been renamed ?
-                        string filePath = ((string)Settings.Values["PhysicalTherapyExercisesFolder"]); // Could fail.
-                        if (string.IsNullOrWhiteSpace(filePath))
+                        string folderToken = ((string)Settings.Values["PhysicalTherapyExercisesFolder"]); // Could fail.
+                        if (string.IsNullOrWhiteSpace(folderToken))
                         {
                             Settings.Values["PhysicalTherapyExercisesFolder"] = null;
                             await ClassMessage.Show
@@ -423,7 +423,7 @@ namespace PhysicalTherapyExercises
                         {
                             try
                             {
-                                docFolder = await mru.GetFolderAsync(filePath);
+                                docFolder = await mru.GetFolderAsync(folderToken);
                             }
                             catch (Exception)
                             {
@@ -477,7 +477,7 @@ namespace PhysicalTherapyExercises
                     if (item == null)
                     {
                         await App.Log("ChkPnt-9.1");
-                        bool _boolean = await ClassMessage.ShowYesNo
+                        bool createFolder = await ClassMessage.ShowYesNo
                         (
                             "WARNING: Could not find your 'Exercises' folder",
                             $"\"{docFolder.Path}\\Exercises\"\r\n\r\n" +
@@ -486,7 +486,7 @@ namespace PhysicalTherapyExercises
                             "Tap 'Yes' to create your 'Exercises' folder.\r\n" +
                             "Tap 'No' to reselect the document folder."
                         );
-                        if (!_boolean)
+                        if (!createFolder)
                         {
                             // Reselect the document folder.
                             Settings.Values["PhysicalTherapyExercisesFolder"] = null;
@@ -511,10 +511,8 @@ namespace PhysicalTherapyExercises
                         }
 
                         // Initialize the settings.
-                        string prefix2 = string.Format("{0}\\Exercises\\My exercise routine.sequence", docFolder.Path);
-                        Settings.Values["exerciseSequencerFile"] = prefix2;
-                        prefix2 = string.Format("{0}\\Exercises\\Installed\\e99 My complete routine.exercise", docFolder.Path);
-                        Settings.Values["priorOpenedExercise"] = prefix2;
+                        Settings.Values["exerciseSequencerFile"] = string.Format("{0}\\Exercises\\My exercise routine.sequence", docFolder.Path);
+                        Settings.Values["priorOpenedExercise"] = string.Format("{0}\\Exercises\\Installed\\e99 My complete routine.exercise", docFolder.Path);
                         Settings.Values["UpdateExercises-2.2.1.0"] = false;
                         xbUseCustomExercises.IsChecked = false;
 
@@ -649,10 +647,10 @@ namespace PhysicalTherapyExercises
                     var characterDataList = ClassCharacterVoices.GetCharacterDataList();
                     if (characterDataList.Count > 0)
                     {
-                        foreach (string documentFolder in characterDataList.Keys)
+                        foreach (string characterID in characterDataList.Keys)
                         {
-                            if (!cbCharacters.Items.Contains(documentFolder))
-                                cbCharacters.Items.Add(documentFolder);
+                            if (!cbCharacters.Items.Contains(characterID))
+                                cbCharacters.Items.Add(characterID);
                         }
                         cbCharacters.SelectedItem = "PT"; // The Help character's name is "PT".
                     }
@@ -843,8 +841,7 @@ namespace PhysicalTherapyExercises
                             try
                             {
                                 Windows.Storage.StorageFile file = await Windows.Storage.StorageFile.GetFileFromPathAsync(priorOpenedExercise);
-                                Windows.Storage.StorageFile _file = file;
-                                if (_file == null)
+                                if (file == null)
                                 {
                                     Settings.Values["priorOpenedExercise"] = null;
                                 }
@@ -852,9 +849,9 @@ namespace PhysicalTherapyExercises
                                 {
                                     try
                                     {
-                                        exerciseWindowStatus.Text = string.Format("Opening: {0}", _file.DisplayName);
+                                        exerciseWindowStatus.Text = string.Format("Opening: {0}", file.DisplayName);
                                         await Task.Delay(20); // Equivalent of DoEvents()
-                                        await OpenExercise(_file, true, true);
+                                        await OpenExercise(file, true, true);
                                         if (exercise.IsOpened)
                                         {
                                             await SayExerciseReady();
@@ -862,7 +859,7 @@ namespace PhysicalTherapyExercises
                                     }
                                     catch (Exception exception)
                                     {
-                                        await ClassMessage.Show("OpenFirstExercise failed", string.Format("{0}\r\n{1}", _file.Path, exception.Message));
+                                        await ClassMessage.Show("OpenFirstExercise failed", string.Format("{0}\r\n{1}", file.Path, exception.Message));
                                         Microsoft.AppCenter.Crashes.Crashes.TrackError(exception, new Dictionary<string, string> { { "ChkPnt-18.1", exception.Message } });
                                     }
                                 }

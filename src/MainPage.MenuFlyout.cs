@@ -141,23 +141,23 @@ namespace PhysicalTherapyExercises {
 				TextWrapping = TextWrapping.Wrap,
 				FontSize = 14
 			};
-			var blah = new ContentDialog() {
+			var dialog = new ContentDialog() {
 				Title = "About Physical Therapy Exercises",
 				CloseButtonText = "Close",
 				Content = txtBlock
 			};
-			await blah.ShowAsync();
+			await dialog.ShowAsync();
 			this.popupHelp.IsOpen = true;
 		}
 
 		private async Task GetHelpTopics() {
 			try {
-				var currentFolder = await Package.Current.InstalledLocation.GetFolderAsync("help");
-				var topicsFolder = await currentFolder.TryGetItemAsync("topics");
-				if (topicsFolder == null) throw new Exception(string.Format("GetHelpTopics: Could not find {0}\\topics", currentFolder.Path));
-				var topicsFiles = await (await currentFolder.GetFolderAsync("topics")).GetFilesAsync();
+				var helpFolder = await Package.Current.InstalledLocation.GetFolderAsync("help");
+				var topicsFolder = await helpFolder.TryGetItemAsync("topics");
+				if (topicsFolder == null) throw new Exception(string.Format("GetHelpTopics: Could not find {0}\\topics", helpFolder.Path));
+				var topicsFiles = await (await helpFolder.GetFolderAsync("topics")).GetFilesAsync();
 
-				if (topicsFiles.Count == 0) throw new Exception(string.Format("GetHelpTopics: Could not find {0}\\topics files", currentFolder.Path));
+				if (topicsFiles.Count == 0) throw new Exception(string.Format("GetHelpTopics: Could not find {0}\\topics files", helpFolder.Path));
 				this.helpTopicNames.Clear();
 				this.helpTopics.Items.Clear();
 				this.helpTopicList.Items.Clear();

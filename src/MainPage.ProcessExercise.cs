@@ -177,15 +177,15 @@ namespace PhysicalTherapyExercises {
 
          int idx = 0;
 
-         double iOffset = -exerciseWindowStatusBorder.ActualHeight - 20;
-         if(iOffset > -70) { iOffset = -70; }
+         double offset = -exerciseWindowStatusBorder.ActualHeight - 20;
+         if(offset > -70) { offset = -70; }
 
          while(idx <= iStopIndex && idx < exerciseListView.Items.Count && !exerciseData.IsEnd) {
             if(bExerciseStopped) { return false; }
 
             ListViewItem item = (ListViewItem)exerciseListView.Items[idx];
             if(item is null) { ++idx; continue; }
-            iOffset += item.ActualHeight;
+            offset += item.ActualHeight;
 
             if(idx < exerciseData.Int0) { ++idx; continue; }
 
@@ -204,7 +204,7 @@ namespace PhysicalTherapyExercises {
                groupIndex = idx;
             }
 
-            exerciseListViewScrollViewer.ChangeView(null, iOffset, null);
+            exerciseListViewScrollViewer.ChangeView(null, offset, null);
             await Task.Delay(20);
 
             try {
@@ -224,7 +224,7 @@ namespace PhysicalTherapyExercises {
             if(iRepeatStartIndex <= iRepeatStopIndex && idx == iRepeatStopIndex) {
                if(exerciseRepeatSelection.IsChecked.Value) {
                   exerciseData.Int0 = iStartIndex;
-                  iOffset = -50;
+                  offset = -50;
                   idx = -1; // plus one is auto at continue 
                }
             }
@@ -478,8 +478,7 @@ namespace PhysicalTherapyExercises {
                return await ReportError(exerciseData);
             }
 
-            time = seconds + 1;
-            seconds = time;
+            seconds = seconds + 1;
             time = 0;
 
             DateTime t0 = DateTime.Now;
@@ -535,7 +534,6 @@ namespace PhysicalTherapyExercises {
                text = text.ToUpper();
                int end = text.LastIndexOf("<END>", blockEnd);
                if(end < blockEnd) {
-                  int repeat = text.LastIndexOf("<REPEAT ", blockEnd);
                   return true;
                }
                exerciseData.Message = "Invalid <END> statement! No repeat block!";
@@ -573,10 +571,10 @@ namespace PhysicalTherapyExercises {
 
       private async Task<int> FindRepeatEnd() {
          for(int index = exerciseData.Int0 + 1; index <= iStopIndex && index < exerciseListView.Items.Count; ++index) {
-            string toUpper = ((TextBox)((ListViewItem)exerciseListView.Items[index]).Content).Text;
-            if(toUpper.ToUpper() == "<END>") { return index; }
+            string text = ((TextBox)((ListViewItem)exerciseListView.Items[index]).Content).Text;
+            if(text.ToUpper() == "<END>") { return index; }
 
-            if(toUpper.ToUpper() == "<REPEAT>") {
+            if(text.ToUpper() == "<REPEAT>") {
                exerciseData.Message = "Invalid REPEAT. A repeat statement cannot contain another repeat statement.";
                await ReportError(exerciseData);
                return -1;

@@ -58,8 +58,8 @@ namespace PhysicalTherapyExercises
                     {
                         // Overwrite the src to dst storage folder
                         StorageFile dstFile = await dstFolder.CreateFileAsync(file.Name, CreationCollisionOption.ReplaceExisting);
-                        string dst_string = await ClassExercise.ReadBytes(file);
-                        await exerciseObject.WriteBytes(dstFile, dst_string);
+                        string fileText = await ClassExercise.ReadBytes(file);
+                        await exerciseObject.WriteBytes(dstFile, fileText);
                     }
                     catch (Exception e)
                     {
@@ -74,9 +74,9 @@ namespace PhysicalTherapyExercises
                 // Get all the names of the target folder's folders
                 foreach (StorageFolder folder in await srcFolder.GetFoldersAsync())
                 {
-                    StorageFolder pf = await dstFolder.CreateFolderAsync(folder.Name, CreationCollisionOption.OpenIfExists);
+                    StorageFolder dstSubfolder = await dstFolder.CreateFolderAsync(folder.Name, CreationCollisionOption.OpenIfExists);
                     // Make a recursive call to CopyFolder method to copy the subfolder along with its files and subfolders to the Destination folder
-                    if (!await this.CopyFoldersAndFiles(title, folder, pf))
+                    if (!await this.CopyFoldersAndFiles(title, folder, dstSubfolder))
                     {
                         return false;
                     }

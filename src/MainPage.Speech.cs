@@ -23,8 +23,7 @@ namespace PhysicalTherapyExercises
             //
             if (textSpoken.Contains("[I]"))
             {
-                bool? status = skipInstructions.IsChecked;
-                if (status == true) return true;    // skip the instructions
+                if (skipInstructions.IsChecked == true) return true;    // skip the instructions
 
                 textSpoken = textSpoken.Replace("[I]", "");    // hear the instructions
             }
@@ -148,13 +147,13 @@ namespace PhysicalTherapyExercises
                 }
                 else if (speechOption.Contains("SayStartNow") || speechOption.Contains("DigaEmpieceAhora"))
                 {
-                    int speechStartIndex = 0;
+                    int seconds = 0;
                     try
                     {
                         int index = speechOption.IndexOf(' ');
                         if (index > 0)
                         {
-                            speechStartIndex = Convert.ToInt32(speechOption.Substring(index).Trim());
+                            seconds = Convert.ToInt32(speechOption.Substring(index).Trim());
                         }
                     }
                     catch (Exception e)
@@ -163,19 +162,19 @@ namespace PhysicalTherapyExercises
                         return await ReportError(exerciseData);
                     }
                     //
-                    await SayStart(speakerName,voiceLanguage,speechStartIndex,true);
+                    await SayStart(speakerName,voiceLanguage,seconds,true);
 
                     return !bExerciseStopped;
                 }
                 else if (speechOption.Contains("SayStart") || speechOption.Contains("DigaEmpiece"))
                 {
-                    int speechStartIndex = 0;
+                    int seconds = 0;
                     try
                     {
                         int index = speechOption.IndexOf(' ');
                         if (index > 0)
                         {
-                            speechStartIndex = Convert.ToInt32(speechOption.Substring(index).Trim());
+                            seconds = Convert.ToInt32(speechOption.Substring(index).Trim());
                         }
                     }
                     catch (Exception e)
@@ -184,7 +183,7 @@ namespace PhysicalTherapyExercises
                         return await ReportError(exerciseData);
                     }
                     //
-                    await SayStart(speakerName, voiceLanguage, speechStartIndex,false);
+                    await SayStart(speakerName, voiceLanguage, seconds,false);
 
                     return !bExerciseStopped;
                 }

@@ -21,8 +21,6 @@ using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
 
-#nullable disable
-
 namespace PhysicalTherapyExercises
 {
     public sealed partial class MainPage : Page
@@ -66,8 +64,7 @@ namespace PhysicalTherapyExercises
                 }
                 await Task.Delay(20);
                 String heard = result.Text;
-                SpeechRecognitionResultStatus status = result.Status;
-                Debug.WriteLine(status.ToString());
+                Debug.WriteLine(result.Status.ToString());
                 if (await CommandRecognitionRetry(result, result.Status, heard)) // if the command is recognized . . .
                 {
                     if (xbUseEnglishSpeechRecognizer.IsChecked == true)
@@ -274,9 +271,9 @@ namespace PhysicalTherapyExercises
                                 popupWhatCanISay.IsOpen = false;
                                 break;
                             case COMMAND.Hello:
-                                String helloE = sHellos[randomHello.Next(0, sHellos.Length)];
-                                appStatusBlock.Text = helloE;
-                                await Speak("PT", "S", helloE);
+                                String helloS = sHellos[randomHello.Next(0, sHellos.Length)];
+                                appStatusBlock.Text = helloS;
+                                await Speak("PT", "S", helloS);
                                 break;
                             case COMMAND.ResetExercise:
                                 appStatusBlock.Text = "El ejercicio se restablece.";

@@ -35,7 +35,7 @@ namespace PhysicalTherapyExercises
     /// </summary>
     public sealed partial class MainPage : Page
     {
-        private async void continuousRecognitionSession_Completed_1(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionCompletedEventArgs args)
+        private async void continuousRecognitionSession_Completed(SpeechContinuousRecognitionSession sender, SpeechContinuousRecognitionCompletedEventArgs args)
         {
             await this.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
             {

@@ -392,13 +392,10 @@ namespace PhysicalTherapyExercises
 
                                             if (panel.Children[1] is TextBlock)
                                             {
-                                                TextBlock tb = panel.Children[1] as TextBlock;
-                                                string path = (string)cb.Tag;
-
-                                                StorageFile file = (StorageFile)tb.Tag;
+                                                string exerciseName = (string)cb.Tag;
 
                                                 ClassExerciseSequencerData part;
-                                                if (!exerciseSequencerList.Dictionary.TryGetValue(path, out part)) { break; }
+                                                if (!exerciseSequencerList.Dictionary.TryGetValue(exerciseName, out part)) { break; }
 
                                                 part.ExerciseCompleted = true;
                                                 exerciseSequencerList.Modified = true;
@@ -553,11 +550,11 @@ namespace PhysicalTherapyExercises
 
             if (xbUseEnglishSpeechSynthesizers.IsChecked == true)
             {
-                await Speak("PT", "E", file = appStatusBlock.Text = "Could not find the previously opened exercise sequencer file.");
+                await Speak("PT", "E", appStatusBlock.Text = "Could not find the previously opened exercise sequencer file.");
             }
             else if (xbUseSpanishSpeechSynthesizers.IsChecked == true)
             {
-                await Speak("PT", "S", file = appStatusBlock.Text = "No se pudo encontrar el archivo de secuenciador de ejercicios previamente abierto.");
+                await Speak("PT", "S", appStatusBlock.Text = "No se pudo encontrar el archivo de secuenciador de ejercicios previamente abierto.");
             }
 
             return;

@@ -27,9 +27,6 @@ namespace PhysicalTherapyExercises
 
             if (bUseSpeechRecognizer)
             {
-                int icase = 0;
-                string scase = "";
-
                 try
                 {
                     popupRecognizerSettings.IsOpen = false;
@@ -72,22 +69,7 @@ namespace PhysicalTherapyExercises
                 catch (Exception ex)
                 {
                     // Report the exception
-
-                    icase = 1;
-                    scase = ex.Message;
-                }
-
-
-                switch (icase)
-                {
-                    case 0:
-                        break;
-
-                    case 1:
-                        {
-                            await ClassMessage.Show("The speech recognition reset enountered and error", scase);
-                        }
-                        break;
+                    await ClassMessage.Show("The speech recognition reset enountered and error", ex.Message);
                 }
             }
         }
@@ -138,9 +120,9 @@ namespace PhysicalTherapyExercises
                                 bRestartMicrophone = true;
                                 bMicrophonePaused = false;
                             }
-                            catch (Exception ex2)
+                            catch (Exception ex)
                             {
-                                appStatusBlock.Text = string.Format("The microphone resume error:\r\n{0}", ex2.Message);
+                                appStatusBlock.Text = string.Format("The microphone resume error:\r\n{0}", ex.Message);
                                 return;
                             }
 
@@ -160,9 +142,9 @@ namespace PhysicalTherapyExercises
                                 bRestartMicrophone = true;
                                 bMicrophonePaused = false;
                             }
-                            catch (Exception ex2)
+                            catch (Exception ex)
                             {
-                                appStatusBlock.Text = string.Format("The microphone resume error:\r\n{0}", ex2.Message);
+                                appStatusBlock.Text = string.Format("The microphone resume error:\r\n{0}", ex.Message);
                                 return;
                             }
 

@@ -100,8 +100,8 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodyEnglishVolumeChanged                                            */
 
-        private void Exercise_ProsodyEnglishVolumeChanged(object e,
-                    RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodyEnglishVolumeChanged(object sender,
+                    RangeBaseValueChangedEventArgs e)
         {
             int volume = (int)prosodyEnglishVolume.Value;
 
@@ -117,8 +117,8 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodyEnglishPitchChanged                                            */
 
-        private void Exercise_ProsodyEnglishPitchChanged(object e,
-                RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodyEnglishPitchChanged(object sender,
+                RangeBaseValueChangedEventArgs e)
         {
             int pitch = (int)prosodyEnglishPitch.Value;
 
@@ -134,15 +134,15 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodyEnglishRateChanged                                            */
 
-        private void Exercise_ProsodyEnglishRateChanged(object e,
-                RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodyEnglishRateChanged(object sender,
+                RangeBaseValueChangedEventArgs e)
         {
             int rate = (int)prosodyEnglishRate.Value;
 
             prosodyEnglishRateTitle.Text = String.Format("Rate = {0} [{1}]",
                 ClassSpeech.Rate(rate), rate);
 
-            if (this.CharacterVoiceChanged("E", "R", (int)prosodyEnglishRate.Value))
+            if (this.CharacterVoiceChanged("E", "R", rate))
             {
                 ClassCharacterVoices.Modified(true);
                 this.ShouldCommit();
@@ -151,8 +151,8 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodySpanishVolumeChanged                                            */
 
-        private void Exercise_ProsodySpanishVolumeChanged(object e,
-                RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodySpanishVolumeChanged(object sender,
+                RangeBaseValueChangedEventArgs e)
         {
 
             int volume = (int)prosodySpanishVolume.Value;
@@ -169,15 +169,15 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodySpanishPitchChanged                                            */
 
-        private void Exercise_ProsodySpanishPitchChanged(object e,
-                RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodySpanishPitchChanged(object sender,
+                RangeBaseValueChangedEventArgs e)
         {
             int pitch = (int)prosodySpanishPitch.Value;
 
             prosodySpanishPitchTitle.Text = String.Format("Pitch = {0} [{1}]",
                 ClassSpeech.Pitch(pitch), pitch);
 
-            if (this.CharacterVoiceChanged("S", "P", (int)prosodySpanishPitch.Value))
+            if (this.CharacterVoiceChanged("S", "P", pitch))
             {
                 ClassCharacterVoices.Modified(true);
                 this.ShouldCommit();
@@ -186,15 +186,15 @@ namespace PhysicalTherapyExercises
 
 /*      Exercise_ProsodySpanishRateChanged                                            */
 
-        private void Exercise_ProsodySpanishRateChanged(object e,
-                RangeBaseValueChangedEventArgs _)
+        private void Exercise_ProsodySpanishRateChanged(object sender,
+                RangeBaseValueChangedEventArgs e)
         {
             int rate = (int)prosodySpanishRate.Value;
 
             prosodySpanishRateTitle.Text = String.Format("Rate = {0} [{1}]",
                 ClassSpeech.Rate(rate), rate);
 
-            if (this.CharacterVoiceChanged("S", "R", (int)prosodySpanishRate.Value))
+            if (this.CharacterVoiceChanged("S", "R", rate))
             {
                 ClassCharacterVoices.Modified(true);
 
@@ -542,9 +542,9 @@ namespace PhysicalTherapyExercises
                 {
                     exerciseSequencerUncheckAll.IsEnabled = false;
 
-                    foreach (string exercise in exerciseSequencerList.Dictionary.Keys)
+                    foreach (string exerciseName in exerciseSequencerList.Dictionary.Keys)
                     {
-                        if (exerciseSequencerList.Dictionary[exercise].ExerciseCompleted)
+                        if (exerciseSequencerList.Dictionary[exerciseName].ExerciseCompleted)
                         {
                             exerciseSequencerUncheckAll.IsEnabled = true;
 
@@ -617,9 +617,7 @@ namespace PhysicalTherapyExercises
         /// <param name="e"></param>
         private async void Exercise_SequencerFileSaveAs(object sender, RoutedEventArgs e)
         {
-            string s = await exerciseSequencerList.FileSaveAs();
-
-            Settings.Values["exerciseSequencerFile"] = s;
+            Settings.Values["exerciseSequencerFile"] = await exerciseSequencerList.FileSaveAs();
         }
 /*      Exercise_SequencerFileClose                                                 */
 
@@ -627,10 +625,11 @@ namespace PhysicalTherapyExercises
 /// <param name="sender"></param>
 /// Called when an exercise sequence file is closed.
 /// </summary>
+/// <param name="sender"></param>
 /// <param name="e"></param>
         private async void Exercise_SequencerFileClose(object sender, RoutedEventArgs e)
         {
-            bool yeschanges = exerciseSequencerList.Modified;
+            bool modified = exerciseSequencerList.Modified;
 
             await exerciseSequencerList.FileClose();
 
@@ -638,7 +637,7 @@ namespace PhysicalTherapyExercises
 
             await UpdateSequencerGridView();
 
-            exerciseSequencerList.Modified = yeschanges;
+            exerciseSequencerList.Modified = modified;
 
             appExerciseSequencer.Background = brushLightYellow;
             exerciseSequencerListTextBlock.Text = "The excercise sequence list is empty.";
@@ -649,6 +648,7 @@ namespace PhysicalTherapyExercises
         /// <param name="sender"></param>
         /// Called when the check box items in the exercise sequence file are unchecked.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
         private async void Exercise_SequencerUncheckAll(object sender, RoutedEventArgs e)
         {
@@ -690,6 +690,7 @@ namespace PhysicalTherapyExercises
         /// <param name="sender"></param>
         /// Called when a new exercise has to be added in the exercise file.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
         private void Exercise_SequencerAdd(object sender, RoutedEventArgs e)
         {
@@ -701,6 +702,7 @@ namespace PhysicalTherapyExercises
         /// <param name="sender"></param>
         /// Called when an exercise is removed from the exercise sequence file.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
         private async void Exercise_SequencerRemove(object sender, RoutedEventArgs e)
         {
@@ -741,6 +743,7 @@ namespace PhysicalTherapyExercises
 /// <param name="sender"></param>
 /// Called when all the exercises are cleared from the exercise sequence file.
 /// </summary>
+/// <param name="sender"></param>
 /// <param name="e"></param>
         private async void Exercise_SequencerClear(object sender, RoutedEventArgs e)
         {

@@ -1,6 +1,6 @@
 namespace PhysicalTherapyExercises.Tests;
 
-// The start-up job: MainPage_Loaded with its disclaimer, voices, documents folder, installing the shipped
+// Start-up: MainPage_Loaded with its disclaimer, voices, documents folder, installing the shipped
 // exercises, the settings, and at the next start the previously opened exercise.
 public class StartUpTests
 {
